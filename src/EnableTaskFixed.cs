@@ -1,0 +1,28 @@
+using UnityEngine;
+
+public class EnableTaskFixed : MonoBehaviour
+{
+    [SerializeField]
+    private Behaviour _toEnable;
+    [SerializeField]
+    private RepairTask _needsFixing;
+
+    private void Start()
+    {
+        _needsFixing.OnTaskStateChange += OnTaskStateChange;
+    }
+
+    private void OnDisable()
+    {
+        _needsFixing.OnTaskStateChange -= OnTaskStateChange;
+    }
+
+    /// <summary>
+    /// The target is enabled exactly while the task is not problematic, and this follows every
+    /// change.
+    /// </summary>
+    private void OnTaskStateChange(RepairTask changing)
+    {
+        _toEnable.enabled = !changing.IsProblematic;
+    }
+}

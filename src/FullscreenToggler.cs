@@ -1,0 +1,29 @@
+using UnityEngine;
+using UnityEngine.InputSystem;
+
+public class FullscreenToggler : MonoBehaviour
+{
+    [SerializeField] InputActionReference _toggleKey;
+
+    void Start()
+    {
+        // Starts in fullscreen at the display's current resolution.
+        Screen.SetResolution(Screen.currentResolution.width, Screen.currentResolution.height, true);
+
+        _toggleKey.action.Enable();
+        // The handler is static, so it keeps working after this component destroys itself below.
+        _toggleKey.action.performed += ToggleFullscreen;
+
+        Destroy(this);
+    }
+
+    static void ToggleFullscreen(InputAction.CallbackContext a)
+    {
+        Screen.SetResolution(Screen.currentResolution.width, Screen.currentResolution.height, !Screen.fullScreen);
+        if (Screen.fullScreen)
+        {
+            // When fullscreen, uses the borderless fullscreen-window mode.
+            Screen.fullScreenMode = FullScreenMode.FullScreenWindow;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using Unity.Netcode;
+using UnityEngine;
+using UnityEngine.Serialization;
+using UnityEngine.UIElements;
+
+public class PauseMenu: ActiveMenu {
+    public void OnLeave() {
+        // Ends the network session for this instance.
+        NetworkManager.Singleton.Shutdown();
+    }
+
+    public void OnReturn() {
+        // Clears every loaded NetworkObject, including any outside the current scene, before the
+        // networked switch to Lobby.
+        foreach (NetworkObject object1 in FindObjectsByType<NetworkObject>(FindObjectsSortMode.None)) {
+            GameObject.Destroy(object1.gameObject);
+        }
+        NetworkManager.Singleton.SceneManager.LoadScene("Lobby", UnityEngine.SceneManagement.LoadSceneMode.Single);
+    }
+}
