@@ -199,6 +199,21 @@ public partial class Lobby : NetworkBehaviour
     }
 
     /// <summary>
+    /// Sets the name, face and palette on the other peers' row for this player.
+    /// </summary>
+    [Rpc(SendTo.NotMe)]
+    private void SendNewInfoRPC(UnbuiltEntry sentInfo)
+    {
+        LobbyEntry entry = _playerEntries.Find((LobbyEntry entry) => { return entry.PlayerID == sentInfo.ID; });
+        if (entry != null)
+        {
+            entry.Name = sentInfo.SentName;
+            entry.Face = sentInfo.SentFace;
+            entry.Palette = sentInfo.SentPalette;
+        }
+    }
+
+    /// <summary>
     /// Shutting down raises the stop callbacks that MainMenu uses to return to Title.
     /// </summary>
     public void LeaveLobby()

@@ -171,7 +171,7 @@ public class PlayerMovement : NetworkBehaviour, IBindable
     {
         // With no ground below, bracing is set. While swinging the mode is kept until the bracing
         // check finds ground; while walking it still switches. On the ground it simply toggles.
-        if (!Physics.SphereCast(transform.position, _walkControl.radius * 0.5f, Vector3.down, out _, _walkControl.height / 2, ~LayerMask.GetMask("Player")))
+        if (!Physics.SphereCast(transform.position, _walkControl.radius * 0.5f, Vector3.down, out RaycastHit _, _walkControl.height / 2, ~LayerMask.GetMask("Player")))
         {
             IsBracing = true;
             if (IsSwinging) return;
