@@ -41,7 +41,7 @@ public abstract class StandInTest : IDisposable
     }
 
     /// <summary>The NetworkManager's object as the start makes it, kept across scene loads.</summary>
-    protected static NetworkManager MakeNetworkManager()
+    public static NetworkManager MakeNetworkManager()
     {
         NetworkManager manager = null;
         Engine.Build("NetworkManager", g =>
