@@ -1,0 +1,198 @@
+using System;
+using System.Collections;
+using System.Linq;
+using System.Reflection;
+
+using Unity.Netcode;
+
+using UnityEngine;
+
+using Xunit;
+
+public class ObstacleTests : StandInTest
+{
+    private readonly Mech m;
+
+    public ObstacleTests()
+    {
+        SetStatic(typeof(IBindCluster), "<CurrentBound>k__BackingField", null);
+        m = Mech.Build();
+        foreach (string task in new[] { "rock problem", "leg problem", "arm problem", "pushback" })
+        {
+            m.AddTask(task);
+        }
+        Engine.Frame();
+    }
+
+    /// <summary>A WeightedProblemSet as the inspector fills it: (identifier, weight) pairs.</summary>
+    public static object Problems(params (string id, float weight)[] options)
+    {
+        Type setType = typeof(Obstacle).GetNestedType("WeightedProblemSet", BindingFlags.NonPublic);
+        object set = Activator.CreateInstance(setType, true);
+        IList list = Engine.Get<IList>(set, "_options");
+        foreach ((string id, float weight) in options)
+        {
+            object option = Activator.CreateInstance(setType.GetNestedType("WeightedProblem", BindingFlags.NonPublic), true);
+            Engine.Set(option, "TaskIdentifier", id);
+            Engine.Set(option, "Weight", weight);
+            list.Add(option);
+        }
+        return set;
+    }
+
+    public static T Obstacle<T>(string name, Vector3 position, Action<T> setup = null) where T : Obstacle
+    {
+        T obstacle = null;
+        Engine.Build(name, g =>
+        {
+            g.transform.position = position;
+            g.AddComponent<NetworkObject>();
+            obstacle = g.AddComponent<T>();
+            setup?.Invoke(obstacle);
+        });
+        obstacle.NetworkObject.Spawn();
+        return obstacle;
+    }
+
+    /// <summary>The mech's right fist or left kick, punching or kicking as intended says.</summary>
+    private ObstacleBreaker Breaker(bool byFist, bool intended)
+    {
+        if (byFist)
+        {
+            Engine.Get<NetworkVariable<bool>>(m.RightArm.Arm, "_isPunching").Value = intended;
+            return m.RightArm.Fist;
+        }
+        Engine.Set(m.Left.Physics, "IsKicking", intended);
+        return m.Left.Kick;
+    }
+
+    [Theory]
+    [InlineData("rock", true, false, "rock problem")]
+    [InlineData("rock", false, false, "rock problem")]
+    [InlineData("rock", true, true, null)]
+    [InlineData("rock", false, true, null)]
+    [InlineData("tree", false, true, "leg problem")]
+    [InlineData("tree", false, false, "leg problem")]
+    [InlineData("tree", true, false, "arm problem")]
+    [InlineData("tree", true, true, null)]
+    public void RocksAndTreesDecideTheTaskByHowTheyWereBroken(string kind, bool byFist, bool intended, string task)
+    {
+        Obstacle obstacle = kind == "rock"
+            ? Obstacle<RockObstacle>("Rock", Vector3.zero, o => Engine.Set(o, "_possibleProblems", Problems(("rock problem", 1f))))
+            : Obstacle<TreeObstacle>("Tree", Vector3.zero, o =>
+            {
+                Engine.Set(o, "_possibleLegProblems", Problems(("leg problem", 1f)));
+                Engine.Set(o, "_possibleArmProblems", Problems(("arm problem", 1f)));
+            });
+        obstacle.Break(Breaker(byFist, intended));
+        Assert.Equal(task == null, obstacle.TaskAvoided);
+        Assert.Equal(task, m.ActiveTask);
+    }
+
+    [Theory]
+    [InlineData(false, true, true)]
+    [InlineData(true, false, true)]
+    [InlineData(true, true, false)]
+    public void APushbackObstacleBrokenByAccidentOrIndestructibleComesBackAndPushesItsTarget(bool intended, bool destructible, bool pushes)
+    {
+        Transform pushed = Engine.Build("Pushed", g => g.transform.position = new Vector3(0, 0, 4)).transform;
+        GameObject prefab = Engine.Prefab(new GameObject("Wall"));
+        prefab.AddComponent<NetworkObject>();
+        Engine.Set(prefab.AddComponent<PushbackObstacle>(), "_pushbackSpeed", 4f);
+        PushbackObstacle wall = Obstacle<PushbackObstacle>("Wall", new Vector3(0, 0, 5), o =>
+        {
+            Engine.Set(o, "_toPush", pushed);
+            Engine.Set(o, "_pushPos", Vector3.zero);
+            Engine.Set(o, "_canBeDestroyed", destructible);
+            Engine.Set(o, "_respawnPrefab", prefab);
+        });
+
+        wall.Break(Breaker(true, intended));
+        Engine.Frame();
+        Assert.True(wall == null);
+        PushbackObstacle[] walls = UnityEngine.Object.FindObjectsByType<PushbackObstacle>(FindObjectsSortMode.InstanceID);
+        Assert.Equal(pushes ? 1 : 0, walls.Length);
+        Assert.Equal(pushes ? "pushback" : null, m.ActiveTask);
+        Assert.Equal(pushes ? 4f * Mathf.Pow(0.25f, 0.02f) : 4f, pushed.position.z, 4);
+        if (pushes)
+        {
+            Assert.True(walls[0].NetworkObject.IsSpawned);
+            Assert.Equal(new Vector3(0, 0, 5), walls[0].transform.position);
+            Engine.Run(3f);
+            float stop = pushed.position.z;
+            Assert.InRange(stop, 0.18f, 0.2f);
+            Engine.Run(0.5f);
+            Assert.Equal(stop, pushed.position.z);
+        }
+    }
+
+    [Theory]
+    [InlineData(1f, 3f, 0.25f)]
+    [InlineData(0f, 2f, 0f)]
+    [InlineData(0f, 0f, 1f)]
+    public void AWeightedProblemSetChoosesEachOptionInProportionToItsWeight(float first, float second, float share)
+    {
+        object set = Problems(("first", first), ("second", second));
+        MethodInfo getOption = set.GetType().GetMethod("GetOption");
+        int firsts = Enumerable.Range(0, 4000).Count(_ => (string)getOption.Invoke(set, null) == "first");
+        Assert.InRange(firsts / 4000f, share - 0.03f, share + 0.03f);
+
+        object empty = Problems();
+        Assert.IsType<IndexOutOfRangeException>(Assert.Throws<TargetInvocationException>(() => getOption.Invoke(empty, null)).InnerException);
+    }
+
+    [Fact]
+    public void BrokenPiecesArcAndFallAndTheBreakSoundsTwoClips()
+    {
+        GameObject smash = Engine.Prefab(new GameObject("Smash"));
+        AudioClip[] clips = { Mech.Clip("crack a"), Mech.Clip("crack b") };
+        Vector3 start = new Vector3(1, 2, 3);
+        BreakingArc arc = null;
+        BreakingFall fall = null;
+        AudioSource high = null, low = null;
+        Engine.Build("Piece", g =>
+        {
+            g.transform.position = start;
+            arc = g.AddComponent<BreakingArc>();
+            Engine.Set(arc, "_horizontalSpeed", 2f);
+            Engine.Set(arc, "_verticalSpeed", 1f);
+            Engine.Set(arc, "_inertia", 2f);
+        });
+        Engine.Build("Trunk", g =>
+        {
+            fall = g.AddComponent<BreakingFall>();
+            Engine.Set(fall, "_fallSpeed", 90f);
+            Engine.Set(fall, "_fallAcceleration", 2f);
+            Engine.Set(fall, "_breakRotation", 90f);
+            Engine.Set(fall, "_smashEffect", smash);
+        });
+        Engine.Build("Break Sound", g =>
+        {
+            BreakingSound sound = g.AddComponent<BreakingSound>();
+            high = Mech.Child(g.transform, "High").gameObject.AddComponent<AudioSource>();
+            low = Mech.Child(g.transform, "Low").gameObject.AddComponent<AudioSource>();
+            Engine.Set(sound, "_soundVariants", clips);
+            Engine.Set(sound, "_highSource", high);
+            Engine.Set(sound, "_lowSource", low);
+        });
+        int Smashes() => UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsSortMode.InstanceID).Count(t => t.name == "Smash(Clone)");
+
+        Engine.Run(0.5f);
+        Vector3 offset = arc.transform.position - start;
+        Assert.Equal(1.75f, offset.y, 4);
+        Assert.Equal(1f, new Vector2(offset.x, offset.z).magnitude, 4);
+        Mech.Near(Quaternion.LookRotation(start + Vector3.down - arc.transform.position) * Quaternion.Euler(-90, 0, 0), arc.transform.rotation);
+        Mech.Near(Quaternion.Euler(22.5f, 0, 0), fall.transform.rotation);
+        Assert.Equal(0, Smashes());
+        Assert.True(high.isPlaying && low.isPlaying);
+        Assert.Contains(high.clip, clips);
+        Assert.Contains(low.clip, clips);
+
+        Engine.Run(0.48f);
+        Mech.Near(Quaternion.Euler(86.436f, 0, 0), fall.transform.rotation);
+        Assert.Equal(1, Smashes());
+        Engine.Run(0.1f);
+        Assert.True(fall == null);
+        Assert.Equal(1, Smashes());
+    }
+}
