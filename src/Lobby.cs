@@ -168,7 +168,7 @@ public partial class Lobby : NetworkBehaviour
                 transform.anchoredPosition += _playerEntries.Count * transform.sizeDelta.y * Vector2.down;
                 _playerEntries.Add(entry);
             }
-            else
+            // Found or created, the row takes the sent ID, name, face and palette.
             {
                 entry.PlayerID = sentInfo.ID;
                 entry.Name = sentInfo.SentName;

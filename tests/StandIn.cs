@@ -40,15 +40,25 @@ public abstract class StandInTest : IDisposable
         type.GetField(field, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, value);
     }
 
-    /// <summary>The NetworkManager's object as the start makes it, kept across scene loads.</summary>
+    /// <summary>The NetworkManager's object as the start makes it, kept across scene loads; its transport uses a free port.</summary>
     public static NetworkManager MakeNetworkManager()
     {
         NetworkManager manager = null;
         Engine.Build("NetworkManager", g =>
         {
-            g.AddComponent<UnityTransport>();
+            g.AddComponent<UnityTransport>().ConnectionData.Port = FreePort();
             manager = g.AddComponent<NetworkManager>();
         });
         return manager;
+    }
+
+    /// <summary>A port on 127.0.0.1 that nothing listens on now.</summary>
+    public static ushort FreePort()
+    {
+        System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        probe.Start();
+        ushort port = (ushort)((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the networking package's object types (Unity.Netcode): NetworkObject,
-// NetworkBehaviour and the references to them that RPCs carry. For now this holds spawn and
-// ownership state, read against this peer's NetworkManager.
+// NetworkBehaviour and the references to them that RPCs carry: spawn and ownership state, read
+// against this peer's NetworkManager (a clone made by Instantiate starts unspawned).
 
 namespace Unity.Netcode
 {
@@ -12,15 +12,19 @@ namespace Unity.Netcode
         [UnityEngine.SerializeField]
         private bool m_AllowOwnerToParent;
 
+        [field: System.NonSerialized]
         public bool IsSpawned { get; internal set; }
 
         /// <summary>The owning client's id; the server (0) unless given away.</summary>
+        [field: System.NonSerialized]
         public ulong OwnerClientId { get; internal set; } = NetworkManager.ServerClientId;
 
         /// <summary>Whether it was spawned as a client's player object.</summary>
+        [field: System.NonSerialized]
         public bool IsPlayerObject { get; internal set; }
 
         /// <summary>Whether it goes when the scene it was spawned in is unloaded.</summary>
+        [field: System.NonSerialized]
         internal bool DestroyWithScene { get; set; }
 
         /// <summary>Whether this peer owns it.</summary>

@@ -1,6 +1,7 @@
 // Stand-in for the networking package's RPC types (Unity.Netcode): the [Rpc] attribute, whom an
-// RPC goes to and who may call it, and the parameters and targets an RPC method takes. For now
-// they hold their values; deciding where an RPC runs comes later.
+// RPC goes to and who may call it, and the parameters and targets an RPC method takes. After the
+// game's build, stubs/Weaver puts at the start of each [Rpc] method a call to
+// NetworkSession.ShouldRun, which says whether the body runs on this peer (the only peer there is).
 using System;
 
 namespace Unity.Netcode
@@ -93,6 +94,46 @@ namespace Unity.Netcode
         public static implicit operator RpcParams(BaseRpcTarget target)
         {
             return new RpcParams { Target = target };
+        }
+    }
+
+    public static partial class NetworkSession
+    {
+        /// <summary>
+        /// Whether an RPC body runs on this peer: this peer may call it (invokePermission, an
+        /// RpcInvokePermission, or -1 when the attribute names none: anyone) and it is one of the
+        /// peers sendTo (a SendTo) names. Called by the code the weaver inserts.
+        /// </summary>
+        public static bool ShouldRun(NetworkBehaviour behaviour, int sendTo, int invokePermission)
+        {
+            RpcParams rpcParams = default;
+            return ShouldRun(behaviour, sendTo, invokePermission, ref rpcParams);
+        }
+
+        /// <summary>The same for an RPC with RpcParams, whose Receive.SenderClientId it sets to this peer's id.</summary>
+        public static bool ShouldRun(NetworkBehaviour behaviour, int sendTo, int invokePermission, ref RpcParams rpcParams)
+        {
+            NetworkManager manager = NetworkManager.Singleton;
+            bool isServer = manager != null && manager.IsServer;
+            ulong localId = manager != null ? manager.LocalClientId : NetworkManager.ServerClientId;
+            bool isOwner = behaviour.IsOwner;
+            rpcParams.Receive.SenderClientId = localId;
+            bool mayCall = invokePermission switch
+            {
+                (int)RpcInvokePermission.Owner => isOwner,
+                (int)RpcInvokePermission.Server => isServer,
+                _ => true,
+            };
+            bool runsHere = (SendTo)sendTo switch
+            {
+                SendTo.Everyone => true,
+                SendTo.Server => isServer,
+                SendTo.NotServer => !isServer,
+                SendTo.NotOwner => !isOwner,
+                SendTo.SpecifiedInParams => rpcParams.Target is SingleRpcTarget single && single.ClientId == localId,
+                _ => false,
+            };
+            return mayCall && runsHere;
         }
     }
 }
