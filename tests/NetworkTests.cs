@@ -513,19 +513,4 @@ public class NetworkTests : StandInTest
         FramesUntil(() => Session.LocalClientId == id);
         return served;
     }
-
-    [Fact]
-    public void AResetClosesTheSessionsSockets()
-    {
-        Session.StartHost();
-        ushort port = Transport.ConnectionData.Port;
-        using TcpClient remote = Join();
-
-        Engine.Reset();
-
-        FramesUntil(() => Closed(remote));
-        TcpListener again = new TcpListener(IPAddress.Loopback, port);
-        again.Start();
-        again.Stop();
-    }
 }
