@@ -33,9 +33,7 @@ public class ObstacleTests : StandInTest
         foreach ((string id, float weight) in options)
         {
             object option = Activator.CreateInstance(setType.GetNestedType("WeightedProblem", BindingFlags.NonPublic), true);
-            Engine.Set(option, "TaskIdentifier", id);
-            Engine.Set(option, "Weight", weight);
-            list.Add(option);
+            list.Add(Mech.Set(option, "TaskIdentifier", id, "Weight", weight));
         }
         return set;
     }
@@ -79,11 +77,7 @@ public class ObstacleTests : StandInTest
     {
         Obstacle obstacle = kind == "rock"
             ? Obstacle<RockObstacle>("Rock", Vector3.zero, o => Engine.Set(o, "_possibleProblems", Problems(("rock problem", 1f))))
-            : Obstacle<TreeObstacle>("Tree", Vector3.zero, o =>
-            {
-                Engine.Set(o, "_possibleLegProblems", Problems(("leg problem", 1f)));
-                Engine.Set(o, "_possibleArmProblems", Problems(("arm problem", 1f)));
-            });
+            : Obstacle<TreeObstacle>("Tree", Vector3.zero, o => Mech.Set(o, "_possibleLegProblems", Problems(("leg problem", 1f)), "_possibleArmProblems", Problems(("arm problem", 1f))));
         obstacle.Break(Breaker(byFist, intended));
         Assert.Equal(task == null, obstacle.TaskAvoided);
         Assert.Equal(task, m.ActiveTask);
@@ -99,13 +93,8 @@ public class ObstacleTests : StandInTest
         GameObject prefab = Engine.Prefab(new GameObject("Wall"));
         prefab.AddComponent<NetworkObject>();
         Engine.Set(prefab.AddComponent<PushbackObstacle>(), "_pushbackSpeed", 4f);
-        PushbackObstacle wall = Obstacle<PushbackObstacle>("Wall", new Vector3(0, 0, 5), o =>
-        {
-            Engine.Set(o, "_toPush", pushed);
-            Engine.Set(o, "_pushPos", Vector3.zero);
-            Engine.Set(o, "_canBeDestroyed", destructible);
-            Engine.Set(o, "_respawnPrefab", prefab);
-        });
+        PushbackObstacle wall = Obstacle<PushbackObstacle>("Wall", new Vector3(0, 0, 5),
+            o => Mech.Set(o, "_toPush", pushed, "_pushPos", Vector3.zero, "_canBeDestroyed", destructible, "_respawnPrefab", prefab));
 
         wall.Break(Breaker(true, intended));
         Engine.Frame();
@@ -153,27 +142,14 @@ public class ObstacleTests : StandInTest
         Engine.Build("Piece", g =>
         {
             g.transform.position = start;
-            arc = g.AddComponent<BreakingArc>();
-            Engine.Set(arc, "_horizontalSpeed", 2f);
-            Engine.Set(arc, "_verticalSpeed", 1f);
-            Engine.Set(arc, "_inertia", 2f);
+            arc = Mech.Set(g.AddComponent<BreakingArc>(), "_horizontalSpeed", 2f, "_verticalSpeed", 1f, "_inertia", 2f);
         });
-        Engine.Build("Trunk", g =>
-        {
-            fall = g.AddComponent<BreakingFall>();
-            Engine.Set(fall, "_fallSpeed", 90f);
-            Engine.Set(fall, "_fallAcceleration", 2f);
-            Engine.Set(fall, "_breakRotation", 90f);
-            Engine.Set(fall, "_smashEffect", smash);
-        });
+        Engine.Build("Trunk", g => fall = Mech.Set(g.AddComponent<BreakingFall>(), "_fallSpeed", 90f, "_fallAcceleration", 2f, "_breakRotation", 90f, "_smashEffect", smash));
         Engine.Build("Break Sound", g =>
         {
-            BreakingSound sound = g.AddComponent<BreakingSound>();
             high = Mech.Child(g.transform, "High").gameObject.AddComponent<AudioSource>();
             low = Mech.Child(g.transform, "Low").gameObject.AddComponent<AudioSource>();
-            Engine.Set(sound, "_soundVariants", clips);
-            Engine.Set(sound, "_highSource", high);
-            Engine.Set(sound, "_lowSource", low);
+            Mech.Set(g.AddComponent<BreakingSound>(), "_soundVariants", clips, "_highSource", high, "_lowSource", low);
         });
         int Smashes() => UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsSortMode.InstanceID).Count(t => t.name == "Smash(Clone)");
 
