@@ -39,6 +39,8 @@ namespace UnityEngine.EventSystems
 
 namespace UnityEngine.UI
 {
+    /// <summary>A UI graphic: on a RectTransform, as every UI object is.</summary>
+    [RequireComponent(typeof(RectTransform))]
     public class Graphic : MonoBehaviour
     {
         public Color color = Color.white;
@@ -85,7 +87,8 @@ namespace TMPro
 
     public class TMP_Text : Graphic
     {
-        public string text;
+        /// <summary>Empty until set, as a scene's empty text box is (a scene never holds a null string).</summary>
+        public string text = "";
     }
 
     public class TextMeshProUGUI : TMP_Text
