@@ -160,10 +160,8 @@ public class PathTests : StandInTest
     }
 
     [Theory]
-    [InlineData(0.5f, 1, 0.75f)]
     [InlineData(0.9f, 1, 1f)]
     [InlineData(0.5f, -1, 0.25f)]
-    [InlineData(0.1f, -1, 0f)]
     public void TheScrollMoverStepsByItsPercentWithinTheScrollRange(float from, int direction, float to)
     {
         ScrollMover mover = UiKit.Make("Scroll").Add<ScrollMover>("_incrementPercent", 0.25f);

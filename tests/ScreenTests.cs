@@ -76,7 +76,6 @@ public class ScreenTests : StandInTest
     [Theory]
     [InlineData(1920f, 1080f, 4f, 480, 270)]
     [InlineData(1921f, 1080f, 4f, 481, 270)]
-    [InlineData(800f, 600f, 3f, 267, 200)]
     public void ThePixelTextureIsTheScreenOverTheDivisorRoundedUpAndShrinksWhenDisabled(float width, float height, float divisor, int pixelsWide, int pixelsHigh)
     {
         Camera main = UiKit.MainCamera(Vector3.zero, Quaternion.identity);

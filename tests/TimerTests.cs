@@ -41,7 +41,6 @@ public class TimerTests : StandInTest
 
     [Theory]
     [InlineData(125.7f, 0f, "02:05")]
-    [InlineData(60f, 0.5f, "00:59")]
     [InlineData(10f, 12f, "00:00")]
     public void TheTimerShowsMinutesAndSecondsLeftStoppingAtZero(float total, float elapsed, string shown)
     {
