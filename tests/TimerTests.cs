@@ -1,4 +1,8 @@
+using System.Net.Sockets;
+
 using TMPro;
+
+using Unity.Netcode;
 
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -11,7 +15,12 @@ public class TimerTests : StandInTest
     [Fact]
     public void TheMatchTimerCountsDownWarnsEndsAndTheServerReturnsEveryoneToTheLobby()
     {
-        PlayerRig player = PlayerBuilder.SpawnLocal(Vector3.zero);
+        MakeNetworkManager().StartHost();
+        using TcpClient remote = Net.Join();
+        PlayerBuilder.SpawnLocal(Vector3.zero);
+        NetworkObject kept = Engine.Build("Kept", g => g.AddComponent<NetworkObject>()).GetComponent<NetworkObject>();
+        kept.transform.SetParent(NetworkManager.Singleton.transform);
+        kept.Spawn();
         Material warn = new Material { name = "Warn" }, over = new Material { name = "Over" };
         Timer timer = UiKit.Make("Timer", setup: g => g.Add<Timer>("_totalSeconds", 10f)).GetComponent<Timer>();
         Image screen = UiKit.Make("Game Over", setup: g =>
@@ -35,8 +44,8 @@ public class TimerTests : StandInTest
 
         Engine.Run(2f, 0.5f);
         Assert.Equal("Lobby", SceneManager.GetActiveScene().name);
-        Assert.True(player.Root == null);
-        Assert.True(timer == null);
+        Assert.True(kept == null && timer == null);
+        Assert.EndsWith("scene Lobby\n", Net.Receive(remote, 3));
     }
 
     [Theory]
