@@ -129,8 +129,8 @@ public static class PlayerBuilder
         };
     }
 
-    /// <summary>Starts a host (when no session runs), spawns the local player at the position and runs its first frame.</summary>
-    public static PlayerRig SpawnLocal(Vector3 position)
+    /// <summary>Starts a host (when no session runs), spawns the local player at the position and runs its first frame; extend adds parts to the prefab first.</summary>
+    public static PlayerRig SpawnLocal(Vector3 position, Action<PlayerRig> extend = null)
     {
         if (NetworkManager.Singleton == null)
         {
@@ -141,6 +141,7 @@ public static class PlayerBuilder
             NetworkManager.Singleton.StartHost();
         }
         PlayerRig prefab = Prefab();
+        extend?.Invoke(prefab);
         GameObject player = UnityEngine.Object.Instantiate(prefab.Root, position, Quaternion.identity);
         player.GetComponent<NetworkObject>().SpawnAsPlayerObject(NetworkManager.Singleton.LocalClientId);
         Engine.Frame();
