@@ -52,8 +52,7 @@ public class MovementTests : StandInTest
         rig.Switch.Perform(); // no ground below: bracing, and a walker still switches
         Assert.True(rig.Movement.IsBracing);
         AssertMode(rig, true);
-        int perSwitch = fired; // once; twice while the sync RPC's body also runs on the sender
-        Assert.InRange(perSwitch, 1, 2);
+        Assert.Equal(1, fired); // the sync RPC goes to the other peers only
         rig.Switch.Cancel();
         Assert.False(rig.Movement.IsBracing);
         rig.Switch.Perform(); // swinging with no ground below: bracing, the mode is kept
@@ -72,7 +71,19 @@ public class MovementTests : StandInTest
         AssertMode(rig, true);
         rig.Switch.Perform();
         AssertMode(rig, false);
-        Assert.Equal(4 * perSwitch, fired);
+        Assert.Equal(4, fired);
+    }
+
+    [Theory]
+    [InlineData(0, 0f)]
+    [InlineData(5, -9.81f)] // 0.12 s in the air is past a fifth of the 0.5 s maximum
+    public void SwitchingAfterAFifthOfTheMaximumAirtimePushesDown(int airSteps, float push)
+    {
+        PlayerRig rig = PlayerBuilder.SpawnLocal(Vector3.zero, World.OnPlayerLayer); // 0.02 s in the air
+        World.Steps(airSteps);
+        rig.Switch.Perform();
+        Engine.Frame();
+        Assert.Equal(push - 9.81f * 0.02f, rig.Root.GetComponent<Rigidbody>().linearVelocity.y, 3);
     }
 
     /// <summary>The velocity one fixed step added, less gravity's part.</summary>
