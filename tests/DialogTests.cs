@@ -34,28 +34,29 @@ public class DialogTests : StandInTest
     [Fact]
     public void ThePlayerEnteringATriggerSpeaksItsLinesOnceWithSubtitles()
     {
-        PlayerRig player = PlayerBuilder.SpawnLocal(Vector3.zero);
+        PlayerRig player = UiKit.Player();
         TMP_Text[] subtitles = { UiKit.Make("Ada Line").AddComponent<TMP_Text>(), UiKit.Make("Bo Line").AddComponent<TMP_Text>() };
         UiKit.Make("Subtitles", setup: g => g.Add<Subtitles>("_toSub", _source, "_speakerSubtitles", subtitles, "_speakTimeExtension", 0.5f));
         DialogSource.DialogLine[] lines = { Line(0, "Hello", 1f, 0.5f), Line(1, "Hi", 2f) };
-        BoxCollider trigger = UiKit.Trigger(new Vector3(0, 0, 5), Vector3.one * 2, g => g.Add<SimpleDialogTrigger>("_toSpeak", _source, "_triggeredLines", lines));
+        BoxCollider trigger = UiKit.Trigger(5, g => g.Add<SimpleDialogTrigger>("_toSpeak", _source, "_triggeredLines", lines));
         Engine.Frame(0.25f);
 
-        UiKit.Enter(trigger, player);
+        UiKit.Enter(trigger, player, 0.25f);
         Assert.Same(lines[0].Line, _voices[0].clip);
         Assert.True(_voices[0].isPlaying);
         Assert.Equal("Ada:<color=#ffffff> Hello", subtitles[0].text);
 
-        Engine.Run(1.25f, 0.25f);
-        Assert.False(_voices[0].isPlaying);
+        Engine.Run(1f, 0.25f);
         Assert.False(_voices[1].isPlaying);
         Engine.Frame(0.25f);
+        Assert.False(_voices[0].isPlaying);
         Assert.True(_voices[1].isPlaying);
         Assert.Equal("Bo:<color=#ffffff> Hi", subtitles[1].text);
         Assert.Equal("Ada:<color=#ffffff> Hello", subtitles[0].text);
         Engine.Frame(0.25f);
         Assert.Null(subtitles[0].text);
 
+        UiKit.Exit(player);
         UiKit.Enter(trigger, player);
         Engine.Run(3f, 0.25f);
         Assert.Equal(new[] { "Hello", "Hi" }, _said);
@@ -90,13 +91,13 @@ public class DialogTests : StandInTest
     [InlineData(6f, "long end")]
     public void TheTimedTriggerPicksItsLinesByTimeEnabledThenItsDefaultLines(float waited, string heard)
     {
-        PlayerRig player = PlayerBuilder.SpawnLocal(Vector3.zero);
-        BoxCollider trigger = UiKit.Trigger(new Vector3(0, 0, 5), Vector3.one * 2, g => g.Add<TimedDialogTrigger>("_toSpeak", _source,
+        PlayerRig player = UiKit.Player();
+        BoxCollider trigger = UiKit.Trigger(5, g => g.Add<TimedDialogTrigger>("_toSpeak", _source,
             "_shortLines", new[] { Line(0, "short") }, "_shortTime", 2f, "_mediumLines", new[] { Line(0, "medium") }, "_longTime", 5f,
             "_longLines", new[] { Line(0, "long") }, "_defaultLines", new[] { Line(1, "end") }));
         Engine.Run(waited, 0.25f);
 
-        UiKit.Enter(trigger, player);
+        UiKit.Enter(trigger, player, 0.25f);
         Engine.Run(1f, 0.25f);
         Assert.Equal(heard, string.Join(" ", _said));
     }
@@ -106,14 +107,14 @@ public class DialogTests : StandInTest
     [InlineData(true, "")]
     public void TheInverseTriggerSpeaksOnlyIfThePlayerStaysForItsWait(bool leaves, string heard)
     {
-        PlayerRig player = PlayerBuilder.SpawnLocal(Vector3.zero);
-        BoxCollider trigger = UiKit.Trigger(new Vector3(0, 0, 5), Vector3.one * 2, g => g.Add<InverseDialogTrigger>("_toSpeak", _source,
+        PlayerRig player = UiKit.Player();
+        BoxCollider trigger = UiKit.Trigger(5, g => g.Add<InverseDialogTrigger>("_toSpeak", _source,
             "_waitTime", 2f, "TriggeredLines", new[] { Line(0, "wait up") }));
         UiKit.Enter(trigger, player);
         Engine.Run(1.5f, 0.25f);
         if (leaves)
         {
-            UiKit.Exit(trigger, player);
+            UiKit.Exit(player);
             UiKit.Enter(trigger, player);
         }
 

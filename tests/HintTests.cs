@@ -110,18 +110,20 @@ public class HintTests : StandInTest
     [Fact]
     public void TriggerHintsShowOnceForAPlayerAndTheSwingHintOnTheFirstSwitchToSwinging()
     {
-        PlayerRig player = PlayerBuilder.SpawnLocal(Vector3.zero);
+        PlayerRig player = UiKit.Player();
         Hud hud = Hud.Make();
-        BoxCollider grab = UiKit.Trigger(new Vector3(0, 0, 5), Vector3.one * 2, g => g.Add<IndicatorTrigger>("_toIndicate", hud.Indicators, "_indicate", UiKit.Hints("Grab")));
-        BoxCollider swing = UiKit.Trigger(new Vector3(0, 0, -5), Vector3.one * 2, g => g.Add<IndicatorSwinging>("_toIndicate", hud.Indicators, "_indicate", UiKit.Hints("Swing")));
+        BoxCollider grab = UiKit.Trigger(5, g => g.Add<IndicatorTrigger>("_toIndicate", hud.Indicators, "_indicate", UiKit.Hints("Grab")));
+        BoxCollider swing = UiKit.Trigger(-5, g => g.Add<IndicatorSwinging>("_toIndicate", hud.Indicators, "_indicate", UiKit.Hints("Swing")));
         GameObject wall = Engine.Build("Wall", g => g.Add<IndicatorOnDestroyed>("_toIndicate", hud.Indicators, "_indicate", UiKit.Hints("Gone")));
         Engine.Frame();
 
-        Engine.SendToObject(grab.gameObject, "OnTriggerEnter", new GameObject("Crate").AddComponent<BoxCollider>());
+        World.Box("Crate", grab.transform.position, Vector3.one);
+        Engine.Frame();
         Assert.Equal("", hud.Left.Current);
         UiKit.Enter(grab, player);
         Assert.Equal("Grab", hud.Left.Current);
         hud.Indicators.ShowNewIndicators(UiKit.Hints("Walk"));
+        UiKit.Exit(player);
         UiKit.Enter(grab, player);
         Assert.Equal("Walk", hud.Left.Current);
 
@@ -138,7 +140,7 @@ public class HintTests : StandInTest
     [Fact]
     public void CameraHintsShowWhenTheMainCameraReturnsToThePlayerWithTheirConditionMet()
     {
-        PlayerRig player = PlayerBuilder.SpawnLocal(Vector3.zero);
+        PlayerRig player = UiKit.Player();
         Hud hud = Hud.Make();
         MechCamera station = UiKit.Station(new Vector3(0, 5, 0));
         GameObject cable = new GameObject("Cable");

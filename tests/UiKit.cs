@@ -93,31 +93,35 @@ public static class UiKit
         return camera;
     }
 
-    /// <summary>A trigger box of the given size at the position.</summary>
-    public static BoxCollider Trigger(Vector3 position, Vector3 size, Action<GameObject> setup)
+    /// <summary>A 2 m trigger box standing on the floor at the given z.</summary>
+    public static BoxCollider Trigger(float z, Action<GameObject> setup)
     {
-        BoxCollider box = null;
-        Engine.Build("Trigger", g =>
+        return World.Box("Trigger", new Vector3(0, 1, z), Vector3.one * 2, g =>
         {
-            g.transform.position = position;
-            box = g.AddComponent<BoxCollider>();
-            box.isTrigger = true;
-            box.size = size;
+            g.GetComponent<BoxCollider>().isTrigger = true;
             setup(g);
         });
-        return box;
     }
 
-    /// <summary>The player walks into the trigger (the physics step's message, sent as it would send it).</summary>
-    public static void Enter(Collider trigger, PlayerRig player)
+    /// <summary>The player walks into the trigger: it stands there for a frame of the given time, and the physics step sends the enter.</summary>
+    public static void Enter(Collider trigger, PlayerRig player, float frameTime = 0.02f)
     {
-        Engine.SendToObject(trigger.gameObject, "OnTriggerEnter", player.Root.GetComponent<CharacterController>());
+        player.Root.transform.position = trigger.transform.position;
+        Engine.Frame(frameTime);
     }
 
-    /// <summary>The player walks out of the trigger.</summary>
-    public static void Exit(Collider trigger, PlayerRig player)
+    /// <summary>The player walks back to the origin (outside every trigger) for a frame.</summary>
+    public static void Exit(PlayerRig player, float frameTime = 0.02f)
     {
-        Engine.SendToObject(trigger.gameObject, "OnTriggerExit", player.Root.GetComponent<CharacterController>());
+        player.Root.transform.position = new Vector3(0, 1, 0);
+        Engine.Frame(frameTime);
+    }
+
+    /// <summary>The local player standing at the origin on a wide floor.</summary>
+    public static PlayerRig Player()
+    {
+        World.Floor();
+        return PlayerBuilder.SpawnLocal(new Vector3(0, 1, 0));
     }
 
     /// <summary>A mech station's camera (tagged MainCamera, off until the station binds it).</summary>
