@@ -97,7 +97,7 @@ public class ArmTests : StandInTest
         Engine.Run(1f);
         Assert.Single(AudioSource.OneShots, m.Charged);
         Assert.True(right.WindupParticles.isPlaying);
-        Assert.True(right.Windup.enabled);
+        Assert.Equal(1f, right.Windup.volume);
         Assert.Equal(1f - right.Axis.y, right.Windup.pitch, 4);
 
         right.Stick.Perform(new Vector2(0f, 1f));

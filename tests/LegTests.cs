@@ -93,6 +93,11 @@ public class LegTests : StandInTest
         }
         Assert.True(leg.Physics.IsKicking);
         Assert.True(kickParticles.isPlaying);
+        m.AddTask("leg problem");
+        TreeObstacle tree = ObstacleTests.Obstacle<TreeObstacle>("Tree", leg.Foot.position, o => Engine.Set(o, "_possibleLegProblems", ObstacleTests.Problems(("leg problem", 1f))));
+        Engine.Frame();
+        Assert.True(tree == null);
+        Assert.Equal("leg problem", m.ActiveTask);
         Assert.False(leg.Shine.isPlaying || leg.ShineSound.isPlaying);
         Assert.Equal(0f, leg.ShineSound.volume);
         Assert.Equal(1f, leg.ShineSound.pitch);

@@ -45,6 +45,7 @@ public class ObstacleTests : StandInTest
         {
             g.transform.position = position;
             g.AddComponent<NetworkObject>();
+            g.AddComponent<BoxCollider>();
             obstacle = g.AddComponent<T>();
             setup?.Invoke(obstacle);
         });
@@ -64,6 +65,105 @@ public class ObstacleTests : StandInTest
         return m.Left.Kick;
     }
 
+    private static RockObstacle Rock(Vector3 at, GameObject destroyed = null) =>
+        Obstacle<RockObstacle>("Rock", at, o => Mech.Set(o, "_possibleProblems", Problems(("rock problem", 1f)), "DestroyedPrefab", destroyed));
+
+    private static int Named(string name) => UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsSortMode.InstanceID).Count(t => t.name == name);
+
+    [Fact]
+    public void ABreakerTouchingAnObstacleBreaksItAndTheServerRegistersItsTask()
+    {
+        GameObject rubble = Engine.Prefab(new GameObject("Rubble"));
+        AudioClip success = Mech.Clip("success"), problem = Mech.Clip("problem");
+        MechArm arm = m.LeftArm;
+        Vector3 rest = arm.Fist.transform.position;
+        RockObstacle touched = Rock(rest, rubble), punched = Rock(new Vector3(0, 0, 30), rubble);
+        AudioSource echo = Engine.Build("Problem Sounds", g => Mech.Set(g.AddComponent<ProblemSounds>(),
+            "_successClip", success, "_problemClip", problem, "_pitchMinMax", new Vector2(0.8f, 1.2f))).GetComponent<AudioSource>();
+
+        // The resting fist touches a rock: broken by accident, the rock rolls its problem.
+        Engine.Frame();
+        Assert.True(touched == null);
+        Assert.False(touched.TaskAvoided);
+        Assert.Equal("rock problem", m.ActiveTask);
+        Assert.Equal(rest, GameObject.Find("Rubble(Clone)").transform.position);
+        Assert.Equal(new[] { problem }, AudioSource.OneShots);
+        Assert.InRange(echo.pitch, 0.8f, 1.2f);
+
+        // A punching fist breaks one as meant: its particles play, no task, the success clip.
+        m.Arms.BindAll();
+        arm.Stick.Perform(new Vector2(0f, -1f));
+        Engine.Run(1f);
+        arm.Stick.Perform(new Vector2(0f, 1f));
+        Engine.Frame();
+        Assert.True(arm.Fist.GetComponent<ParticleSystem>().isPlaying);
+        punched.transform.position = arm.Fist.transform.position;
+        Engine.Frame();
+        Assert.True(punched == null);
+        Assert.True(punched.TaskAvoided);
+        Assert.Equal(success, AudioSource.OneShots.Last());
+        Assert.Equal(2, Named("Rubble(Clone)"));
+        Assert.Equal("rock problem", m.ActiveTask);
+    }
+
+    [Fact]
+    public void TheDangerZoneHighlightsObstaclesInItsBoxWhileItsClusterIsBound()
+    {
+        Material highlight = new Material(), fail = new Material();
+        Mesh mesh = new Mesh { subMeshCount = 2 };
+        Transform view = Engine.Build("Highlight Camera", g => g.transform.position = new Vector3(100, 0, 0)).transform;
+        Engine.Build("Danger Zone", g =>
+        {
+            BoxCollider box = g.AddComponent<BoxCollider>();
+            box.size = new Vector3(10, 10, 10);
+            box.center = new Vector3(0, 0, 10);
+            box.isTrigger = true;
+            Mech.Set(g.AddComponent<DangerZone>(), "_highlightMaterial", highlight, "_failMaterial", fail, "_failTime", 1f, "_highlightCamera", view);
+        }, m.Legs.transform);
+        RockObstacle single = Rock(new Vector3(0, 0, 8)), composite = Rock(new Vector3(2, 0, 12)), outside = Rock(new Vector3(0, 0, 30));
+        single.gameObject.AddComponent<MeshFilter>().sharedMesh = mesh;
+        outside.gameObject.AddComponent<MeshFilter>().sharedMesh = mesh;
+        for (int i = 0; i < 2; i++)
+        {
+            Mech.Child(composite.transform, "Part", new Vector3(i, 1, 0)).gameObject.AddComponent<MeshFilter>().sharedMesh = mesh;
+        }
+        Engine.Frame();
+        Assert.Equal(0, Named("Danger"));
+
+        m.Legs.BindAll();
+        Engine.Frame();
+        Engine.Frame();
+        Transform[] copies = UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsSortMode.InstanceID).Where(t => t.name == "Danger").ToArray();
+        Assert.Equal(2, copies.Length);
+        Transform singleCopy = copies.Single(c => c.childCount == 0), compositeCopy = copies.Single(c => c.childCount == 2);
+        Assert.Equal(new Vector3(100, 0, 8), singleCopy.position);
+        Assert.Equal(new Vector3(102, 0, 12), compositeCopy.position);
+        Assert.Equal(new Vector3(1, 1, 0), compositeCopy.GetChild(1).localPosition);
+        foreach (Transform copy in new[] { singleCopy, compositeCopy.GetChild(0), compositeCopy.GetChild(1) })
+        {
+            Assert.Equal(LayerMask.NameToLayer("Highlight"), copy.gameObject.layer);
+            Assert.Same(mesh, copy.GetComponent<MeshFilter>().sharedMesh);
+            Assert.Equal(new[] { highlight, highlight }, copy.GetComponent<MeshRenderer>().sharedMaterials);
+        }
+
+        // Broken with a problem it turns the fail material and goes after the fail time; avoided, it goes at once.
+        single.Break(Breaker(true, false));
+        composite.Break(Breaker(true, true));
+        Engine.Frame();
+        Engine.Frame();
+        Assert.True(compositeCopy == null);
+        Assert.Same(fail, singleCopy.GetComponent<MeshRenderer>().sharedMaterial);
+        Engine.Run(1.1f);
+        Assert.True(singleCopy == null);
+
+        Rock(new Vector3(0, 0, 6));
+        Engine.Frame();
+        Assert.Equal(1, Named("Danger"));
+        m.Arms.BindAll();
+        Engine.Frame();
+        Assert.Equal(0, Named("Danger"));
+    }
+
     [Theory]
     [InlineData("rock", true, false, "rock problem")]
     [InlineData("rock", false, false, "rock problem")]
@@ -75,8 +175,7 @@ public class ObstacleTests : StandInTest
     [InlineData("tree", true, true, null)]
     public void RocksAndTreesDecideTheTaskByHowTheyWereBroken(string kind, bool byFist, bool intended, string task)
     {
-        Obstacle obstacle = kind == "rock"
-            ? Obstacle<RockObstacle>("Rock", Vector3.zero, o => Engine.Set(o, "_possibleProblems", Problems(("rock problem", 1f))))
+        Obstacle obstacle = kind == "rock" ? Rock(Vector3.zero)
             : Obstacle<TreeObstacle>("Tree", Vector3.zero, o => Mech.Set(o, "_possibleLegProblems", Problems(("leg problem", 1f)), "_possibleArmProblems", Problems(("arm problem", 1f))));
         obstacle.Break(Breaker(byFist, intended));
         Assert.Equal(task == null, obstacle.TaskAvoided);
