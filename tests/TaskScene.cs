@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using TMPro;
+
+using Unity.Netcode;
+
+using UnityEngine;
+
+/// <summary>
+/// Builders for the repair tasks' scenes: a hosted mech with its MechTasks, tasks on its children,
+/// and the objects a scene wires to them.
+/// </summary>
+public static class TaskScene
+{
+    /// <summary>Builds an object with a T as a scene does: set up while inactive, then activated.</summary>
+    public static T Make<T>(string name, Action<T> setup = null, Transform parent = null, Vector3 at = default) where T : Component
+    {
+        T made = null;
+        Engine.Build(name, g =>
+        {
+            g.transform.localPosition = at;
+            made = g.AddComponent<T>();
+            setup?.Invoke(made);
+        }, parent);
+        return made;
+    }
+
+    /// <summary>Sets serialized fields given as name, value pairs.</summary>
+    public static void Set(object target, params object[] fields)
+    {
+        for (int i = 0; i < fields.Length; i += 2)
+        {
+            Engine.Set(target, (string)fields[i], fields[i + 1]);
+        }
+    }
+
+    /// <summary>Starts a host and builds the mech: a spawned NetworkObject with its MechTasks.</summary>
+    public static MechTasks Mech()
+    {
+        StandInTest.MakeNetworkManager().StartHost();
+        MechTasks mech = Make<MechTasks>("Mech", m => m.gameObject.AddComponent<NetworkObject>());
+        mech.GetComponent<NetworkObject>().Spawn();
+        return mech;
+    }
+
+    /// <summary>A task on a child of the mech, listed last in its problems.</summary>
+    public static T Task<T>(MechTasks mech, string identifier, Action<T> setup = null) where T : RepairTask
+    {
+        T task = Make<T>(identifier, t =>
+        {
+            Set(t, "Identifier", identifier, "ListedName", identifier + " task", "ListedLocation", "Deck",
+                "ListedCaption", identifier + " caption", "ListedInstructions", new[] { "Do it", "Check it" }, "ListedRequirements", new[] { true, false });
+            setup?.Invoke(t);
+        }, mech.transform, new Vector3(0, 1, 2));
+        List(mech).Add(task);
+        return task;
+    }
+
+    public static List<RepairTask> List(MechTasks mech) => Engine.Get<List<RepairTask>>(mech, "_problems");
+
+    /// <summary>A template kept out of the scene with the given components added in order.</summary>
+    public static GameObject Prefab(string name, params Type[] components)
+    {
+        GameObject template = new GameObject(name);
+        foreach (Type type in components)
+        {
+            template.AddComponent(type);
+        }
+        return Engine.Prefab(template);
+    }
+
+    /// <summary>A grabbable part as the task prefabs hold it.</summary>
+    public static GameObject Part(string name) => Prefab(name, typeof(NetworkObject), typeof(BoxCollider), typeof(TrackingGrabbable));
+
+    public static T[] Live<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectsByType<T>(FindObjectsSortMode.InstanceID);
+
+    public static RectTransform Rect(string name, Transform parent = null, Vector2 size = default, Vector2 at = default)
+    {
+        RectTransform rect = new GameObject(name, typeof(RectTransform)).GetComponent<RectTransform>();
+        rect.SetParent(parent, false);
+        rect.sizeDelta = size;
+        rect.anchoredPosition = at;
+        return rect;
+    }
+
+    public static TMP_Text Text(string name, Transform parent = null) => Make<TMP_Text>(name, null, parent);
+
+    /// <summary>The hints display: three text wipes and a focus marker, as the HUD holds them.</summary>
+    public static ControlsIndicators Hints()
+    {
+        RectTransform hud = Rect("HUD", null, new Vector2(1000, 500));
+        TextTransition Wipe(string side) => Make<TextTransition>(side, t => Set(t, "_newText", Text("New", hud), "_oldText", Text("Old", hud),
+            "_newTextMask", Rect("Mask", hud, new Vector2(200, 20)), "_oldTextMask", Rect("Old Mask", hud, new Vector2(200, 20)),
+            "_transitionBar", Rect("Bar", hud, new Vector2(4, 20)), "_transitionTime", 0.25f), hud);
+        return Make<ControlsIndicators>("Hints", h => Set(h, "_leftIndicator", Wipe("Left"), "_rightIndicator", Wipe("Right"), "_centerIndicator", Wipe("Center"),
+            "_focuser", Make<FocusIndicator>("Focus", f => f.gameObject.AddComponent<RectTransform>(), hud)), hud);
+    }
+
+    /// <summary>A hint set as a scene's inspector holds it.</summary>
+    public static ControlsIndicators.Indicators Hint(string left)
+    {
+        object hint = new ControlsIndicators.Indicators();
+        Set(hint, "Left", left, "Right", left + " right", "Center", "");
+        return (ControlsIndicators.Indicators)hint;
+    }
+
+    public static string Shown(ControlsIndicators hints) => Engine.Get<TextTransition>(hints, "_leftIndicator").Current;
+}
