@@ -85,7 +85,7 @@ public static class TaskScene
         return rect;
     }
 
-    public static TMP_Text Text(string name, Transform parent = null) => Make<TMP_Text>(name, null, parent);
+    public static TMP_Text Text(string name, Transform parent = null) => Make<TMP_Text>(name, t => t.gameObject.AddComponent<RectTransform>(), parent);
 
     /// <summary>The hints display: three text wipes and a focus marker, as the HUD holds them.</summary>
     public static ControlsIndicators Hints()
