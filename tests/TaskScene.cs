@@ -45,7 +45,23 @@ public static class TaskScene
         return mech;
     }
 
-    /// <summary>A task on a child of the mech, listed last in its problems.</summary>
+    /// <summary>A floor, and the local player standing on it at (0, 1, -3), eyes at (0, 1.9, -3), looking along z.</summary>
+    public static PlayerRig Player()
+    {
+        World.Floor();
+        return PlayerBuilder.SpawnLocal(new Vector3(0, 1, -3), World.OnPlayerLayer);
+    }
+
+    /// <summary>The player's grab: press to take what the camera looks at, release; press and release again to drop it.</summary>
+    public static void Grab(PlayerRig player)
+    {
+        player.RightGrab.Perform();
+        player.RightGrab.Cancel();
+    }
+
+    public static void Drop(PlayerRig player) => Grab(player);
+
+    /// <summary>A task on a child of the mech (at the origin), 1.5 in front of the Player's eyes, listed last in its problems.</summary>
     public static T Task<T>(MechTasks mech, string identifier, Action<T> setup = null) where T : RepairTask
     {
         T task = Make<T>(identifier, t =>
@@ -53,7 +69,7 @@ public static class TaskScene
             Set(t, "Identifier", identifier, "ListedName", identifier + " task", "ListedLocation", "Deck",
                 "ListedCaption", identifier + " caption", "ListedInstructions", new[] { "Do it", "Check it" }, "ListedRequirements", new[] { true, false });
             setup?.Invoke(t);
-        }, mech.transform, new Vector3(0, 1, 2));
+        }, mech.transform, new Vector3(0, 1.9f, -1.5f));
         List(mech).Add(task);
         return task;
     }
