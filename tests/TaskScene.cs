@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 using TMPro;
 
@@ -92,35 +91,7 @@ public static class TaskScene
 
     public static T[] Live<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectsByType<T>(FindObjectsSortMode.InstanceID);
 
-    public static RectTransform Rect(string name, Transform parent = null, Vector2 size = default, Vector2 at = default)
-    {
-        RectTransform rect = new GameObject(name, typeof(RectTransform)).GetComponent<RectTransform>();
-        rect.SetParent(parent, false);
-        rect.sizeDelta = size;
-        rect.anchoredPosition = at;
-        return rect;
-    }
+    public static RectTransform Rect(string name, Transform parent, float width, float height) => UiKit.Make(name, parent, null, width, height).GetComponent<RectTransform>();
 
-    public static TMP_Text Text(string name, Transform parent = null) => Make<TMP_Text>(name, t => t.gameObject.AddComponent<RectTransform>(), parent);
-
-    /// <summary>The hints display: three text wipes and a focus marker, as the HUD holds them.</summary>
-    public static ControlsIndicators Hints()
-    {
-        RectTransform hud = Rect("HUD", null, new Vector2(1000, 500));
-        TextTransition Wipe(string side) => Make<TextTransition>(side, t => Set(t, "_newText", Text("New", hud), "_oldText", Text("Old", hud),
-            "_newTextMask", Rect("Mask", hud, new Vector2(200, 20)), "_oldTextMask", Rect("Old Mask", hud, new Vector2(200, 20)),
-            "_transitionBar", Rect("Bar", hud, new Vector2(4, 20)), "_transitionTime", 0.25f), hud);
-        return Make<ControlsIndicators>("Hints", h => Set(h, "_leftIndicator", Wipe("Left"), "_rightIndicator", Wipe("Right"), "_centerIndicator", Wipe("Center"),
-            "_focuser", Make<FocusIndicator>("Focus", f => f.gameObject.AddComponent<RectTransform>(), hud)), hud);
-    }
-
-    /// <summary>A hint set as a scene's inspector holds it.</summary>
-    public static ControlsIndicators.Indicators Hint(string left)
-    {
-        object hint = new ControlsIndicators.Indicators();
-        Set(hint, "Left", left, "Right", left + " right", "Center", "");
-        return (ControlsIndicators.Indicators)hint;
-    }
-
-    public static string Shown(ControlsIndicators hints) => Engine.Get<TextTransition>(hints, "_leftIndicator").Current;
+    public static TMP_Text Text(string name, Transform parent = null) => Make<TMP_Text>(name, null, parent);
 }
