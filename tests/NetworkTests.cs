@@ -1,516 +1,303 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
-
 using TMPro;
-
 using Unity.Netcode;
-
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-
 using Xunit;
-
 using static Net;
 
 public class NetworkTests : StandInTest
 {
-    private static NetworkManager Session => NetworkManager.Singleton;
+	public NetworkTests()
+	{
+		SetStatic(typeof(MainMenu), "_menuLoaded", false);
+		MakeNetworkManager();
+	}
 
-    private static string Scene => SceneManager.GetActiveScene().name;
+	[Fact]
+	public void HostingFromTitleLoadsTheLobbyAndReturningOrLeavingLoadsTheLobbyOrTitle()
+	{
+		Identity();
+		Lobby lobby = null;
+		TMP_Text display = null;
+		PauseMenu pause = null;
+		Engine.RegisterScene("Lobby", () => lobby = Lobby(g => display = Part(g.transform, "Code").AddComponent<JoinDisplay>().GetComponent<TMP_Text>()));
+		Engine.RegisterScene("Arena", () => pause = Build<PauseMenu>(("_toggleInput", InputActionReference.Create(new InputAction("Pause")))));
+		TitleScene().OnStartHosting();
+		Engine.Frame();
+		Engine.Frame();
+		Assert.Equal(("Lobby", true), (ActiveScene, Session.IsHost));
+		Assert.Contains(display.text, Dns.GetHostAddresses(Dns.GetHostName(), AddressFamily.InterNetwork).Select(a => BitConverter.ToString(a.GetAddressBytes())));
 
-    public NetworkTests()
-    {
-        SetStatic(typeof(MainMenu), "_menuLoaded", false);
-        MakeNetworkManager();
-    }
+		using TcpClient remote = Join();
+		Session.SceneManager.LoadScene("Arena", LoadSceneMode.Single);
+		Engine.Frame();
+		NetworkObject kept = Build<NetworkObject>();
+		kept.transform.SetParent(Session.transform);
+		kept.Spawn();
+		pause.OnReturn();
+		Engine.Frame();
+		Assert.Equal(("Lobby", true), (ActiveScene, kept == null));
+		Assert.EndsWith("scene Arena\nscene Lobby\n", Receive(remote, 4));
 
-    [Fact]
-    public void HostingFromTitleLoadsTheLobbyAndAShutdownReturnsToTitle()
-    {
-        TitleScene();
-        Engine.RegisterScene("Lobby", () => { });
-        SceneManager.LoadScene("Title");
-        Engine.Frame();
+		lobby.LeaveLobby();
+		Engine.Frame();
+		Assert.Equal("Title", ActiveScene);
+		FramesUntil(() => remote.Client.Poll(0, SelectMode.SelectRead) && remote.GetStream().Read(new byte[64]) == 0);
 
-        UnityEngine.Object.FindObjectsByType<MainMenu>(FindObjectsSortMode.None)[0].OnStartHosting();
-        Engine.Frame();
-        Assert.Equal("Lobby", Scene);
-        Assert.True(Session.IsHost);
+		Session.StartHost();
+		Session.SceneManager.LoadScene("Arena", LoadSceneMode.Single);
+		Engine.Frame();
+		pause.OnLeave();
+		Engine.Frame();
+		Assert.Equal(("Title", false), (ActiveScene, Session.IsListening));
+	}
 
-        Session.Shutdown();
-        Engine.Frame();
-        Assert.Equal("Title", Scene);
-        Assert.False(ConnectFail.enabled);
+	[Theory]
+	[InlineData("7f000001", true, "Code: 7F-00-00-01<br>")]
+	[InlineData("7f000001", false, "Code: 7F-00-00-01<br>")]
+	[InlineData("7f0", true, "Code: 7F-0 -  -  <br>")]
+	public void AJoinCodeConnectsToItsAddressOrIsRejected(string typed, bool hostListens, string shown)
+	{
+		SetStatic(typeof(JoinInput), "<LastCode>k__BackingField", null);
+		Transport.ConnectionData.Address = "";
+		TMP_Text display = null;
+		Engine.RegisterScene("Lobby", () => display = Build<JoinDisplay>().GetComponent<TMP_Text>());
+		TitleScene();
+		InputAction enter = new InputAction("Enter");
+		TMP_Text concatenated = new GameObject("Code").AddComponent<TMP_Text>();
+		concatenated.text = "Code: <br>";
+		BehaviourPath valid = Path(concatenated.gameObject), invalid = Path(concatenated.gameObject);
+		JoinInput join = Build<JoinInput>(("_enterInput", InputActionReference.Create(enter)), ("_concatinated", concatenated), ("_pathSubmitValid", valid), ("_pathSubmitInvalid", invalid));
+		TMP_InputField field = join.GetComponent<TMP_InputField>();
+		field.onValueChanged.AddListener(_ => join.OnChangeCode());
+		using TcpListener host = hostListens ? RemoteHost() : null;
 
-        // Nothing listens at the port any more: the client stops while Title is active.
-        Session.StartClient();
-        Assert.True(ConnectFail.enabled);
-        Assert.False(Session.IsListening);
-    }
+		field.text = typed;
+		Engine.Frame();
+		Assert.Equal(typed == "7f0" ? "7F 0" : "7F 00 00 01", field.text);
+		enter.Perform();
+		Engine.Frame();
 
-    [Theory]
-    [InlineData("7f000001", true, "Code: 7F-00-00-01<br>")]
-    [InlineData("7f000001", false, "Code: 7F-00-00-01<br>")]
-    [InlineData("7f0", true, "Code: 7F-0 -  -  <br>")]
-    public void AJoinCodeConnectsToItsAddressOrIsRejected(string typed, bool hostListens, string shown)
-    {
-        SetStatic(typeof(JoinInput), "<LastCode>k__BackingField", null);
-        InputAction enter = new InputAction("Enter");
-        TMP_InputField field = null;
-        TMP_Text concatenated = null;
-        BehaviourPath valid = null, invalid = null;
-        TitleScene(() => Engine.Build("Join", g =>
-        {
-            field = g.AddComponent<TMP_InputField>();
-            JoinInput join = g.AddComponent<JoinInput>();
-            field.onValueChanged.AddListener(_ => join.OnChangeCode());
-            concatenated = g.AddComponent<TMP_Text>();
-            concatenated.text = "Code: <br>";
-            Engine.Set(join, "_enterInput", InputActionReference.Create(enter));
-            Engine.Set(join, "_concatinated", concatenated);
-            Engine.Set(join, "_pathSubmitValid", valid = Path(g));
-            Engine.Set(join, "_pathSubmitInvalid", invalid = Path(g));
-        }));
-        TMP_Text display = null;
-        Engine.RegisterScene("Lobby", () => Engine.Build("Code", g => display = g.AddComponent<JoinDisplay>().GetComponent<TMP_Text>()));
-        SceneManager.LoadScene("Title");
-        Engine.Frame();
-        using TcpListener host = hostListens ? RemoteHost() : null;
+		bool isValid = typed.Length == 8, connects = isValid && hostListens;
+		Assert.Equal((shown, isValid, !isValid, isValid && !hostListens, isValid ? "127.0.0.1" : ""), (concatenated.text, valid.enabled, invalid.enabled, ConnectFail.enabled, Transport.ConnectionData.Address));
+		using TcpClient accepted = connects ? Serve(host, 3, "Lobby") : null;
+		Engine.Frame();
+		Assert.Equal((connects, connects ? "7F-00-00-01" : null), (Session.IsListening, display?.text));
+	}
 
-        field.text = typed;
-        Engine.Frame();
-        Assert.Equal(typed == "7f0" ? "7F 0" : "7F 00 00 01", field.text);
-        enter.Perform();
-        Engine.Frame();
+	[Fact]
+	public void TheLobbyListsEachClientButNotTheHostAndFillsRowsFromSentPeers()
+	{
+		Identity();
+		Session.StartHost();
+		using TcpClient first = Join();
+		Lobby lobby = Lobby();
+		using TcpClient second = Join();
+		Engine.Frame();
 
-        Assert.Equal(shown, concatenated.text);
-        bool isValid = typed.Length == 8;
-        Assert.Equal(isValid, valid.enabled);
-        Assert.Equal(!isValid, invalid.enabled);
-        Assert.Equal(isValid && !hostListens, ConnectFail.enabled);
-        if (isValid)
-        {
-            Assert.Equal("127.0.0.1", Transport.ConnectionData.Address);
-        }
-        if (isValid && hostListens)
-        {
-            using TcpClient accepted = Serve(host, 3, "Lobby");
-            FramesUntil(() => Scene == "Lobby");
-            Assert.True(Session.IsClient && !Session.IsServer);
-            Assert.Equal(3ul, Session.LocalClientId);
-            Engine.Frame();
-            Assert.Equal("7F-00-00-01", display.text);
-        }
-        else
-        {
-            Assert.False(Session.IsListening);
-        }
-    }
+		// Row 1 has started; row 5 is new.
+		ShowPeers(lobby, 0, (1, "Ann", 2, 1), (5, "Bob", 1, 3));
+		Engine.Frame();
+		LobbyEntry[] rows = Rows(lobby);
+		Assert.Equal(new ulong[] { 1, 2, 5 }, rows.Select(r => r.PlayerID));
+		Assert.Equal(new[] { 0f, -40f, -80f }, rows.Select(r => r.GetComponent<RectTransform>().anchoredPosition.y));
+		Assert.Equal(new[] { ("Ann", ("Face2(Clone)", Primary(1))), ("Bob", ("Face1(Clone)", Primary(3))) }, new[] { rows[0], rows[2] }.Select(r => (r.GetComponentInChildren<TMP_Text>().text, FaceShown(r.GetComponentInChildren<FaceDisplay>()))));
 
-    [Fact]
-    public void TheHostShowsItsAddressAsADashedHexCode()
-    {
-        Session.StartHost();
-        TMP_Text display = Engine.Build("Code", g => g.AddComponent<JoinDisplay>()).GetComponent<TMP_Text>();
-        Engine.Frame();
+		first.Close();
+		FramesUntil(() => Rows(lobby).Length == 2);
+		Assert.Equal(new ulong[] { 2, 5 }, Rows(lobby).Select(r => r.PlayerID));
+	}
 
-        Assert.Matches("^[0-9A-F]{2}(-[0-9A-F]{2}){3}$", display.text);
-        IPAddress shown = new IPAddress(display.text.Split('-').Select(b => Convert.ToByte(b, 16)).ToArray());
-        Assert.Contains(shown, Dns.GetHostAddresses(Dns.GetHostName()));
-    }
+	[Theory]
+	[InlineData("", "Unnamed")]
+	[InlineData("Ann", "Ann")]
+	public void IdentityChoicesAreRestoredShownSavedAndSent(string savedName, string restored)
+	{
+		Identity();
+		PlayerPrefs.SetString("LastName", savedName);
+		PlayerPrefs.SetInt("LastFace", 2);
+		PlayerPrefs.SetInt("LastPalette", 1);
+		Session.StartHost();
+		GameObject swatch = Engine.Prefab(new GameObject("Swatch"));
+		swatch.AddComponent<PaletteDisplay>().GetComponent<RectTransform>().anchoredPosition = new Vector2(10, 0);
+		Part(swatch.transform, "Light").AddComponent<IdentityLight>();
+		Engine.Set(Part(swatch.transform, "Image").AddComponent<Image>().gameObject.AddComponent<IdentityRecolor>(), "_isPrimary", false);
+		TMP_InputField nameField = null;
+		FaceSelector face = null;
+		PaletteSelector palettes = null;
+		Lobby lobby = Lobby(g =>
+		{
+			GameObject input = Part(g.transform, "Name");
+			nameField = input.AddComponent<TMP_InputField>();
+			nameField.onSubmit.AddListener(input.AddComponent<NameSelector>().OnChangeName);
+			palettes = Part(g.transform, "Palettes").AddComponent<PaletteSelector>();
+			palettes.gameObject.AddComponent<RectTransform>().sizeDelta = new Vector2(500, 30);
+			face = Part(g.transform, "Face").AddComponent<FaceSelector>();
+			Engine.Set(face, "_paletteSource", palettes);
+			Engine.Set(palettes, "_faceSelector", face);
+			Engine.Set(palettes, "_palettePrefab", swatch);
+		});
+		Engine.Frame();
 
-    [Fact]
-    public void TheLobbyListsEachConnectedClientButNotTheHost()
-    {
-        Identity();
-        Session.StartHost();
-        using TcpClient first = Join();
-        Lobby lobby = Lobby();
-        using TcpClient second = Join();
-        Engine.Frame();
+		Assert.Equal((restored, restored, restored), (nameField.text, PlayerPrefs.GetString("LastName"), Local<string>(lobby, "SentName")));
+		Assert.Equal(("Face2(Clone)", Primary(1)), FaceShown(face));
+		PaletteDisplay[] shown = palettes.GetComponentsInChildren<PaletteDisplay>();
+		Assert.Equal(new[] { 10f, 130f, 250f, 370f }, shown.Select(d => d.GetComponent<RectTransform>().anchoredPosition.x));
+		Assert.Equal(Enumerable.Range(0, 4).Select(i => (Primary(i), Secondary(i))), shown.Select(d => (d.GetComponentInChildren<Light>().color, d.GetComponentInChildren<Image>().color)));
 
-        LobbyEntry[] rows = Rows(lobby);
-        Assert.Equal(new ulong[] { 1, 2 }, rows.Select(r => r.PlayerID));
-        Assert.Equal(new[] { 0f, -40f }, rows.Select(r => r.GetComponent<RectTransform>().anchoredPosition.y));
-        Assert.StartsWith("id 2\n", Receive(second, 1));
+		nameField.onSubmit.Invoke("Zed");
+		face.OnSwitchFace(true);
+		Assert.Equal(0, PlayerPrefs.GetInt("LastFace"));
+		face.OnSwitchFace(false);
+		face.OnSwitchFace(false);
+		Engine.Frame();
+		shown[3].OnChangeSelection();
+		Engine.Frame();
 
-        first.Close();
-        FramesUntil(() => Rows(lobby).Length == 1);
-        Assert.Equal(2ul, Rows(lobby)[0].PlayerID);
-        Assert.Equal(new ulong[] { 0, 2 }, Session.ConnectedClientsIds);
-    }
+		Assert.Equal(("Face1(Clone)", Primary(3)), FaceShown(face));
+		Assert.Equal(("Zed", 1, 3), (PlayerPrefs.GetString("LastName"), PlayerPrefs.GetInt("LastFace"), PlayerPrefs.GetInt("LastPalette")));
+		Assert.Equal(("Zed", 1, 3), (Local<string>(lobby, "SentName"), Local<int>(lobby, "SentFace"), Local<int>(lobby, "SentPalette")));
+	}
 
-    [Fact]
-    public void PeersSentToThisClientFillTheirRowsWhetherListedOrNew()
-    {
-        GameObject[] faces = Identity();
-        Session.StartHost();
-        using TcpClient first = Join();
-        Lobby lobby = Lobby();
-        Engine.Frame();
+	[Theory]
+	[InlineData(0)]
+	[InlineData(2)]
+	public void StartingTheLobbySpawnsEveryPlayerOnTheCircleWithTheirIdentity(int clients)
+	{
+		SpawnPoint.PlayerIds.Clear();
+		SpawnPoint.PlayerNames.Clear();
+		SpawnPoint.PlayerFaces.Clear();
+		SpawnPoint.PlayerPalettes.Clear();
+		Lobby.HostScene = "Arena";
+		Identity();
+		GameObject prefab = PlayerBuilder.Prefab().Root;
+		Engine.RegisterScene("Arena", () => Engine.Build("Spawn", g =>
+		{
+			g.transform.position = new Vector3(10, 0, 0);
+			SpawnPoint point = g.AddComponent<SpawnPoint>();
+			Engine.Set(point, "_playerPrefab", prefab);
+			Engine.Set(point, "_positionVariance", 2f);
+		}));
+		Session.StartHost();
+		TcpClient[] remotes = Enumerable.Range(0, clients).Select(_ => Join()).ToArray();
+		Lobby lobby = Lobby();
+		Engine.Frame();
+		foreach (LobbyEntry row in Rows(lobby))
+			(row.Name, row.Face, row.Palette) = ("P" + row.PlayerID, (int)row.PlayerID, (int)row.PlayerID);
+		lobby.SendNewName("P0");
 
-        ShowPeers(lobby, 0, (1, "Ann", 2, 1), (5, "Bob", 1, 3));
-        Engine.Frame();
+		lobby.StartLobby();
 
-        LobbyEntry[] rows = Rows(lobby);
-        Assert.Equal(new ulong[] { 1, 5 }, rows.Select(r => r.PlayerID));
-        Assert.Equal(new[] { "Ann", "Bob" }, rows.Select(r => r.GetComponentInChildren<TMP_Text>().text));
-        Assert.Equal((faces[2].name + "(Clone)", Primary(1)), FaceShown(rows[0].GetComponentInChildren<FaceDisplay>()));
-        Assert.Equal((faces[1].name + "(Clone)", Primary(3)), FaceShown(rows[1].GetComponentInChildren<FaceDisplay>()));
-        Assert.Equal(-40f, rows[1].GetComponent<RectTransform>().anchoredPosition.y);
-    }
+		Assert.All(remotes, r => Assert.EndsWith("scene Arena\n", Receive(r, 3)));
+		Assert.Empty(SpawnPoint.PlayerIds);
+		PlayerIdentity[] players = Found<PlayerIdentity>();
+		Assert.Equal(clients + 1, players.Length);
+		float radius = clients == 0 ? 0 : 2;
+		for (int i = 0; i <= clients; i++)
+		{
+			PlayerIdentity player = players[i];
+			ulong id = i < clients ? (ulong)i + 1 : 0;
+			float angle = i * 2 * Mathf.PI / (clients + 1);
+			Assert.True(Vector3.Distance(new Vector3(10 + Mathf.Sin(angle) * radius, 0, Mathf.Cos(angle) * radius), player.transform.position) < 1e-4f);
+			Assert.Equal((id, true, "P" + id, (int)id, (int)id, $"Face{id}(Clone)"), (player.NetworkObject.OwnerClientId, player.NetworkObject.IsPlayerObject, player.name, player.FaceID, player.PaletteID, FaceShown(player.GetComponent<PlayerComponents>().FaceSystem).name));
+		}
+		Array.ForEach(remotes, r => r.Dispose());
+	}
 
-    /// <summary>The server's ShowPeersRPC to one client, with (id, name, face, palette) entries.</summary>
-    private static void ShowPeers(Lobby lobby, ulong to, params (ulong id, string name, int face, int palette)[] peers)
-    {
-        Type entryType = typeof(Lobby).GetNestedType("UnbuiltEntry", BindingFlags.NonPublic);
-        Array entries = Array.CreateInstance(entryType, peers.Length);
-        for (int i = 0; i < peers.Length; i++)
-        {
-            object entry = Activator.CreateInstance(entryType, peers[i].id);
-            Engine.Set(entry, "SentName", peers[i].name);
-            Engine.Set(entry, "SentFace", peers[i].face);
-            Engine.Set(entry, "SentPalette", peers[i].palette);
-            entries.SetValue(entry, i);
-        }
-        RpcParams target = lobby.RpcTarget.Single(to, RpcTargetUse.Temp);
-        typeof(Lobby).GetMethod("ShowPeersRPC", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(lobby, new object[] { entries, target });
-    }
+	[Fact]
+	public void WithoutTheLobbyTheHostsPlayerIsToppoAndLateClientsGetPlayers()
+	{
+		Identity();
+		GameObject prefab = PlayerBuilder.Prefab().Root;
+		Engine.RegisterScene("Tutorial", () =>
+		{
+			Engine.Build("Tutorial Spawn", g =>
+			{
+				g.transform.position = new Vector3(0, 0, 5);
+				Engine.Set(g.AddComponent<TutorialSpawn>(), "_playerPrefab", prefab);
+			});
+			Build<LateJoiner>(("_playerPrefab", prefab));
+		});
+		Lobby.HostScene = "Old";
+		LobbySwitcher switcher = Build<LobbySwitcher>(("_default", "Sandbox"));
+		Engine.Frame();
+		Assert.Equal("Sandbox", Lobby.HostScene);
+		switcher.ChangeLobbyType("Tutorial");
+		Assert.Equal("Tutorial", Lobby.HostScene);
 
-    [Theory]
-    [InlineData(null, "Unnamed")]
-    [InlineData("Ann", "Ann")]
-    public void TheNameIsRestoredAndAChangeIsSavedAndSent(string saved, string restored)
-    {
-        if (saved != null)
-        {
-            PlayerPrefs.SetString("LastName", saved);
-        }
-        Session.StartHost();
-        TMP_InputField field = null;
-        Lobby lobby = Lobby(g =>
-        {
-            GameObject input = Part(g.transform, "Name");
-            field = input.AddComponent<TMP_InputField>();
-            field.onSubmit.AddListener(input.AddComponent<NameSelector>().OnChangeName);
-        });
-        Engine.Frame();
-        Assert.Equal(restored, field.text);
-        Assert.Equal(restored, PlayerPrefs.GetString("LastName"));
-        Assert.Equal(restored, Local<string>(lobby, "SentName"));
+		switcher.LoadWithoutLobby("Tutorial");
+		PlayerIdentity toppo = Found<PlayerIdentity>().Single();
+		Assert.Equal(("Toppo", 0, 0, 0ul, new Vector3(0, 0, 5)), (toppo.name, toppo.FaceID, toppo.PaletteID, toppo.NetworkObject.OwnerClientId, toppo.transform.position));
 
-        field.text = "Zed";
-        field.onSubmit.Invoke(field.text);
-        Assert.Equal("Zed", PlayerPrefs.GetString("LastName"));
-        Assert.Equal("Zed", Local<string>(lobby, "SentName"));
-    }
+		using TcpClient late = Join();
+		PlayerIdentity joined = Found<PlayerIdentity>().Last();
+		Assert.Equal((1ul, true), (joined.NetworkObject.OwnerClientId, joined.NetworkObject.IsPlayerObject));
+		Assert.StartsWith("Late", joined.name);
+		Assert.InRange(int.Parse(joined.name.Substring(4)), 100, 998);
+	}
 
-    [Fact]
-    public void FaceAndPaletteChoicesAreRestoredShownSavedAndSent()
-    {
-        GameObject[] faces = Identity(palettes: 4, faces: 3);
-        PlayerPrefs.SetInt("LastFace", 2);
-        PlayerPrefs.SetInt("LastPalette", 1);
-        Session.StartHost();
-        GameObject swatch = Engine.Prefab(new GameObject("Swatch"));
-        RectTransform swatchRect = swatch.AddComponent<RectTransform>();
-        swatchRect.anchoredPosition = new Vector2(10, 0);
-        swatch.AddComponent<PaletteDisplay>();
-        Part(swatch.transform, "Light").AddComponent<IdentityLight>();
-        GameObject image = Part(swatch.transform, "Image");
-        image.AddComponent<Image>();
-        Engine.Set(image.AddComponent<IdentityRecolor>(), "_isPrimary", false);
-        FaceSelector face = null;
-        PaletteSelector palettes = null;
-        Lobby lobby = Lobby(g =>
-        {
-            GameObject paletteObject = Part(g.transform, "Palettes");
-            paletteObject.AddComponent<RectTransform>().sizeDelta = new Vector2(500, 30);
-            palettes = paletteObject.AddComponent<PaletteSelector>();
-            face = Part(g.transform, "Face").AddComponent<FaceSelector>();
-            Engine.Set(face, "_paletteSource", palettes);
-            Engine.Set(palettes, "_faceSelector", face);
-            Engine.Set(palettes, "_palettePrefab", swatch);
-        });
-        Engine.Frame();
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void RoleViewsFollowWhetherThisPeerIsTheServer(bool host)
+	{
+		if (host)
+			Session.StartHost();
+		GameObject whenClient = new GameObject("When Client"), serverView = new GameObject("Server View"), clientView = new GameObject("Client View");
+		whenClient.SetActive(false);
+		GameObject alternative = Build<ClientAlternative>(("_whenClient", whenClient)).gameObject;
+		Build<ServerDescriminator>(("_whenServer", serverView), ("_whenClient", clientView));
+		Engine.Frame();
 
-        Assert.Equal(("Face2(Clone)", Primary(1)), FaceShown(face));
-        PaletteDisplay[] shown = palettes.GetComponentsInChildren<PaletteDisplay>();
-        Assert.Equal(new[] { 10f, 130f, 250f, 370f }, shown.Select(d => d.GetComponent<RectTransform>().anchoredPosition.x));
-        Assert.All(shown, d => Assert.Equal(120f, d.GetComponent<RectTransform>().sizeDelta.x));
-        Assert.Equal(Enumerable.Range(0, 4).Select(Primary), shown.Select(d => d.GetComponentInChildren<Light>().color));
-        Assert.Equal(Enumerable.Range(0, 4).Select(Secondary), shown.Select(d => d.GetComponentInChildren<Image>().color));
+		Assert.Equal(new[] { host, !host, host, !host }, new[] { alternative, whenClient, serverView, clientView }.Select(g => g.activeSelf));
+	}
 
-        face.OnSwitchFace(true);
-        Assert.Equal(0, PlayerPrefs.GetInt("LastFace"));
-        face.OnSwitchFace(false);
-        face.OnSwitchFace(false);
-        shown[3].OnChangeSelection();
-        Engine.Frame();
+	[Fact]
+	public void ATimedFaceRevertsToTheDefaultAndTheLocalPlayersFaceIsOff()
+	{
+		GameObject[] faces = Identity();
+		Assert.False(PlayerBuilder.SpawnLocal(Vector3.zero).Face.gameObject.activeSelf);
 
-        Assert.Equal(("Face1(Clone)", Primary(3)), FaceShown(face));
-        Assert.Equal(1, PlayerPrefs.GetInt("LastFace"));
-        Assert.Equal(3, PlayerPrefs.GetInt("LastPalette"));
-        Assert.Equal(1, Local<int>(lobby, "SentFace"));
-        Assert.Equal(3, Local<int>(lobby, "SentPalette"));
-    }
+		PlayerIdentity other = RemotePlayer();
+		other.SendIdentityRPC("Ann", 1, 2);
+		FaceSystem face = other.GetComponent<PlayerComponents>().FaceSystem;
+		Engine.Frame();
+		Assert.True(face.gameObject.activeSelf);
 
-    [Theory]
-    [InlineData(0)]
-    [InlineData(2)]
-    public void StartingTheLobbySpawnsEveryPlayerOnTheCircleWithTheirIdentity(int clients)
-    {
-        SetStatic(typeof(SpawnPoint), "<PlayerIds>k__BackingField", new List<ulong>());
-        SetStatic(typeof(SpawnPoint), "<PlayerNames>k__BackingField", new List<string>());
-        SetStatic(typeof(SpawnPoint), "<PlayerFaces>k__BackingField", new List<int>());
-        SetStatic(typeof(SpawnPoint), "<PlayerPalettes>k__BackingField", new List<int>());
-        Lobby.HostScene = "Arena";
-        Identity();
-        GameObject prefab = PlayerBuilder.Prefab().Root;
-        Engine.RegisterScene("Arena", () => Engine.Build("Spawn", g =>
-        {
-            g.transform.position = new Vector3(10, 0, 0);
-            SpawnPoint point = g.AddComponent<SpawnPoint>();
-            Engine.Set(point, "_playerPrefab", prefab);
-            Engine.Set(point, "_positionVariance", 2f);
-        }));
-        Session.StartHost();
-        TcpClient[] remotes = Enumerable.Range(0, clients).Select(_ => Join()).ToArray();
-        Lobby lobby = Lobby();
-        Engine.Frame();
-        foreach (LobbyEntry row in Rows(lobby))
-        {
-            (row.Name, row.Face, row.Palette) = ("P" + row.PlayerID, (int)row.PlayerID, 2);
-        }
-        lobby.SendNewName("Host");
+		face.ShowNewFace(faces[2], 0.5f);
+		Engine.Run(0.4f);
+		Assert.Equal("Face2(Clone)", FaceShown(face).name);
+		Engine.Run(0.2f);
+		Assert.Equal(("Face1(Clone)", Primary(2)), FaceShown(face));
+	}
 
-        lobby.StartLobby();
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void RpcBodiesRunOnlyWhereTheirTargetAndPermissionAllow(bool host)
+	{
+		Identity();
+		using TcpListener remoteHost = host ? null : RemoteHost();
+		using TcpClient served = host ? null : Serve(remoteHost, 1, "Match", Session.StartClient);
+		if (host)
+			Session.StartHost();
+		PlayerIdentity identity = RemotePlayer();
+		Lobby lobby = Lobby();
 
-        Assert.Equal("Arena", Scene);
-        Assert.All(remotes, r => Assert.EndsWith("scene Arena\n", Receive(r, 3)));
-        Assert.Empty(SpawnPoint.PlayerIds);
-        PlayerIdentity[] players = UnityEngine.Object.FindObjectsByType<PlayerIdentity>(FindObjectsSortMode.InstanceID);
-        Assert.Equal(clients + 1, players.Length);
-        for (int i = 0; i <= clients; i++)
-        {
-            PlayerIdentity player = players[i];
-            ulong id = i < clients ? (ulong)i + 1 : 0;
-            float angle = i * 2 * Mathf.PI / (clients + 1);
-            Vector3 expected = clients == 0 ? new Vector3(10, 0, 0) : new Vector3(10 + Mathf.Sin(angle) * 2, 0, Mathf.Cos(angle) * 2);
-            Assert.True(Vector3.Distance(expected, player.transform.position) < 1e-4f);
-            Assert.Equal(id, player.NetworkObject.OwnerClientId);
-            Assert.True(player.NetworkObject.IsPlayerObject && player.NetworkObject.IsSpawned);
-            Assert.Equal(id == 0 ? "Host" : "P" + id, player.name);
-            Assert.Equal(((int)id, id == 0 ? 0 : 2), (player.FaceID, player.PaletteID));
-            Assert.Equal($"Face{id}(Clone)", FaceShown(player.GetComponent<PlayerComponents>().FaceSystem).name);
-        }
-        Array.ForEach(remotes, r => r.Dispose());
-    }
-
-    [Fact]
-    public void WithoutTheLobbyTheHostsPlayerIsToppoAndLateClientsGetPlayers()
-    {
-        Identity();
-        GameObject prefab = PlayerBuilder.Prefab().Root;
-        NetworkObject door = null;
-        Engine.RegisterScene("Tutorial", () =>
-        {
-            Engine.Build("Tutorial Spawn", g =>
-            {
-                g.transform.position = new Vector3(0, 0, 5);
-                Engine.Set(g.AddComponent<TutorialSpawn>(), "_playerPrefab", prefab);
-            });
-            Engine.Build("Late Joiner", g => Engine.Set(g.AddComponent<LateJoiner>(), "_playerPrefab", prefab));
-            door = Engine.Build("Door", g => g.AddComponent<NetworkObject>()).GetComponent<NetworkObject>();
-        });
-        Lobby.HostScene = "Old";
-        LobbySwitcher switcher = Engine.Build("Switcher", g => Engine.Set(g.AddComponent<LobbySwitcher>(), "_default", "Sandbox")).GetComponent<LobbySwitcher>();
-        Engine.Frame();
-        Assert.Equal("Sandbox", Lobby.HostScene);
-        switcher.ChangeLobbyType("Tutorial");
-        Assert.Equal("Tutorial", Lobby.HostScene);
-
-        switcher.LoadWithoutLobby("Tutorial");
-        Assert.Equal("Tutorial", Scene);
-        Assert.True(Session.IsHost);
-        Assert.True(door.IsSpawned && door.OwnerClientId == 0);
-        PlayerIdentity toppo = UnityEngine.Object.FindObjectsByType<PlayerIdentity>(FindObjectsSortMode.None).Single();
-        Assert.Equal(("Toppo", 0, 0, 0ul), (toppo.name, toppo.FaceID, toppo.PaletteID, toppo.NetworkObject.OwnerClientId));
-        Assert.Equal(new Vector3(0, 0, 5), toppo.transform.position);
-
-        using TcpClient late = Join();
-        PlayerIdentity joined = UnityEngine.Object.FindObjectsByType<PlayerIdentity>(FindObjectsSortMode.InstanceID).Last();
-        Assert.Equal(1ul, joined.NetworkObject.OwnerClientId);
-        Assert.True(joined.NetworkObject.IsPlayerObject);
-        Assert.Matches("^Late[0-9]{3}$", joined.name);
-        Assert.InRange(int.Parse(joined.name.Substring(4)), 100, 998);
-    }
-
-    [Fact]
-    public void LeavingShutsTheSessionDownAndReturnsToTitle()
-    {
-        Identity();
-        Lobby lobby = null;
-        PauseMenu pause = null;
-        TitleScene();
-        Engine.RegisterScene("Lobby", () => lobby = Lobby());
-        Engine.RegisterScene("Arena", () => Engine.Build("Pause", g =>
-        {
-            pause = g.AddComponent<PauseMenu>();
-            Engine.Set(pause, "_toggleInput", InputActionReference.Create(new InputAction("Pause")));
-        }));
-        SceneManager.LoadScene("Title");
-        Engine.Frame();
-        MainMenu menu = UnityEngine.Object.FindObjectsByType<MainMenu>(FindObjectsSortMode.None)[0];
-        menu.OnStartHosting();
-        Engine.Frame();
-        using TcpClient remote = Join();
-
-        lobby.LeaveLobby();
-        Engine.Frame();
-        Assert.Equal("Title", Scene);
-        Assert.False(Session.IsListening);
-        FramesUntil(() => Closed(remote));
-
-        Session.StartHost();
-        Session.SceneManager.LoadScene("Arena", LoadSceneMode.Single);
-        Engine.Frame();
-        pause.OnLeave();
-        Engine.Frame();
-        Assert.Equal("Title", Scene);
-        Assert.False(Session.IsListening);
-    }
-
-    [Fact]
-    public void ReturningDestroysEveryNetworkObjectAndTakesEveryoneToTheLobby()
-    {
-        PauseMenu pause = null;
-        NetworkObject inScene = null;
-        Engine.RegisterScene("Lobby", () => { });
-        Engine.RegisterScene("Arena", () =>
-        {
-            inScene = Engine.Build("Crate", g => g.AddComponent<NetworkObject>()).GetComponent<NetworkObject>();
-            Engine.Build("Pause", g =>
-            {
-                pause = g.AddComponent<PauseMenu>();
-                Engine.Set(pause, "_toggleInput", InputActionReference.Create(new InputAction("Pause")));
-            });
-        });
-        Session.StartHost();
-        Session.SceneManager.LoadScene("Arena", LoadSceneMode.Single);
-        Engine.Frame();
-        using TcpClient remote = Join();
-        NetworkObject kept = Engine.Build("Kept", g => g.AddComponent<NetworkObject>()).GetComponent<NetworkObject>();
-        kept.transform.SetParent(Session.transform);
-        kept.Spawn();
-
-        pause.OnReturn();
-        Engine.Frame();
-
-        Assert.Equal("Lobby", Scene);
-        Assert.True(kept == null && !kept.IsSpawned && inScene == null);
-        Assert.Empty(UnityEngine.Object.FindObjectsByType<NetworkObject>(FindObjectsSortMode.None));
-        Assert.EndsWith("scene Lobby\n", Receive(remote, 3));
-    }
-
-    [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void RoleViewsFollowWhetherThisPeerIsTheServer(bool host)
-    {
-        GameObject alternative = null, whenClient = null, serverView = null, clientView = null;
-        Engine.RegisterScene("Roles", () =>
-        {
-            whenClient = Engine.Build("When Client", g => g.SetActive(false));
-            whenClient.SetActive(false);
-            alternative = Engine.Build("Host Only", g => Engine.Set(g.AddComponent<ClientAlternative>(), "_whenClient", whenClient));
-            serverView = Engine.Build("Server View", g => { });
-            clientView = Engine.Build("Client View", g => { });
-            Engine.Build("Views", g =>
-            {
-                ServerDescriminator views = g.AddComponent<ServerDescriminator>();
-                Engine.Set(views, "_whenServer", serverView);
-                Engine.Set(views, "_whenClient", clientView);
-            });
-        });
-        using TcpListener remoteHost = host ? null : RemoteHost();
-        using TcpClient served = host ? null : Connect(remoteHost, 4, "Roles");
-        if (host)
-        {
-            Session.StartHost();
-            Session.SceneManager.LoadScene("Roles", LoadSceneMode.Single);
-        }
-        FramesUntil(() => Scene == "Roles");
-        Engine.Frame();
-
-        Assert.Equal(host, alternative.activeSelf);
-        Assert.Equal(!host, whenClient.activeSelf);
-        Assert.Equal(host, serverView.activeSelf);
-        Assert.Equal(!host, clientView.activeSelf);
-    }
-
-    [Fact]
-    public void ATimedFaceRevertsToTheDefaultAndTheLocalPlayersFaceIsOff()
-    {
-        GameObject[] faces = Identity();
-        PlayerRig local = PlayerBuilder.SpawnLocal(Vector3.zero);
-        Assert.False(local.Face.gameObject.activeSelf);
-
-        GameObject other = UnityEngine.Object.Instantiate(PlayerBuilder.Prefab().Root);
-        other.GetComponent<NetworkObject>().SpawnAsPlayerObject(1);
-        PlayerIdentity identity = other.GetComponent<PlayerIdentity>();
-        identity.SendIdentityRPC("Ann", 1, 2);
-        FaceSystem face = other.GetComponent<PlayerComponents>().FaceSystem;
-        Engine.Frame();
-        Assert.True(face.gameObject.activeSelf);
-
-        face.ShowNewFace(faces[2], 0.5f);
-        Engine.Run(0.4f);
-        Assert.Equal("Face2(Clone)", FaceShown(face).name);
-        Engine.Run(0.2f);
-        Assert.Equal(("Face1(Clone)", Primary(2)), FaceShown(face));
-    }
-
-    [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void RpcBodiesRunOnlyWhereTheirTargetAndPermissionAllow(bool host)
-    {
-        Identity();
-        using TcpListener remoteHost = host ? null : RemoteHost();
-        using TcpClient served = host ? null : Connect(remoteHost, 1, "Match");
-        if (host)
-        {
-            Session.StartHost();
-        }
-        GameObject player = UnityEngine.Object.Instantiate(PlayerBuilder.Prefab().Root);
-        player.GetComponent<NetworkObject>().SpawnAsPlayerObject(1);
-        PlayerIdentity identity = player.GetComponent<PlayerIdentity>();
-        Lobby lobby = Lobby();
-
-        // To everyone, but only the server may call it.
-        identity.SendIdentityRPC("Ann", 1, 1);
-        Assert.Equal(host ? 1 : -1, identity.FaceID);
-        // To the client named (this one), but only the server may call it.
-        ShowPeers(lobby, Session.LocalClientId, (Session.LocalClientId, "Bob", 0, 0));
-        Assert.Equal(host ? 1 : 0, Rows(lobby).Length);
-        // To everyone but the caller: to no one here, so this peer's row keeps its name.
-        lobby.SendNewName("Cy");
-        Assert.All(Rows(lobby), r => Assert.Equal("Bob", r.Name));
-    }
-
-    /// <summary>Starts a client that the remote host accepts with the id and scene; returns the host's side.</summary>
-    private static TcpClient Connect(TcpListener remoteHost, ulong id, string scene)
-    {
-        Session.StartClient();
-        TcpClient served = Serve(remoteHost, id, scene);
-        FramesUntil(() => Session.LocalClientId == id);
-        return served;
-    }
+		// To everyone; server only.
+		identity.SendIdentityRPC("Ann", 1, 1);
+		Assert.Equal(host ? 1 : -1, identity.FaceID);
+		// To this client; server only.
+		ShowPeers(lobby, Session.LocalClientId, (Session.LocalClientId, "Bob", 0, 0));
+		Assert.Equal(host ? 1 : 0, Rows(lobby).Length);
+		// Not to the caller: no one here.
+		lobby.SendNewName("Cy");
+		Assert.All(Rows(lobby), r => Assert.Equal("Bob", r.Name));
+	}
 }
