@@ -9,12 +9,11 @@ using System.Globalization;
 
 namespace UnityEngine
 {
-    /// <summary>Two-component float vector. Fields are public and assignable.</summary>
     [Serializable]
-    public struct Vector2 : IEquatable<Vector2>, IFormattable
+    public struct Vector2
     {
-        public const float kEpsilon = 0.00001f;
-        public const float kEpsilonNormalSqrt = 1e-15f;
+        private const float kEpsilon = 0.00001f;
+        private const float kEpsilonNormalSqrt = 1e-15f;
 
         public float x;
         public float y;
@@ -25,91 +24,21 @@ namespace UnityEngine
             this.y = y;
         }
 
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    default: throw new IndexOutOfRangeException("Invalid Vector2 index " + index);
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Vector2 index " + index);
-                }
-            }
-        }
-
         public static Vector2 zero => new Vector2(0f, 0f);
         public static Vector2 one => new Vector2(1f, 1f);
         public static Vector2 up => new Vector2(0f, 1f);
         public static Vector2 down => new Vector2(0f, -1f);
-        public static Vector2 left => new Vector2(-1f, 0f);
         public static Vector2 right => new Vector2(1f, 0f);
-        public static Vector2 positiveInfinity => new Vector2(float.PositiveInfinity, float.PositiveInfinity);
-        public static Vector2 negativeInfinity => new Vector2(float.NegativeInfinity, float.NegativeInfinity);
 
         public float magnitude => (float)Math.Sqrt((double)x * x + (double)y * y);
         public float sqrMagnitude => x * x + y * y;
 
-        public Vector2 normalized
-        {
-            get
-            {
-                Vector2 v = this;
-                v.Normalize();
-                return v;
-            }
-        }
-
-        public void Set(float newX, float newY)
-        {
-            x = newX;
-            y = newY;
-        }
-
-        public void Normalize()
-        {
-            float mag = magnitude;
-            if (mag > kEpsilon)
-            {
-                this = this / mag;
-            }
-            else
-            {
-                this = zero;
-            }
-        }
-
-        public void Scale(Vector2 scale)
-        {
-            x *= scale.x;
-            y *= scale.y;
-        }
-
-        public static float Dot(Vector2 lhs, Vector2 rhs)
-        {
-            return lhs.x * rhs.x + lhs.y * rhs.y;
-        }
-
         public static float Distance(Vector2 a, Vector2 b)
         {
-            return (a - b).magnitude;
+            return new Vector2(a.x - b.x, a.y - b.y).magnitude;
         }
 
-        public static float SqrMagnitude(Vector2 a)
-        {
-            return a.sqrMagnitude;
-        }
-
-        /// <summary>Unsigned angle in degrees (0..180) between the two vectors; 0 if either is zero.</summary>
+        // Unsigned angle in degrees (0..180); 0 if either is zero.
         public static float Angle(Vector2 from, Vector2 to)
         {
             double denominator = Math.Sqrt((double)from.sqrMagnitude * to.sqrMagnitude);
@@ -117,16 +46,8 @@ namespace UnityEngine
             {
                 return 0f;
             }
-            double dot = Math.Clamp(Dot(from, to) / denominator, -1.0, 1.0);
+            double dot = Math.Clamp((from.x * to.x + from.y * to.y) / denominator, -1.0, 1.0);
             return (float)(Math.Acos(dot) * (180.0 / Math.PI));
-        }
-
-        /// <summary>Signed angle in degrees (-180..180), positive counter-clockwise (x toward y).</summary>
-        public static float SignedAngle(Vector2 from, Vector2 to)
-        {
-            float unsigned = Angle(from, to);
-            float sign = Math.Sign(from.x * to.y - from.y * to.x);
-            return sign < 0f ? -unsigned : unsigned;
         }
 
         public static Vector2 ClampMagnitude(Vector2 vector, float maxLength)
@@ -140,28 +61,11 @@ namespace UnityEngine
             return vector;
         }
 
-        /// <summary>Linear interpolation with t clamped to [0, 1].</summary>
+        // t clamped to [0, 1].
         public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
         {
             t = Mathf.Clamp01(t);
             return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-        }
-
-        public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t)
-        {
-            return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-        }
-
-        public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDistanceDelta)
-        {
-            Vector2 delta = target - current;
-            float sqr = delta.sqrMagnitude;
-            if (sqr == 0f || (maxDistanceDelta >= 0f && sqr <= maxDistanceDelta * maxDistanceDelta))
-            {
-                return target;
-            }
-            float dist = (float)Math.Sqrt(sqr);
-            return current + delta / dist * maxDistanceDelta;
         }
 
         public static Vector2 Scale(Vector2 a, Vector2 b)
@@ -169,51 +73,9 @@ namespace UnityEngine
             return new Vector2(a.x * b.x, a.y * b.y);
         }
 
-        public static Vector2 Min(Vector2 lhs, Vector2 rhs)
-        {
-            return new Vector2(Math.Min(lhs.x, rhs.x), Math.Min(lhs.y, rhs.y));
-        }
-
-        public static Vector2 Max(Vector2 lhs, Vector2 rhs)
-        {
-            return new Vector2(Math.Max(lhs.x, rhs.x), Math.Max(lhs.y, rhs.y));
-        }
-
-        /// <summary>The vector turned 90 degrees counter-clockwise.</summary>
-        public static Vector2 Perpendicular(Vector2 inDirection)
-        {
-            return new Vector2(-inDirection.y, inDirection.x);
-        }
-
-        public static Vector2 Reflect(Vector2 inDirection, Vector2 inNormal)
-        {
-            float factor = -2f * Dot(inNormal, inDirection);
-            return new Vector2(factor * inNormal.x + inDirection.x, factor * inNormal.y + inDirection.y);
-        }
-
         public static Vector2 operator +(Vector2 a, Vector2 b)
         {
             return new Vector2(a.x + b.x, a.y + b.y);
-        }
-
-        public static Vector2 operator -(Vector2 a, Vector2 b)
-        {
-            return new Vector2(a.x - b.x, a.y - b.y);
-        }
-
-        public static Vector2 operator -(Vector2 a)
-        {
-            return new Vector2(-a.x, -a.y);
-        }
-
-        public static Vector2 operator *(Vector2 a, Vector2 b)
-        {
-            return new Vector2(a.x * b.x, a.y * b.y);
-        }
-
-        public static Vector2 operator /(Vector2 a, Vector2 b)
-        {
-            return new Vector2(a.x / b.x, a.y / b.y);
         }
 
         public static Vector2 operator *(Vector2 a, float d)
@@ -231,7 +93,7 @@ namespace UnityEngine
             return new Vector2(a.x / d, a.y / d);
         }
 
-        /// <summary>Equal when the squared distance is below 1e-10 (distance below 1e-5).</summary>
+        // Equal when the distance is below 1e-5.
         public static bool operator ==(Vector2 lhs, Vector2 rhs)
         {
             float dx = lhs.x - rhs.x;
@@ -254,15 +116,10 @@ namespace UnityEngine
             return new Vector3(v.x, v.y, 0f);
         }
 
-        /// <summary>Exact component equality (the operators use a tolerance).</summary>
-        public bool Equals(Vector2 other)
-        {
-            return x.Equals(other.x) && y.Equals(other.y);
-        }
-
+        // Exact component equality (the operators use a tolerance).
         public override bool Equals(object other)
         {
-            return other is Vector2 v && Equals(v);
+            return other is Vector2 v && x.Equals(v.x) && y.Equals(v.y);
         }
 
         public override int GetHashCode()
@@ -272,31 +129,16 @@ namespace UnityEngine
 
         public override string ToString()
         {
-            return ToString(null, null);
-        }
-
-        public string ToString(string format)
-        {
-            return ToString(format, null);
-        }
-
-        public string ToString(string format, IFormatProvider formatProvider)
-        {
-            if (string.IsNullOrEmpty(format))
-            {
-                format = "F2";
-            }
-            formatProvider ??= CultureInfo.InvariantCulture;
-            return "(" + x.ToString(format, formatProvider) + ", " + y.ToString(format, formatProvider) + ")";
+            CultureInfo c = CultureInfo.InvariantCulture;
+            return "(" + x.ToString("F2", c) + ", " + y.ToString("F2", c) + ")";
         }
     }
 
-    /// <summary>Three-component float vector. Fields are public and assignable.</summary>
     [Serializable]
-    public struct Vector3 : IEquatable<Vector3>, IFormattable
+    public struct Vector3
     {
-        public const float kEpsilon = 0.00001f;
-        public const float kEpsilonNormalSqrt = 1e-15f;
+        private const float kEpsilon = 0.00001f;
+        private const float kEpsilonNormalSqrt = 1e-15f;
 
         public float x;
         public float y;
@@ -307,13 +149,6 @@ namespace UnityEngine
             this.x = x;
             this.y = y;
             this.z = z;
-        }
-
-        public Vector3(float x, float y)
-        {
-            this.x = x;
-            this.y = y;
-            z = 0f;
         }
 
         public float this[int index]
@@ -348,35 +183,14 @@ namespace UnityEngine
         public static Vector3 right => new Vector3(1f, 0f, 0f);
         public static Vector3 forward => new Vector3(0f, 0f, 1f);
         public static Vector3 back => new Vector3(0f, 0f, -1f);
-        public static Vector3 positiveInfinity => new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
-        public static Vector3 negativeInfinity => new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
 
         public float magnitude => (float)Math.Sqrt((double)x * x + (double)y * y + (double)z * z);
         public float sqrMagnitude => x * x + y * y + z * z;
 
-        /// <summary>This vector with length 1, or zero when its length is below 1e-5.</summary>
+        // Length 1, or zero when the length is below 1e-5.
         public Vector3 normalized => Normalize(this);
 
-        public void Set(float newX, float newY, float newZ)
-        {
-            x = newX;
-            y = newY;
-            z = newZ;
-        }
-
-        public void Normalize()
-        {
-            this = Normalize(this);
-        }
-
-        public void Scale(Vector3 scale)
-        {
-            x *= scale.x;
-            y *= scale.y;
-            z *= scale.z;
-        }
-
-        public static Vector3 Normalize(Vector3 value)
+        private static Vector3 Normalize(Vector3 value)
         {
             float mag = value.magnitude;
             if (mag > kEpsilon)
@@ -386,17 +200,7 @@ namespace UnityEngine
             return zero;
         }
 
-        public static float Magnitude(Vector3 vector)
-        {
-            return vector.magnitude;
-        }
-
-        public static float SqrMagnitude(Vector3 vector)
-        {
-            return vector.sqrMagnitude;
-        }
-
-        /// <summary>Cross product; Cross(up, forward) == right, Cross(forward, right) == up.</summary>
+        // Cross(up, forward) == right, Cross(forward, right) == up.
         public static Vector3 Cross(Vector3 lhs, Vector3 rhs)
         {
             return new Vector3(
@@ -415,29 +219,21 @@ namespace UnityEngine
             return (a - b).magnitude;
         }
 
-        /// <summary>Linear interpolation with t clamped to [0, 1].</summary>
+        // t clamped to [0, 1].
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
         {
-            t = Mathf.Clamp01(t);
-            return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
+            return LerpUnclamped(a, b, Mathf.Clamp01(t));
         }
 
-        public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t)
+        private static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t)
         {
             return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
         }
 
-        /// <summary>
-        /// Spherical interpolation with t clamped to [0, 1]: the direction turns from a's to b's at
-        /// a constant rate and the length goes linearly from a's to b's.
-        /// </summary>
+        // t clamped to [0, 1]: the direction turns at a constant rate, the length goes linearly.
         public static Vector3 Slerp(Vector3 a, Vector3 b, float t)
         {
-            return SlerpUnclamped(a, b, Mathf.Clamp01(t));
-        }
-
-        public static Vector3 SlerpUnclamped(Vector3 a, Vector3 b, float t)
-        {
+            t = Mathf.Clamp01(t);
             float magA = a.magnitude;
             float magB = b.magnitude;
             if (magA < kEpsilon || magB < kEpsilon)
@@ -468,36 +264,7 @@ namespace UnityEngine
             return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         }
 
-        public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-        {
-            float sqr = Dot(onNormal, onNormal);
-            if (sqr < Mathf.Epsilon)
-            {
-                return zero;
-            }
-            return onNormal * (Dot(vector, onNormal) / sqr);
-        }
-
-        public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
-        {
-            float sqr = Dot(planeNormal, planeNormal);
-            if (sqr < Mathf.Epsilon)
-            {
-                return vector;
-            }
-            return vector - planeNormal * (Dot(vector, planeNormal) / sqr);
-        }
-
-        public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal)
-        {
-            float factor = -2f * Dot(inNormal, inDirection);
-            return new Vector3(
-                factor * inNormal.x + inDirection.x,
-                factor * inNormal.y + inDirection.y,
-                factor * inNormal.z + inDirection.z);
-        }
-
-        /// <summary>Unsigned angle in degrees (0..180) between the two vectors; 0 if either is zero.</summary>
+        // Unsigned angle in degrees (0..180); 0 if either is zero.
         public static float Angle(Vector3 from, Vector3 to)
         {
             double denominator = Math.Sqrt((double)from.sqrMagnitude * to.sqrMagnitude);
@@ -507,53 +274,6 @@ namespace UnityEngine
             }
             double dot = Math.Clamp(Dot(from, to) / denominator, -1.0, 1.0);
             return (float)(Math.Acos(dot) * (180.0 / Math.PI));
-        }
-
-        /// <summary>Angle in degrees, negative when the turn from 'from' to 'to' is against 'axis'.</summary>
-        public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
-        {
-            float unsigned = Angle(from, to);
-            Vector3 c = Cross(from, to);
-            return Dot(axis, c) < 0f ? -unsigned : unsigned;
-        }
-
-        public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
-        {
-            float sqr = vector.sqrMagnitude;
-            if (sqr > maxLength * maxLength)
-            {
-                float mag = (float)Math.Sqrt(sqr);
-                return new Vector3(vector.x / mag * maxLength, vector.y / mag * maxLength, vector.z / mag * maxLength);
-            }
-            return vector;
-        }
-
-        public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
-        {
-            Vector3 delta = target - current;
-            float sqr = delta.sqrMagnitude;
-            if (sqr == 0f || (maxDistanceDelta >= 0f && sqr <= maxDistanceDelta * maxDistanceDelta))
-            {
-                return target;
-            }
-            float dist = (float)Math.Sqrt(sqr);
-            return current + delta / dist * maxDistanceDelta;
-        }
-
-        /// <summary>Turns current toward target by at most maxRadiansDelta and changes its length by at most maxMagnitudeDelta.</summary>
-        public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
-        {
-            float magCurrent = current.magnitude;
-            float magTarget = target.magnitude;
-            if (magCurrent < kEpsilon || magTarget < kEpsilon)
-            {
-                return MoveTowards(current, target, maxMagnitudeDelta);
-            }
-            float angle = Angle(current, target) * Mathf.Deg2Rad;
-            float t = angle > 0f ? Math.Min(1f, maxRadiansDelta / angle) : 1f;
-            Vector3 dir = SlerpUnclamped(current / magCurrent, target / magTarget, t);
-            float mag = Mathf.MoveTowards(magCurrent, magTarget, maxMagnitudeDelta);
-            return Normalize(dir) * mag;
         }
 
         public static Vector3 Min(Vector3 lhs, Vector3 rhs)
@@ -596,7 +316,7 @@ namespace UnityEngine
             return new Vector3(a.x / d, a.y / d, a.z / d);
         }
 
-        /// <summary>Equal when the squared distance is below 1e-10 (distance below 1e-5).</summary>
+        // Equal when the distance is below 1e-5.
         public static bool operator ==(Vector3 lhs, Vector3 rhs)
         {
             float dx = lhs.x - rhs.x;
@@ -610,15 +330,10 @@ namespace UnityEngine
             return !(lhs == rhs);
         }
 
-        /// <summary>Exact component equality (the operators use a tolerance).</summary>
-        public bool Equals(Vector3 other)
-        {
-            return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z);
-        }
-
+        // Exact component equality (the operators use a tolerance).
         public override bool Equals(object other)
         {
-            return other is Vector3 v && Equals(v);
+            return other is Vector3 v && x.Equals(v.x) && y.Equals(v.y) && z.Equals(v.z);
         }
 
         public override int GetHashCode()
@@ -628,32 +343,14 @@ namespace UnityEngine
 
         public override string ToString()
         {
-            return ToString(null, null);
-        }
-
-        public string ToString(string format)
-        {
-            return ToString(format, null);
-        }
-
-        public string ToString(string format, IFormatProvider formatProvider)
-        {
-            if (string.IsNullOrEmpty(format))
-            {
-                format = "F2";
-            }
-            formatProvider ??= CultureInfo.InvariantCulture;
-            return "(" + x.ToString(format, formatProvider) + ", " + y.ToString(format, formatProvider) + ", "
-                + z.ToString(format, formatProvider) + ")";
+            CultureInfo c = CultureInfo.InvariantCulture;
+            return "(" + x.ToString("F2", c) + ", " + y.ToString("F2", c) + ", " + z.ToString("F2", c) + ")";
         }
     }
 
-    /// <summary>Four-component float vector.</summary>
     [Serializable]
-    public struct Vector4 : IEquatable<Vector4>, IFormattable
+    public struct Vector4
     {
-        public const float kEpsilon = 0.00001f;
-
         public float x;
         public float y;
         public float z;
@@ -665,22 +362,6 @@ namespace UnityEngine
             this.y = y;
             this.z = z;
             this.w = w;
-        }
-
-        public Vector4(float x, float y, float z)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-            w = 0f;
-        }
-
-        public Vector4(float x, float y)
-        {
-            this.x = x;
-            this.y = y;
-            z = 0f;
-            w = 0f;
         }
 
         public float this[int index]
@@ -696,175 +377,14 @@ namespace UnityEngine
                     default: throw new IndexOutOfRangeException("Invalid Vector4 index " + index);
                 }
             }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    case 3: w = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Vector4 index " + index);
-                }
-            }
-        }
-
-        public static Vector4 zero => new Vector4(0f, 0f, 0f, 0f);
-        public static Vector4 one => new Vector4(1f, 1f, 1f, 1f);
-
-        public float magnitude => (float)Math.Sqrt((double)x * x + (double)y * y + (double)z * z + (double)w * w);
-        public float sqrMagnitude => x * x + y * y + z * z + w * w;
-
-        public Vector4 normalized
-        {
-            get
-            {
-                float mag = magnitude;
-                return mag > kEpsilon ? this / mag : zero;
-            }
-        }
-
-        public void Set(float newX, float newY, float newZ, float newW)
-        {
-            x = newX;
-            y = newY;
-            z = newZ;
-            w = newW;
-        }
-
-        public static float Dot(Vector4 a, Vector4 b)
-        {
-            return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-        }
-
-        public static float Distance(Vector4 a, Vector4 b)
-        {
-            return (a - b).magnitude;
-        }
-
-        /// <summary>Linear interpolation with t clamped to [0, 1].</summary>
-        public static Vector4 Lerp(Vector4 a, Vector4 b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return LerpUnclamped(a, b, t);
-        }
-
-        public static Vector4 LerpUnclamped(Vector4 a, Vector4 b, float t)
-        {
-            return new Vector4(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t);
-        }
-
-        public static Vector4 Scale(Vector4 a, Vector4 b)
-        {
-            return new Vector4(a.x * b.x, a.y * b.y, a.z * b.z, a.w * b.w);
-        }
-
-        public static Vector4 operator +(Vector4 a, Vector4 b)
-        {
-            return new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
-        }
-
-        public static Vector4 operator -(Vector4 a, Vector4 b)
-        {
-            return new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
-        }
-
-        public static Vector4 operator -(Vector4 a)
-        {
-            return new Vector4(-a.x, -a.y, -a.z, -a.w);
-        }
-
-        public static Vector4 operator *(Vector4 a, float d)
-        {
-            return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
-        }
-
-        public static Vector4 operator *(float d, Vector4 a)
-        {
-            return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
-        }
-
-        public static Vector4 operator /(Vector4 a, float d)
-        {
-            return new Vector4(a.x / d, a.y / d, a.z / d, a.w / d);
-        }
-
-        /// <summary>Equal when the squared distance is below 1e-10 (distance below 1e-5).</summary>
-        public static bool operator ==(Vector4 lhs, Vector4 rhs)
-        {
-            return (lhs - rhs).sqrMagnitude < kEpsilon * kEpsilon;
-        }
-
-        public static bool operator !=(Vector4 lhs, Vector4 rhs)
-        {
-            return !(lhs == rhs);
-        }
-
-        public static implicit operator Vector4(Vector3 v)
-        {
-            return new Vector4(v.x, v.y, v.z, 0f);
-        }
-
-        public static implicit operator Vector3(Vector4 v)
-        {
-            return new Vector3(v.x, v.y, v.z);
-        }
-
-        public static implicit operator Vector4(Vector2 v)
-        {
-            return new Vector4(v.x, v.y, 0f, 0f);
-        }
-
-        public static implicit operator Vector2(Vector4 v)
-        {
-            return new Vector2(v.x, v.y);
-        }
-
-        public bool Equals(Vector4 other)
-        {
-            return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
-        }
-
-        public override bool Equals(object other)
-        {
-            return other is Vector4 v && Equals(v);
-        }
-
-        public override int GetHashCode()
-        {
-            return HashCode.Combine(x, y, z, w);
-        }
-
-        public override string ToString()
-        {
-            return ToString(null, null);
-        }
-
-        public string ToString(string format)
-        {
-            return ToString(format, null);
-        }
-
-        public string ToString(string format, IFormatProvider formatProvider)
-        {
-            if (string.IsNullOrEmpty(format))
-            {
-                format = "F2";
-            }
-            formatProvider ??= CultureInfo.InvariantCulture;
-            return "(" + x.ToString(format, formatProvider) + ", " + y.ToString(format, formatProvider) + ", "
-                + z.ToString(format, formatProvider) + ", " + w.ToString(format, formatProvider) + ")";
         }
     }
 
-    /// <summary>
-    /// Rotation as a quaternion (x, y, z imaginary, w real). a * b applies b first, then a;
-    /// q * v rotates the vector v.
-    /// </summary>
+    // Rotation as a quaternion (x, y, z imaginary, w real). a * b applies b first, then a; q * v rotates v.
     [Serializable]
-    public struct Quaternion : IEquatable<Quaternion>, IFormattable
+    public struct Quaternion
     {
-        public const float kEpsilon = 0.000001f;
+        private const float kEpsilon = 0.000001f;
 
         public float x;
         public float y;
@@ -879,72 +399,12 @@ namespace UnityEngine
             this.w = w;
         }
 
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    case 3: return w;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index " + index);
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    case 3: w = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index " + index);
-                }
-            }
-        }
-
         public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
-        public void Set(float newX, float newY, float newZ, float newW)
-        {
-            x = newX;
-            y = newY;
-            z = newZ;
-            w = newW;
-        }
+        // Degrees in [0, 360) such that Euler(eulerAngles) is this rotation; z is 0 at a pitch of +-90.
+        public Vector3 eulerAngles => ToEulerDegrees(this);
 
-        /// <summary>This rotation with length 1 (identity when the length is zero).</summary>
-        public Quaternion normalized => Normalize(this);
-
-        public void Normalize()
-        {
-            this = Normalize(this);
-        }
-
-        public static Quaternion Normalize(Quaternion q)
-        {
-            double mag = Math.Sqrt((double)q.x * q.x + (double)q.y * q.y + (double)q.z * q.z + (double)q.w * q.w);
-            if (mag < Mathf.Epsilon)
-            {
-                return identity;
-            }
-            return new Quaternion((float)(q.x / mag), (float)(q.y / mag), (float)(q.z / mag), (float)(q.w / mag));
-        }
-
-        /// <summary>
-        /// Euler angles in degrees, each in [0, 360): rotating by z, then x, then y (about the fixed
-        /// axes) gives this rotation, so Euler(q.eulerAngles) is the same rotation as q. x (pitch)
-        /// lies in [0, 90] or [270, 360). At a pitch of +-90 degrees, z is 0.
-        /// </summary>
-        public Vector3 eulerAngles
-        {
-            get { return ToEulerDegrees(this); }
-            set { this = Euler(value); }
-        }
-
-        /// <summary>Rotation by z degrees about z, then x degrees about x, then y degrees about y.</summary>
+        // Rotation by z degrees about z, then x degrees about x, then y degrees about y.
         public static Quaternion Euler(float x, float y, float z)
         {
             double hx = x * (Math.PI / 360.0);
@@ -969,7 +429,7 @@ namespace UnityEngine
             return Euler(euler.x, euler.y, euler.z);
         }
 
-        /// <summary>Rotation of angle degrees about axis (turning clockwise seen along the axis, as left-handed).</summary>
+        // Rotation of angle degrees about axis (clockwise seen along the axis, as left-handed).
         public static Quaternion AngleAxis(float angle, Vector3 axis)
         {
             double mag = Math.Sqrt((double)axis.x * axis.x + (double)axis.y * axis.y + (double)axis.z * axis.z);
@@ -982,42 +442,23 @@ namespace UnityEngine
             return new Quaternion((float)(axis.x * s), (float)(axis.y * s), (float)(axis.z * s), (float)Math.Cos(half));
         }
 
-        /// <summary>The angle in degrees (0..360) and unit axis of this rotation.</summary>
-        public void ToAngleAxis(out float angle, out Vector3 axis)
-        {
-            Quaternion q = Normalize(this);
-            double w = Math.Clamp((double)q.w, -1.0, 1.0);
-            double s = Math.Sqrt(Math.Max(0.0, 1.0 - w * w));
-            angle = (float)(2.0 * Math.Acos(w) * (180.0 / Math.PI));
-            if (s < 1e-6)
-            {
-                axis = Vector3.right;
-                if (angle < 1e-3f || angle > 360f - 1e-3f)
-                {
-                    angle = 0f;
-                }
-                return;
-            }
-            axis = new Vector3((float)(q.x / s), (float)(q.y / s), (float)(q.z / s));
-        }
-
         public static float Dot(Quaternion a, Quaternion b)
         {
             return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
         }
 
-        /// <summary>The rotation's inverse (the conjugate divided by the squared length).</summary>
+        // The conjugate divided by the squared length.
         public static Quaternion Inverse(Quaternion rotation)
         {
             float sqr = Dot(rotation, rotation);
-            if (sqr < Mathf.Epsilon)
+            if (sqr < float.Epsilon)
             {
                 return new Quaternion(-rotation.x, -rotation.y, -rotation.z, rotation.w);
             }
             return new Quaternion(-rotation.x / sqr, -rotation.y / sqr, -rotation.z / sqr, rotation.w / sqr);
         }
 
-        /// <summary>Angle in degrees (0..180) between two rotations.</summary>
+        // Angle in degrees (0..180) between two rotations.
         public static float Angle(Quaternion a, Quaternion b)
         {
             Quaternion na = Normalize(a);
@@ -1030,7 +471,7 @@ namespace UnityEngine
             return (float)(Math.Acos(dot) * 2.0 * (180.0 / Math.PI));
         }
 
-        /// <summary>The smallest rotation that turns fromDirection onto toDirection (identity if either is zero).</summary>
+        // The smallest rotation that turns fromDirection onto toDirection (identity if either is zero).
         public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
         {
             double fm = Math.Sqrt((double)fromDirection.x * fromDirection.x + (double)fromDirection.y * fromDirection.y + (double)fromDirection.z * fromDirection.z);
@@ -1071,21 +512,12 @@ namespace UnityEngine
             return new Quaternion((float)(cx / m), (float)(cy / m), (float)(cz / m), (float)(cw / m));
         }
 
-        public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection)
-        {
-            this = FromToRotation(fromDirection, toDirection);
-        }
-
         public static Quaternion LookRotation(Vector3 forward)
         {
             return LookRotation(forward, Vector3.up);
         }
 
-        /// <summary>
-        /// A rotation that turns Vector3.forward onto forward and Vector3.up as near to upwards as
-        /// it can. Identity when forward is zero. When upwards is zero or parallel to forward, the
-        /// shortest turn from Vector3.forward is used.
-        /// </summary>
+        // Forward onto forward, up toward upwards; the shortest turn when upwards is zero or parallel.
         public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
         {
             double fm = Math.Sqrt((double)forward.x * forward.x + (double)forward.y * forward.y + (double)forward.z * forward.z);
@@ -1114,24 +546,10 @@ namespace UnityEngine
             return FromBasis(rx, ry, rz, ux, uy, uz, fx, fy, fz);
         }
 
-        public void SetLookRotation(Vector3 view)
-        {
-            this = LookRotation(view);
-        }
-
-        public void SetLookRotation(Vector3 view, Vector3 up)
-        {
-            this = LookRotation(view, up);
-        }
-
-        /// <summary>Normalized linear interpolation along the shorter way, t clamped to [0, 1].</summary>
+        // Normalized linear interpolation along the shorter way, t clamped to [0, 1].
         public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
         {
-            return LerpUnclamped(a, b, Mathf.Clamp01(t));
-        }
-
-        public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
+            t = Mathf.Clamp01(t);
             if (Dot(a, b) < 0f)
             {
                 b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
@@ -1144,14 +562,10 @@ namespace UnityEngine
             return Normalize(r);
         }
 
-        /// <summary>Spherical interpolation along the shorter way at constant angular speed, t clamped to [0, 1].</summary>
+        // Spherical interpolation along the shorter way at constant angular speed, t clamped to [0, 1].
         public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
         {
-            return SlerpUnclamped(a, b, Mathf.Clamp01(t));
-        }
-
-        public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
+            t = Mathf.Clamp01(t);
             Quaternion na = Normalize(a);
             Quaternion nb = Normalize(b);
             double dot = (double)na.x * nb.x + (double)na.y * nb.y + (double)na.z * nb.z + (double)na.w * nb.w;
@@ -1181,18 +595,7 @@ namespace UnityEngine
             return Normalize(r);
         }
 
-        /// <summary>Turns from toward to by at most maxDegreesDelta degrees (away from it when negative).</summary>
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-        {
-            float angle = Angle(from, to);
-            if (angle == 0f)
-            {
-                return to;
-            }
-            return SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
-        }
-
-        /// <summary>Composition: the result applies rhs first, then lhs.</summary>
+        // Composition: the result applies rhs first, then lhs.
         public static Quaternion operator *(Quaternion lhs, Quaternion rhs)
         {
             return new Quaternion(
@@ -1202,7 +605,7 @@ namespace UnityEngine
                 lhs.w * rhs.w - lhs.x * rhs.x - lhs.y * rhs.y - lhs.z * rhs.z);
         }
 
-        /// <summary>The point rotated by the (unit) rotation.</summary>
+        // The point rotated by the (unit) rotation.
         public static Vector3 operator *(Quaternion rotation, Vector3 point)
         {
             // v' = v + w*t + q.xyz x t, with t = 2 * (q.xyz x v)
@@ -1215,25 +618,9 @@ namespace UnityEngine
                 point.z + rotation.w * tz + (rotation.x * ty - rotation.y * tx));
         }
 
-        /// <summary>Same rotation when the dot product is above 1 - 1e-6.</summary>
-        public static bool operator ==(Quaternion lhs, Quaternion rhs)
-        {
-            return Dot(lhs, rhs) > 1f - kEpsilon;
-        }
-
-        public static bool operator !=(Quaternion lhs, Quaternion rhs)
-        {
-            return !(lhs == rhs);
-        }
-
-        public bool Equals(Quaternion other)
-        {
-            return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
-        }
-
         public override bool Equals(object other)
         {
-            return other is Quaternion q && Equals(q);
+            return other is Quaternion q && x.Equals(q.x) && y.Equals(q.y) && z.Equals(q.z) && w.Equals(q.w);
         }
 
         public override int GetHashCode()
@@ -1243,23 +630,19 @@ namespace UnityEngine
 
         public override string ToString()
         {
-            return ToString(null, null);
+            CultureInfo c = CultureInfo.InvariantCulture;
+            return "(" + x.ToString("F5", c) + ", " + y.ToString("F5", c) + ", " + z.ToString("F5", c) + ", " + w.ToString("F5", c) + ")";
         }
 
-        public string ToString(string format)
+        // Length 1 (identity when the length is zero).
+        private static Quaternion Normalize(Quaternion q)
         {
-            return ToString(format, null);
-        }
-
-        public string ToString(string format, IFormatProvider formatProvider)
-        {
-            if (string.IsNullOrEmpty(format))
+            double mag = Math.Sqrt((double)q.x * q.x + (double)q.y * q.y + (double)q.z * q.z + (double)q.w * q.w);
+            if (mag < float.Epsilon)
             {
-                format = "F5";
+                return identity;
             }
-            formatProvider ??= CultureInfo.InvariantCulture;
-            return "(" + x.ToString(format, formatProvider) + ", " + y.ToString(format, formatProvider) + ", "
-                + z.ToString(format, formatProvider) + ", " + w.ToString(format, formatProvider) + ")";
+            return new Quaternion((float)(q.x / mag), (float)(q.y / mag), (float)(q.z / mag), (float)(q.w / mag));
         }
 
         // Quaternion from an orthonormal basis given as the images of right, up and forward
@@ -1362,9 +745,9 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>RGBA colour with float channels, normally 0..1.</summary>
+    // RGBA colour with float channels, normally 0..1.
     [Serializable]
-    public struct Color : IEquatable<Color>, IFormattable
+    public struct Color
     {
         public float r;
         public float g;
@@ -1387,89 +770,28 @@ namespace UnityEngine
             a = 1f;
         }
 
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return r;
-                    case 1: return g;
-                    case 2: return b;
-                    case 3: return a;
-                    default: throw new IndexOutOfRangeException("Invalid Color index " + index);
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: r = value; break;
-                    case 1: g = value; break;
-                    case 2: b = value; break;
-                    case 3: a = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Color index " + index);
-                }
-            }
-        }
-
         public static Color white => new Color(1f, 1f, 1f, 1f);
         public static Color black => new Color(0f, 0f, 0f, 1f);
         public static Color clear => new Color(0f, 0f, 0f, 0f);
         public static Color red => new Color(1f, 0f, 0f, 1f);
         public static Color green => new Color(0f, 1f, 0f, 1f);
-        public static Color blue => new Color(0f, 0f, 1f, 1f);
-        public static Color yellow => new Color(1f, 0.92156863f, 0.015686275f, 1f);
-        public static Color cyan => new Color(0f, 1f, 1f, 1f);
-        public static Color magenta => new Color(1f, 0f, 1f, 1f);
         public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1f);
-        public static Color grey => new Color(0.5f, 0.5f, 0.5f, 1f);
 
-        /// <summary>Linear interpolation of all four channels with t clamped to [0, 1].</summary>
+        // All four channels, t clamped to [0, 1].
         public static Color Lerp(Color a, Color b, float t)
         {
-            return LerpUnclamped(a, b, Mathf.Clamp01(t));
-        }
-
-        public static Color LerpUnclamped(Color a, Color b, float t)
-        {
+            t = Mathf.Clamp01(t);
             return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
         }
 
-        public static Color operator +(Color a, Color b)
-        {
-            return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
-        }
-
-        public static Color operator -(Color a, Color b)
-        {
-            return new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a);
-        }
-
-        public static Color operator *(Color a, Color b)
-        {
-            return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);
-        }
-
-        public static Color operator *(Color a, float f)
-        {
-            return new Color(a.r * f, a.g * f, a.b * f, a.a * f);
-        }
-
-        public static Color operator *(float f, Color a)
-        {
-            return new Color(a.r * f, a.g * f, a.b * f, a.a * f);
-        }
-
-        public static Color operator /(Color a, float f)
-        {
-            return new Color(a.r / f, a.g / f, a.b / f, a.a / f);
-        }
-
-        /// <summary>Equal when the channels differ by a squared distance below 1e-10.</summary>
+        // Equal when the channels differ by a squared distance below 1e-10.
         public static bool operator ==(Color lhs, Color rhs)
         {
-            return (Vector4)lhs == (Vector4)rhs;
+            float dr = lhs.r - rhs.r;
+            float dg = lhs.g - rhs.g;
+            float db = lhs.b - rhs.b;
+            float da = lhs.a - rhs.a;
+            return dr * dr + dg * dg + db * db + da * da < 0.00001f * 0.00001f;
         }
 
         public static bool operator !=(Color lhs, Color rhs)
@@ -1477,24 +799,9 @@ namespace UnityEngine
             return !(lhs == rhs);
         }
 
-        public static implicit operator Vector4(Color c)
-        {
-            return new Vector4(c.r, c.g, c.b, c.a);
-        }
-
-        public static implicit operator Color(Vector4 v)
-        {
-            return new Color(v.x, v.y, v.z, v.w);
-        }
-
-        public bool Equals(Color other)
-        {
-            return r.Equals(other.r) && g.Equals(other.g) && b.Equals(other.b) && a.Equals(other.a);
-        }
-
         public override bool Equals(object other)
         {
-            return other is Color c && Equals(c);
+            return other is Color c && r.Equals(c.r) && g.Equals(c.g) && b.Equals(c.b) && a.Equals(c.a);
         }
 
         public override int GetHashCode()
@@ -1504,29 +811,14 @@ namespace UnityEngine
 
         public override string ToString()
         {
-            return ToString(null, null);
-        }
-
-        public string ToString(string format)
-        {
-            return ToString(format, null);
-        }
-
-        public string ToString(string format, IFormatProvider formatProvider)
-        {
-            if (string.IsNullOrEmpty(format))
-            {
-                format = "F3";
-            }
-            formatProvider ??= CultureInfo.InvariantCulture;
-            return "RGBA(" + r.ToString(format, formatProvider) + ", " + g.ToString(format, formatProvider) + ", "
-                + b.ToString(format, formatProvider) + ", " + a.ToString(format, formatProvider) + ")";
+            CultureInfo c = CultureInfo.InvariantCulture;
+            return "RGBA(" + r.ToString("F3", c) + ", " + g.ToString("F3", c) + ", " + b.ToString("F3", c) + ", " + a.ToString("F3", c) + ")";
         }
     }
 
-    /// <summary>Axis-aligned rectangle: x, y is the minimum corner.</summary>
+    // Axis-aligned rectangle: x, y is the minimum corner.
     [Serializable]
-    public struct Rect : IEquatable<Rect>
+    public struct Rect
     {
         private float _x;
         private float _y;
@@ -1541,181 +833,21 @@ namespace UnityEngine
             _height = height;
         }
 
-        public Rect(Vector2 position, Vector2 size)
-        {
-            _x = position.x;
-            _y = position.y;
-            _width = size.x;
-            _height = size.y;
-        }
-
-        public static Rect zero => new Rect(0f, 0f, 0f, 0f);
-
-        public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax)
-        {
-            return new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
-        }
-
-        public float x
-        {
-            get { return _x; }
-            set { _x = value; }
-        }
-
-        public float y
-        {
-            get { return _y; }
-            set { _y = value; }
-        }
-
-        public float width
-        {
-            get { return _width; }
-            set { _width = value; }
-        }
-
-        public float height
-        {
-            get { return _height; }
-            set { _height = value; }
-        }
-
-        public Vector2 position
-        {
-            get { return new Vector2(_x, _y); }
-            set
-            {
-                _x = value.x;
-                _y = value.y;
-            }
-        }
-
-        public Vector2 size
-        {
-            get { return new Vector2(_width, _height); }
-            set
-            {
-                _width = value.x;
-                _height = value.y;
-            }
-        }
-
-        public Vector2 center
-        {
-            get { return new Vector2(_x + _width / 2f, _y + _height / 2f); }
-            set
-            {
-                _x = value.x - _width / 2f;
-                _y = value.y - _height / 2f;
-            }
-        }
-
-        public Vector2 min => new Vector2(xMin, yMin);
-        public Vector2 max => new Vector2(xMax, yMax);
-
-        /// <summary>Setting xMin keeps xMax.</summary>
-        public float xMin
-        {
-            get { return Math.Min(_x, _x + _width); }
-            set
-            {
-                float oldMax = xMax;
-                _x = value;
-                _width = oldMax - _x;
-            }
-        }
-
-        public float yMin
-        {
-            get { return Math.Min(_y, _y + _height); }
-            set
-            {
-                float oldMax = yMax;
-                _y = value;
-                _height = oldMax - _y;
-            }
-        }
-
-        /// <summary>Setting xMax keeps xMin.</summary>
-        public float xMax
-        {
-            get { return Math.Max(_x, _x + _width); }
-            set { _width = value - _x; }
-        }
-
-        public float yMax
-        {
-            get { return Math.Max(_y, _y + _height); }
-            set { _height = value - _y; }
-        }
-
-        public bool Contains(Vector2 point)
-        {
-            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-        }
-
-        public bool Contains(Vector3 point)
-        {
-            return Contains(new Vector2(point.x, point.y));
-        }
-
-        public bool Overlaps(Rect other)
-        {
-            return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
-        }
-
-        public static bool operator ==(Rect lhs, Rect rhs)
-        {
-            return lhs._x == rhs._x && lhs._y == rhs._y && lhs._width == rhs._width && lhs._height == rhs._height;
-        }
-
-        public static bool operator !=(Rect lhs, Rect rhs)
-        {
-            return !(lhs == rhs);
-        }
-
-        public bool Equals(Rect other)
-        {
-            return _x.Equals(other._x) && _y.Equals(other._y) && _width.Equals(other._width) && _height.Equals(other._height);
-        }
-
-        public override bool Equals(object other)
-        {
-            return other is Rect r && Equals(r);
-        }
-
-        public override int GetHashCode()
-        {
-            return HashCode.Combine(_x, _y, _width, _height);
-        }
-
-        public override string ToString()
-        {
-            CultureInfo c = CultureInfo.InvariantCulture;
-            return "(x:" + _x.ToString("F2", c) + ", y:" + _y.ToString("F2", c) + ", width:" + _width.ToString("F2", c)
-                + ", height:" + _height.ToString("F2", c) + ")";
-        }
+        public float width => _width;
+        public float height => _height;
     }
 
-    /// <summary>Float maths helpers. Angles for Sin/Cos/... are in radians; the *Angle helpers use degrees.</summary>
+    // Float maths helpers. Sin/Cos/... take radians; DeltaAngle uses degrees.
     public static class Mathf
     {
         public const float PI = (float)Math.PI;
         public const float Infinity = float.PositiveInfinity;
-        public const float NegativeInfinity = float.NegativeInfinity;
         public const float Deg2Rad = (float)(Math.PI / 180.0);
         public const float Rad2Deg = (float)(180.0 / Math.PI);
-        /// <summary>The smallest positive float.</summary>
-        public static readonly float Epsilon = float.Epsilon;
 
         public static float Abs(float f)
         {
             return Math.Abs(f);
-        }
-
-        public static int Abs(int value)
-        {
-            return Math.Abs(value);
         }
 
         public static float Sin(float f)
@@ -1736,11 +868,6 @@ namespace UnityEngine
         public static float Asin(float f)
         {
             return (float)Math.Asin(f);
-        }
-
-        public static float Acos(float f)
-        {
-            return (float)Math.Acos(f);
         }
 
         public static float Atan(float f)
@@ -1768,70 +895,9 @@ namespace UnityEngine
             return (float)Math.Exp(power);
         }
 
-        /// <summary>Natural logarithm.</summary>
-        public static float Log(float f)
-        {
-            return (float)Math.Log(f);
-        }
-
-        public static float Log(float f, float p)
-        {
-            return (float)Math.Log(f, p);
-        }
-
-        public static float Log10(float f)
-        {
-            return (float)Math.Log10(f);
-        }
-
-        /// <summary>1 for zero and positive values, -1 for negative ones.</summary>
-        public static float Sign(float f)
-        {
-            return f >= 0f ? 1f : -1f;
-        }
-
         public static float Min(float a, float b)
         {
             return a < b ? a : b;
-        }
-
-        public static float Min(params float[] values)
-        {
-            if (values == null || values.Length == 0)
-            {
-                return 0f;
-            }
-            float m = values[0];
-            for (int i = 1; i < values.Length; i++)
-            {
-                if (values[i] < m)
-                {
-                    m = values[i];
-                }
-            }
-            return m;
-        }
-
-        public static int Min(int a, int b)
-        {
-            return a < b ? a : b;
-        }
-
-        public static int Min(params int[] values)
-        {
-            if (values == null || values.Length == 0)
-            {
-                return 0;
-            }
-            int m = values[0];
-            for (int i = 1; i < values.Length; i++)
-            {
-                if (values[i] < m)
-                {
-                    m = values[i];
-                }
-            }
-            return m;
         }
 
         public static float Max(float a, float b)
@@ -1839,59 +905,12 @@ namespace UnityEngine
             return a > b ? a : b;
         }
 
-        public static float Max(params float[] values)
-        {
-            if (values == null || values.Length == 0)
-            {
-                return 0f;
-            }
-            float m = values[0];
-            for (int i = 1; i < values.Length; i++)
-            {
-                if (values[i] > m)
-                {
-                    m = values[i];
-                }
-            }
-            return m;
-        }
-
         public static int Max(int a, int b)
         {
             return a > b ? a : b;
         }
 
-        public static int Max(params int[] values)
-        {
-            if (values == null || values.Length == 0)
-            {
-                return 0;
-            }
-            int m = values[0];
-            for (int i = 1; i < values.Length; i++)
-            {
-                if (values[i] > m)
-                {
-                    m = values[i];
-                }
-            }
-            return m;
-        }
-
         public static float Clamp(float value, float min, float max)
-        {
-            if (value < min)
-            {
-                value = min;
-            }
-            else if (value > max)
-            {
-                value = max;
-            }
-            return value;
-        }
-
-        public static int Clamp(int value, int min, int max)
         {
             if (value < min)
             {
@@ -1917,58 +936,13 @@ namespace UnityEngine
             return value;
         }
 
-        /// <summary>a + (b - a) * t with t clamped to [0, 1].</summary>
+        // a + (b - a) * t with t clamped to [0, 1].
         public static float Lerp(float a, float b, float t)
         {
             return a + (b - a) * Clamp01(t);
         }
 
-        public static float LerpUnclamped(float a, float b, float t)
-        {
-            return a + (b - a) * t;
-        }
-
-        /// <summary>Where value lies between a and b, clamped to [0, 1]; 0 when a == b.</summary>
-        public static float InverseLerp(float a, float b, float value)
-        {
-            if (a != b)
-            {
-                return Clamp01((value - a) / (b - a));
-            }
-            return 0f;
-        }
-
-        public static float MoveTowards(float current, float target, float maxDelta)
-        {
-            if (Math.Abs(target - current) <= maxDelta)
-            {
-                return target;
-            }
-            return current + Sign(target - current) * maxDelta;
-        }
-
-        /// <summary>Hermite interpolation (ease in and out) from 'from' to 'to', t clamped to [0, 1].</summary>
-        public static float SmoothStep(float from, float to, float t)
-        {
-            t = Clamp01(t);
-            t = -2f * t * t * t + 3f * t * t;
-            return to * t + from * (1f - t);
-        }
-
-        /// <summary>t wrapped into [0, length).</summary>
-        public static float Repeat(float t, float length)
-        {
-            return Clamp(t - (float)Math.Floor(t / length) * length, 0f, length);
-        }
-
-        /// <summary>t bouncing between 0 and length.</summary>
-        public static float PingPong(float t, float length)
-        {
-            t = Repeat(t, length * 2f);
-            return length - Math.Abs(t - length);
-        }
-
-        /// <summary>Shortest difference in degrees from current to target, in (-180, 180].</summary>
+        // Shortest difference in degrees from current to target, in (-180, 180].
         public static float DeltaAngle(float current, float target)
         {
             float delta = Repeat(target - current, 360f);
@@ -1979,35 +953,13 @@ namespace UnityEngine
             return delta;
         }
 
-        /// <summary>Interpolates degrees the shorter way round, t clamped to [0, 1].</summary>
-        public static float LerpAngle(float a, float b, float t)
+        // t wrapped into [0, length).
+        private static float Repeat(float t, float length)
         {
-            float delta = Repeat(b - a, 360f);
-            if (delta > 180f)
-            {
-                delta -= 360f;
-            }
-            return a + delta * Clamp01(t);
+            return Clamp(t - (float)Math.Floor(t / length) * length, 0f, length);
         }
 
-        public static float MoveTowardsAngle(float current, float target, float maxDelta)
-        {
-            float deltaAngle = DeltaAngle(current, target);
-            if (-maxDelta < deltaAngle && deltaAngle < maxDelta)
-            {
-                return target;
-            }
-            target = current + deltaAngle;
-            return MoveTowards(current, target, maxDelta);
-        }
-
-        /// <summary>True when a and b differ by less than a relative 1e-6 (or a tiny absolute amount).</summary>
-        public static bool Approximately(float a, float b)
-        {
-            return Math.Abs(b - a) < Math.Max(0.000001f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8f);
-        }
-
-        /// <summary>Rounds to the nearest whole number; halves go to the even one.</summary>
+        // Halves go to the even whole number.
         public static float Round(float f)
         {
             return (float)Math.Round(f);
@@ -2016,16 +968,6 @@ namespace UnityEngine
         public static int RoundToInt(float f)
         {
             return (int)Math.Round(f);
-        }
-
-        public static float Floor(float f)
-        {
-            return (float)Math.Floor(f);
-        }
-
-        public static float Ceil(float f)
-        {
-            return (float)Math.Ceiling(f);
         }
 
         public static int FloorToInt(float f)
@@ -2037,39 +979,15 @@ namespace UnityEngine
         {
             return (int)Math.Ceiling(f);
         }
-
-        public static bool IsPowerOfTwo(int value)
-        {
-            return value > 0 && (value & (value - 1)) == 0;
-        }
-
-        public static int NextPowerOfTwo(int value)
-        {
-            if (value <= 1)
-            {
-                return 1;
-            }
-            value--;
-            value |= value >> 1;
-            value |= value >> 2;
-            value |= value >> 4;
-            value |= value >> 8;
-            value |= value >> 16;
-            return value + 1;
-        }
     }
 
-    /// <summary>
-    /// The engine's random numbers, from one System.Random. The host calls InitState(seed) to make
-    /// a run repeatable.
-    /// </summary>
+    // The engine's random numbers, from one System.Random; the host calls InitState(seed) to make a run repeatable.
     public static class Random
     {
         private const int ValueSteps = 1 << 24;
         private static readonly object _lock = new object();
         private static System.Random _random = new System.Random();
 
-        /// <summary>Reseeds the generator: the same seed gives the same sequence.</summary>
         public static void InitState(int seed)
         {
             lock (_lock)
@@ -2078,26 +996,26 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>A number in [0, 1], both ends included.</summary>
+        // In [0, 1], both ends included.
         public static float value
         {
             get
             {
                 lock (_lock)
                 {
-                    return NextValue();
+                    return _random.Next(0, ValueSteps + 1) / (float)ValueSteps;
                 }
             }
         }
 
-        /// <summary>A number between minInclusive and maxInclusive, both ends included.</summary>
+        // Both ends included.
         public static float Range(float minInclusive, float maxInclusive)
         {
             float t = value;
             return minInclusive + (maxInclusive - minInclusive) * t;
         }
 
-        /// <summary>A whole number from minInclusive up to but not including maxExclusive; minInclusive when maxExclusive &lt;= minInclusive.</summary>
+        // maxExclusive excluded; minInclusive when maxExclusive <= minInclusive.
         public static int Range(int minInclusive, int maxExclusive)
         {
             if (maxExclusive <= minInclusive)
@@ -2108,102 +1026,6 @@ namespace UnityEngine
             {
                 return _random.Next(minInclusive, maxExclusive);
             }
-        }
-
-        /// <summary>A random point inside or on a sphere of radius 1.</summary>
-        public static Vector3 insideUnitSphere
-        {
-            get
-            {
-                lock (_lock)
-                {
-                    while (true)
-                    {
-                        float px = NextSigned();
-                        float py = NextSigned();
-                        float pz = NextSigned();
-                        if (px * px + py * py + pz * pz <= 1f)
-                        {
-                            return new Vector3(px, py, pz);
-                        }
-                    }
-                }
-            }
-        }
-
-        /// <summary>A random point inside or on a circle of radius 1.</summary>
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                lock (_lock)
-                {
-                    while (true)
-                    {
-                        float px = NextSigned();
-                        float py = NextSigned();
-                        if (px * px + py * py <= 1f)
-                        {
-                            return new Vector2(px, py);
-                        }
-                    }
-                }
-            }
-        }
-
-        /// <summary>A random point on the surface of a sphere of radius 1.</summary>
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                lock (_lock)
-                {
-                    while (true)
-                    {
-                        float px = NextSigned();
-                        float py = NextSigned();
-                        float pz = NextSigned();
-                        float sqr = px * px + py * py + pz * pz;
-                        if (sqr <= 1f && sqr > 1e-4f)
-                        {
-                            float mag = (float)Math.Sqrt(sqr);
-                            return new Vector3(px / mag, py / mag, pz / mag);
-                        }
-                    }
-                }
-            }
-        }
-
-        /// <summary>A uniformly distributed random rotation.</summary>
-        public static Quaternion rotation
-        {
-            get
-            {
-                lock (_lock)
-                {
-                    double u1 = _random.NextDouble();
-                    double u2 = _random.NextDouble() * 2.0 * Math.PI;
-                    double u3 = _random.NextDouble() * 2.0 * Math.PI;
-                    double a = Math.Sqrt(1.0 - u1);
-                    double b = Math.Sqrt(u1);
-                    return new Quaternion((float)(a * Math.Sin(u2)), (float)(a * Math.Cos(u2)),
-                        (float)(b * Math.Sin(u3)), (float)(b * Math.Cos(u3)));
-                }
-            }
-        }
-
-        public static Quaternion rotationUniform => rotation;
-
-        // Caller holds _lock.
-        private static float NextValue()
-        {
-            return _random.Next(0, ValueSteps + 1) / (float)ValueSteps;
-        }
-
-        // Caller holds _lock. A number in [-1, 1].
-        private static float NextSigned()
-        {
-            return NextValue() * 2f - 1f;
         }
     }
 }
