@@ -378,6 +378,13 @@ namespace UnityEngine
                 }
             }
         }
+
+        public static Vector4 one => new Vector4(1f, 1f, 1f, 1f);
+
+        public static Vector4 operator *(Vector4 a, float d)
+        {
+            return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
+        }
     }
 
     // Rotation as a quaternion (x, y, z imaginary, w real). a * b applies b first, then a; q * v rotates v.
@@ -616,6 +623,17 @@ namespace UnityEngine
                 point.x + rotation.w * tx + (rotation.y * tz - rotation.z * ty),
                 point.y + rotation.w * ty + (rotation.z * tx - rotation.x * tz),
                 point.z + rotation.w * tz + (rotation.x * ty - rotation.y * tx));
+        }
+
+        // Same rotation when the dot product is above 1 - 1e-6.
+        public static bool operator ==(Quaternion lhs, Quaternion rhs)
+        {
+            return Dot(lhs, rhs) > 1f - kEpsilon;
+        }
+
+        public static bool operator !=(Quaternion lhs, Quaternion rhs)
+        {
+            return !(lhs == rhs);
         }
 
         public override bool Equals(object other)
