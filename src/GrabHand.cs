@@ -211,7 +211,7 @@ public class GrabHand : NetworkBehaviour, IBindable
         {
             // Snap the hand to the item's grip point first. Then parenting and the local pose
             // leave the item where it was.
-            transform.SetPositionAndRotation(inHand.transform.TransformPoint(inHand.GrabAnchor), inHand.transform.rotation * inHand.GrabRotation);
+            transform.SetPositionAndRotation(inHand.transform.position - inHand.transform.rotation * Quaternion.Inverse(inHand.GrabRotation) * inHand.GrabAnchor, inHand.transform.rotation * Quaternion.Inverse(inHand.GrabRotation));
             inHand.transform.SetParent(transform);
             inHand.transform.SetLocalPositionAndRotation(inHand.GrabAnchor, inHand.GrabRotation);
 
