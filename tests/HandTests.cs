@@ -191,7 +191,7 @@ public class HandTests : StandInTest
     AssertNear(Vector3.up, first.transform.localPosition);
     Assert.True(Angle(Quaternion.Euler(90, 0, 0), first.transform) + Angle(Quaternion.Euler(0, -30, 180), Engine.Get<Transform>(rig.LeftPocket, "_thumb")) < 0.1f);
     Steps(1);
-    Assert.True(!sparks.isPlaying && Shown(hints) == null);
+    Assert.True(!sparks.isPlaying && Shown(hints) == "");
 
     Click(rig.LeftGrab);
     rig.LeftPocketInput.Perform(); // the left pocket is full
