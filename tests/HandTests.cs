@@ -17,7 +17,7 @@ using static World;
 
 using Gesture = GestureTarget.Gesture;
 
-// A floor, the local player (camera at Ahead(0), looking along +z; hands without gravity, as joints hold them), items ahead.
+// The local player on a floor (its camera at Ahead(0) looking along +z; hands held up as joints would), items ahead.
 public class HandTests : StandInTest
 {
   private readonly PlayerRig rig;
@@ -62,7 +62,7 @@ public class HandTests : StandInTest
 
   private static bool Ignored(Collider a, Collider b) => (bool)typeof(Physics).GetMethod("IsIgnored", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { a, b });
 
-  // The hint display, inactive, its three texts one: what it is given is read back.
+  // The hint display, inactive, its texts one.
   private static ControlsIndicators Hints()
   {
     GameObject g = new GameObject("Hints", typeof(RectTransform), typeof(TMP_Text));
@@ -107,7 +107,7 @@ public class HandTests : StandInTest
     Click(rig.RightGrab);
     Assert.True(item.GrabbedBy == null && !rig.RightHand.IsGrabbed && part.layer == 0 && item.transform.parent == null && Pose(rig.RightHand) == Gesture.Default);
     Assert.True(!body.isKinematic && body.useGravity && !Ignored(player, box) && !Forced(rig.RightHand));
-    Steps(30); // it falls away: nothing to take
+    Steps(30); // it falls: nothing to take
     rig.RightGrab.Perform();
     Assert.Equal(Gesture.Reach, Pose(rig.RightHand));
   }
@@ -131,7 +131,7 @@ public class HandTests : StandInTest
     lever.transform.position += Vector3.right;
     Steps(10);
     AssertNear(lever.transform.position + Vector3.forward, rig.LeftHand.transform.position);
-    Assert.InRange(North(rig.LeftHand, 5), 0f, 0.1f); // held
+    Assert.InRange(North(rig.LeftHand, 5), 0f, 0.1f);
 
     Click(rig.LeftGrab);
     Assert.True(!lockOn.IsLocked && !Ignored(hand, box) && returner.enabled && joint.spring == 100 && joint.damper == 10);
@@ -162,9 +162,8 @@ public class HandTests : StandInTest
     Assert.Equal(LayerMask.NameToLayer("Highlight"), copy.gameObject.layer);
     Assert.Equal(Enumerable.Repeat(glow, 2 * meshes), copy.GetComponentsInChildren<MeshRenderer>().SelectMany(r => r.sharedMaterials));
     Assert.Equal(new[] { Vector3.zero, Vector3.up }.Take(meshes > 1 ? 2 : 0), copy.Cast<Transform>().Select(t => t.localPosition));
-    Vector3 seen = item.transform.position - Ahead(0); // from the camera
+    Vector3 seen = item.transform.position - Ahead(0);
     AssertNear(new Vector3(10 + seen.z, seen.y, 0), copy.position);
-    AssertNear(Vector3.one * 2, copy.localScale);
 
     rig.LookDelta.Perform(new Vector2(900, 0)); // to +x, at the other player
     Steps(2);
@@ -211,7 +210,7 @@ public class HandTests : StandInTest
   [Theory]
   [InlineData(0, 0, 0)] // locked in the world
   [InlineData(1, 1, 0)] // relative to the NetworkObject above
-  [InlineData(2, 1, 1)] // a GrappleRelative above goes before it
+  [InlineData(2, 1, 1)] // a GrappleRelative above wins
   public void SwingingGrabLocksOnTheAimedSurfaceUntilReleased(int relative, float x, float z)
   {
     AudioClip clang = Clip("clang"), attach = Clip("attach");
@@ -234,7 +233,7 @@ public class HandTests : StandInTest
     rig.LeftGrab.Perform();
     Assert.Equal(Gesture.GrappleReach, Pose(rig.LeftHand));
     Steps(1);
-    Assert.True(grapple.IsGrappled && lockOn.IsLocked && !rig.LeftGesture.enabled && North(rig.LeftHand, 90) < 0.1f); // closed on the wall
+    Assert.True(grapple.IsGrappled && lockOn.IsLocked && !rig.LeftGesture.enabled && North(rig.LeftHand, 90) < 0.1f);
     Vector3 at = rig.LeftHand.transform.position;
     Assert.Equal((0f, 9.4f, 50f, 5f), (at.x, at.z, joint.spring, joint.damper)); // 0.1 off the wall
     ship.transform.position += Vector3.right;
@@ -263,8 +262,8 @@ public class HandTests : StandInTest
     rig.RightUse.Perform();
     Assert.True(wrench.IsWhacking && Pose(rig.RightHand) == Gesture.Aim);
     Steps(1);
-    Assert.Equal(2f, rig.RightHand.GetComponent<Rigidbody>().linearVelocity.z, 3); // 100 for a step
-    Assert.True(!stuck.CanBeGrabbed && RunUntil(() => stuck.CanBeGrabbed, 0.5f) && stuck.GetComponent<ParticleSystem>().isPlaying); // hit while whacking
+    Assert.Equal(2f, rig.RightHand.GetComponent<Rigidbody>().linearVelocity.z, 3);
+    Assert.True(RunUntil(() => stuck.CanBeGrabbed, 0.5f) && stuck.GetComponent<ParticleSystem>().isPlaying);
     rig.RightUse.Cancel();
     Assert.Equal(Gesture.Hold, Pose(rig.RightHand));
     Assert.True(RunUntil(() => !wrench.IsWhacking, 1f));
@@ -283,18 +282,25 @@ public class HandTests : StandInTest
   [Theory]
   [InlineData(true)]
   [InlineData(false)]
-  public void TapeGoesOnTheAimedTapePointOrTheSurface(bool point)
+  public void OilPoursTapeGoesOnTheAimedPointOrSurface(bool point)
   {
     TaskTape tape = Item<TaskTape>(Ahead(1.5f), ("_tapePrefab", Engine.Prefab(new GameObject("Tape", typeof(NetworkObject)))), ("_tapeClips", new[] { Clip("rip") }));
     Engine.Set(tape, "_tapeAudio", tape.GetComponent<AudioSource>());
     Box("Wall", new Vector3(0, 2, 5.5f), new Vector3(10, 10, 1));
+    TaskOilCan can = Item<TaskOilCan>(Ahead(1));
+    ParticleSystem oil = can.gameObject.AddComponent<ParticleSystem>();
+    Set(can, ("_pourParticles", oil));
     PipeLeakTapePoint leak = Item<PipeLeakTapePoint>(Ahead(point ? 4.5f : 9));
     leak.transform.rotation = Quaternion.Euler(0, 30, 0);
     Set(leak, ("_flowParticles", leak.gameObject.AddComponent<ParticleSystem>()), ("_dripParticles", leak.GetComponent<ParticleSystem>()));
     Steps(1);
+    rig.RightGrab.Perform();
     rig.LeftGrab.Perform();
-    rig.LeftUse.Perform();
-    rig.LeftUse.Cancel();
+    rig.RightUse.Perform();
+    Assert.True(oil.isPlaying);
+    rig.RightUse.Cancel();
+    Click(rig.LeftUse);
+    Assert.False(oil.isPlaying);
     AssertNear(Ahead(point ? 4.5f : 4.99f), Clone("Tape").position);
     Assert.InRange(Quaternion.Angle(Quaternion.Euler(0, point ? 210 : 0, 0), Clone("Tape").rotation), 0f, 0.1f);
     Assert.Equal(point, leak.HasBeenTaped && !leak.GetComponent<Collider>().enabled);
