@@ -10,6 +10,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Utilities;
+using UnityEngine.UI;
 
 using Xunit;
 
@@ -61,25 +62,6 @@ public class HandTests : StandInTest
   private static Transform Clone(string prefab) => UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsSortMode.InstanceID).Single(t => t.name == prefab + "(Clone)");
 
   private static bool Ignored(Collider a, Collider b) => (bool)typeof(Physics).GetMethod("IsIgnored", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { a, b });
-
-  // The hint display, inactive, its texts one.
-  private static ControlsIndicators Hints()
-  {
-    GameObject g = new GameObject("Hints", typeof(RectTransform), typeof(TMP_Text));
-    g.SetActive(false);
-    TextTransition text = g.AddComponent<TextTransition>();
-    Set(text, ("_newText", g.GetComponent<TMP_Text>()), ("_oldText", g.GetComponent<TMP_Text>()), ("_newTextMask", g.transform), ("_oldTextMask", g.transform));
-    ControlsIndicators hints = g.AddComponent<ControlsIndicators>();
-    Set(hints, ("_leftIndicator", text), ("_rightIndicator", text), ("_centerIndicator", text), ("_focuser", g.AddComponent<FocusIndicator>()));
-    return hints;
-  }
-
-  private static ControlsIndicators.Indicators Hint(string text)
-  {
-    object hint = new ControlsIndicators.Indicators();
-    Set(hint, ("Left", text), ("Right", text), ("Center", text));
-    return (ControlsIndicators.Indicators)hint;
-  }
 
   private static string Shown(ControlsIndicators hints) => Engine.Get<TextTransition>(hints, "_leftIndicator").Current;
 
@@ -174,8 +156,8 @@ public class HandTests : StandInTest
   [Fact]
   public void PocketStoresTakesBackAndSwingingPockets()
   {
-    ControlsIndicators hints = Hints();
-    Engine.Build("Hint", g => Set(g.AddComponent<IndicatorPocketing>(), ("_toIndicate", hints), ("_indicate", Hint("pockets"))));
+    ControlsIndicators hints = Hud.Make().Indicators;
+    Engine.Build("Hint", g => Set(g.AddComponent<IndicatorPocketing>(), ("_toIndicate", hints), ("_indicate", UiKit.Hints("pockets"))));
     (string, object)[] pose = { ("_configPocketAnchor", Vector3.up), ("_configPocketRotation", Quaternion.Euler(90, 0, 0)), ("_configPocketFingers", Vector3.forward * 30) };
     TrackingGrabbable first = Item<TrackingGrabbable>(Ahead(1.5f), pose), second = Item<TrackingGrabbable>(Ahead(2), pose);
     ConfigGrabbable lever = Item<ConfigGrabbable>(Ahead(2.5f));
@@ -249,6 +231,52 @@ public class HandTests : StandInTest
   }
 
   [Fact]
+  public void GrappleIconAimsGrows()
+  {
+    Image c = UiKit.Make("X", UiKit.Make("UI", null, g => g.AddComponent<Canvas>(), 1000, 500).transform, g => g.AddComponent<Image>()).GetComponent<Image>();
+    Transform o = UiKit.Make("O", c.transform, g => Set(g.AddComponent<GrappleHighlight>(), ("_shrinkSpeed", 10f), ("_targetColor", Color.green), ("_grappleDistance", 5f), ("_grappleRadius", .5f))).transform;
+    Box("T", new Vector3(.3f, 1.9f, 4), Vector3.one / 2);
+    Steps(50);
+    rig.Switch.Perform();
+    Steps(1);
+    Assert.True(c.rectTransform.anchoredPosition.x > 505 && c.color == Color.green);
+    rig.LookDelta.Perform(new Vector2(900, 0));
+    Steps(49);
+    Assert.True(Mathf.Abs(o.localScale.x - .91f) < .01f && c.color == default);
+  }
+
+  [Fact]
+  public void BlockPlacedSmashedDeleted()
+  {
+    GameObject p = Engine.Prefab(new GameObject("B", typeof(NetworkObject), typeof(BoxCollider)));
+    p.tag = "PlayerBuilt";
+    Item<DebugPlacer>(Ahead(1.5f), ("_placementPrefab", Engine.Prefab(new GameObject())), ("_placedPrefab", p));
+    Item<DebugDeleter>(Ahead(2));
+    Box("W", new Vector3(0, 2, 5.5f), new Vector3(9, 9, 1));
+    Steps(1);
+    rig.RightGrab.Perform();
+    rig.LeftGrab.Perform();
+    Click(rig.RightUse);
+    rig.Root.transform.position = new Vector3(1, 1, 0);
+    rig.LookDelta.Perform(new Vector2(0, 100));
+    Steps(1);
+    Click(rig.RightUse);
+    rig.Root.transform.position = new Vector3(-1, 1, 0);
+    rig.LookDelta.Perform(new Vector2(900, 0));
+    Steps(1);
+    Click(rig.RightUse);
+    Transform b = Clone("B");
+    AssertNear(new Vector3(.5f, 2.3408f, 2.5f), b.position);
+    Box("S", new Vector3(.5f, 2, 2.5f), Vector3.one * 2, g => Set(g.AddComponent<BlockSmasher>(), ("_smashHitbox", g.GetComponent<BoxCollider>()))).isTrigger = true;
+    Steps(1);
+    Assert.True(b.CompareTag("Removable") && b.GetComponent<Rigidbody>());
+    rig.Root.transform.position = new Vector3(-1, 1, 1);
+    Click(rig.LeftUse);
+    Steps(1);
+    Assert.True(b == null);
+  }
+
+  [Fact]
   public void WrenchWhacksAStuckItemLooseAndCubeSpawnsCopies()
   {
     TaskWrench wrench = Item<TaskWrench>(Ahead(1.5f), ("_whackForce", 100f));
@@ -309,13 +337,13 @@ public class HandTests : StandInTest
   [Fact]
   public void FlippablesToggleOpenablesOpenButtonsPress()
   {
-    ControlsIndicators hints = Hints();
+    ControlsIndicators hints = Hud.Make().Indicators;
     List<bool> sent = new List<bool>();
     UnityEvent<bool> flipped = new UnityEvent<bool>();
     flipped.AddListener(sent.Add);
     Quaternion open = Quaternion.Euler(0, 0, 90);
-    OpenableGrabbable door = Item<IndicatingOpenableGrabbable>(Ahead(1.5f), ("_rotateSpeed", 10f), ("_openRotation", open), ("_toIndicate", hints), ("_openedIndication", Hint("opened")));
-    FlippableGrabbable lever = Item<IndicatingFlippableGrabbable>(Ahead(2), ("_rotateSpeed", 10f), ("_openRotation", open), ("_toTrigger", flipped), ("_toIndicate", hints), ("_grabIndication", Hint("flip")), ("_flipIndication", Hint("flipped")));
+    OpenableGrabbable door = Item<IndicatingOpenableGrabbable>(Ahead(1.5f), ("_rotateSpeed", 10f), ("_openRotation", open), ("_toIndicate", hints), ("_openedIndication", UiKit.Hints("opened")));
+    FlippableGrabbable lever = Item<IndicatingFlippableGrabbable>(Ahead(2), ("_rotateSpeed", 10f), ("_openRotation", open), ("_toTrigger", flipped), ("_toIndicate", hints), ("_grabIndication", UiKit.Hints("flip")), ("_flipIndication", UiKit.Hints("flipped")));
     ItemReplaceTask task = Engine.Build("Task", g => g.AddComponent<ItemReplaceTask>().enabled = false).GetComponent<ItemReplaceTask>();
     ProblemButton button = Item<ProblemButton>(new Vector3(1.5f, 1.9f, 0), ("_pressDistance", 0.1f), ("_pressSpeed", 10f), ("_problemCaused", task));
     Steps(1);
