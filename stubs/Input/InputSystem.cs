@@ -1,4 +1,4 @@
-// Stand-in for the Input System package: actions that the game enables and listens to, and
+// Stand-in for the input package: actions that the game enables and listens to, and
 // that the host (the start, the tests) performs with a value and cancels, as a device would.
 using System;
 using System.Collections;

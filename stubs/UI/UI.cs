@@ -1,4 +1,4 @@
-// Stand-in for the engine's uGUI and event-system types and for TextMeshPro's text and input
+// Stand-in for the engine's UI and event-system types and for the text package's text and input
 // field: they hold the state the game sets and reads back (text, colour, selection, clicks).
 using System.Linq;
 
