@@ -120,6 +120,12 @@ namespace UnityEngine
             {
                 return;
             }
+            if (parent is object && parent.IsChildOf(this))
+            {
+                // A transform cannot go under itself or its own child: refused, as the engine does.
+                System.Console.Error.WriteLine($"SetParent: {parent.name} is {name} or below it");
+                return;
+            }
             Vector3 worldPosition = position;
             Quaternion worldRotation = rotation;
             Vector3 worldScale = lossyScale;
