@@ -12,7 +12,6 @@ using UnityEngine.UI;
 
 using Xunit;
 
-/// <summary>The world: elevator, doors, interior, cables, saves, ambient motion and sound.</summary>
 public class WorldTests : StandInTest
 {
 	static readonly string[] Panels = { "_leftOuter", "_leftInner", "_rightOuter", "_rightInner" };
