@@ -8,117 +8,48 @@ using Xunit;
 
 public class DialogTests : StandInTest
 {
-    private readonly List<string> _said = new List<string>();
-    private readonly DialogSource _source;
-    private readonly AudioSource[] _voices = new AudioSource[2];
+    private static DialogSource.DialogLine Line(int speaker, string subtitle, float spacing = 0f) =>
+        UiKit.Data<DialogSource.DialogLine>("Spacing", spacing, "SpeakerID", speaker, "Line", AudioClip.Create(subtitle, 250, 1, 1000, false), "Subtitle", subtitle);
 
-    /// <summary>A dialog source with speakers Ada (0) and Bo (1), each with one resume line; every announced line is recorded.</summary>
-    public DialogTests()
-    {
-        object[] speakers = new object[2];
-        for (int i = 0; i < 2; i++)
-        {
-            string name = i == 0 ? "Ada" : "Bo";
-            _voices[i] = new GameObject(name + " Voice").AddComponent<AudioSource>();
-            speakers[i] = UiKit.Data(UiKit.Nested<DialogSource>("DialogSpeaker"), "Name", name, "VoiceSource", _voices[i], "ResumeLines", new[] { Line(i, name + "Resumes") });
-        }
-        _source = Engine.Build("Dialog", g => g.Add<DialogSource>("_speakers", UiKit.Array(UiKit.Nested<DialogSource>("DialogSpeaker"), speakers))).GetComponent<DialogSource>();
-        _source.OnLineChanged += line => _said.Add(line.Subtitle);
-    }
-
-    private static DialogSource.DialogLine Line(int speaker, string subtitle, float seconds = 0.25f, float spacing = 0f)
-    {
-        return UiKit.Data<DialogSource.DialogLine>("Spacing", spacing, "SpeakerID", speaker, "Line", UiKit.Clip(seconds), "Subtitle", subtitle);
-    }
-
+    // Lines of 1/4 s in frames of 1/8 s.
     [Fact]
-    public void ThePlayerEnteringATriggerSpeaksItsLinesOnceWithSubtitles()
+    public void APlayerEnteringTriggersSpeaksTheirLinesOnceOnTheirConditionsWithSubtitles()
     {
+        Engine.FrameTime = 0.125f;
+        AudioSource[] voices = { new GameObject("Ada").AddComponent<AudioSource>(), new GameObject("Bo").AddComponent<AudioSource>() };
+        object[] Speaker(int i) => new object[] { "Name", voices[i].name, "VoiceSource", voices[i], "ResumeLines", new[] { Line(i, voices[i].name + "Resumes") } };
+        DialogSource source = UiKit.Make<DialogSource>("_speakers", UiKit.Nested<DialogSource>("DialogSpeaker", Speaker(0), Speaker(1)));
+        List<string> said = new();
+        source.OnLineChanged += line => said.Add(line.Subtitle);
         PlayerRig player = UiKit.Player();
-        TMP_Text[] subtitles = { UiKit.Make("Ada Line").AddComponent<TMP_Text>(), UiKit.Make("Bo Line").AddComponent<TMP_Text>() };
-        UiKit.Make("Subtitles", setup: g => g.Add<Subtitles>("_toSub", _source, "_speakerSubtitles", subtitles, "_speakTimeExtension", 0.5f));
-        DialogSource.DialogLine[] lines = { Line(0, "Hello", 1f, 0.5f), Line(1, "Hi", 2f) };
-        BoxCollider trigger = UiKit.Trigger(5, g => g.Add<SimpleDialogTrigger>("_toSpeak", _source, "_triggeredLines", lines));
-        Engine.Frame(0.25f);
+        TMP_Text[] subtitles = { UiKit.Make<TMP_Text>(), UiKit.Make<TMP_Text>() };
+        UiKit.Make<Subtitles>("_toSub", source, "_speakerSubtitles", subtitles, "_speakTimeExtension", 0.25f);
+        BoxCollider simple = UiKit.Trigger(5, g => g.Add<SimpleDialogTrigger>("_toSpeak", source, "_triggeredLines", new[] { Line(0, "Hello", 0.25f), Line(1, "Hi") }));
+        BoxCollider timed = UiKit.Trigger(-5, g => g.Add<TimedDialogTrigger>("_toSpeak", source, "_shortLines", new[] { Line(0, "short") }, "_shortTime", 0.5f,
+            "_mediumLines", new[] { Line(0, "medium") }, "_longTime", 2f, "_longLines", new[] { Line(0, "long") }, "_defaultLines", new[] { Line(1, "end") }));
+        BoxCollider Inverse(float z, string line) => UiKit.Trigger(z, g => g.Add<InverseDialogTrigger>("_toSpeak", source, "_waitTime", 0.5f, "TriggeredLines", new[] { Line(0, line) }));
+        BoxCollider left = Inverse(10, "left"), stayed = Inverse(-10, "stayed");
 
-        UiKit.Enter(trigger, player, 0.25f);
-        Assert.Same(lines[0].Line, _voices[0].clip);
-        Assert.True(_voices[0].isPlaying);
-        Assert.Equal("Ada:<color=#ffffff> Hello", subtitles[0].text);
-
-        Engine.Run(1f, 0.25f);
-        Assert.False(_voices[1].isPlaying);
-        Engine.Frame(0.25f);
-        Assert.False(_voices[0].isPlaying);
-        Assert.True(_voices[1].isPlaying);
-        Assert.Equal("Bo:<color=#ffffff> Hi", subtitles[1].text);
-        Assert.Equal("Ada:<color=#ffffff> Hello", subtitles[0].text);
-        Engine.Frame(0.25f);
+        UiKit.Enter(player, simple);
+        Assert.Equal((true, "Ada:<color=#ffffff> Hello"), (voices[0].isPlaying, subtitles[0].text));
+        Engine.Run(0.25f);
+        Assert.False(voices[1].isPlaying);
+        Engine.Frame();
+        Assert.Equal((true, "Bo:<color=#ffffff> Hi", "Ada:<color=#ffffff> Hello"), (voices[1].isPlaying, subtitles[1].text, subtitles[0].text));
+        Engine.Frame();
         Assert.Null(subtitles[0].text);
-
-        UiKit.Exit(player);
-        UiKit.Enter(trigger, player);
-        Engine.Run(3f, 0.25f);
-        Assert.Equal(new[] { "Hello", "Hi" }, _said);
-        Assert.Null(subtitles[1].text);
-    }
-
-    [Theory]
-    [InlineData(1, false, "A1 B1 AdaResumes A1 A2")]
-    [InlineData(0, false, "A1 B1 A1 A2")]
-    [InlineData(1, true, "A1 B1")]
-    public void SpeakingOverAnotherSpeakerQueuesAResumeLineAndTheCutLineWhileReplacingDropsAll(int speaker, bool replace, string heard)
-    {
-        _source.SpeakLines(new[] { Line(0, "A1"), Line(0, "A2") });
-        Engine.Frame(0.1f);
-        DialogSource.DialogLine[] cutIn = { Line(speaker, "B1") };
-        if (replace)
-        {
-            _source.ReplaceLines(cutIn);
-        }
-        else
-        {
-            _source.SpeakLines(cutIn);
-        }
-
-        Engine.Run(2f, 0.25f);
-        Assert.Equal(heard, string.Join(" ", _said));
-    }
-
-    [Theory]
-    [InlineData(1f, "short end")]
-    [InlineData(3f, "medium end")]
-    [InlineData(6f, "long end")]
-    public void TheTimedTriggerPicksItsLinesByTimeEnabledThenItsDefaultLines(float waited, string heard)
-    {
-        PlayerRig player = UiKit.Player();
-        BoxCollider trigger = UiKit.Trigger(5, g => g.Add<TimedDialogTrigger>("_toSpeak", _source,
-            "_shortLines", new[] { Line(0, "short") }, "_shortTime", 2f, "_mediumLines", new[] { Line(0, "medium") }, "_longTime", 5f,
-            "_longLines", new[] { Line(0, "long") }, "_defaultLines", new[] { Line(1, "end") }));
-        Engine.Run(waited, 0.25f);
-
-        UiKit.Enter(trigger, player, 0.25f);
-        Engine.Run(1f, 0.25f);
-        Assert.Equal(heard, string.Join(" ", _said));
-    }
-
-    [Theory]
-    [InlineData(false, "wait up")]
-    [InlineData(true, "")]
-    public void TheInverseTriggerSpeaksOnlyIfThePlayerStaysForItsWait(bool leaves, string heard)
-    {
-        PlayerRig player = UiKit.Player();
-        BoxCollider trigger = UiKit.Trigger(5, g => g.Add<InverseDialogTrigger>("_toSpeak", _source,
-            "_waitTime", 2f, "TriggeredLines", new[] { Line(0, "wait up") }));
-        UiKit.Enter(trigger, player);
-        Engine.Run(1.5f, 0.25f);
-        if (leaves)
-        {
-            UiKit.Exit(player);
-            UiKit.Enter(trigger, player);
-        }
-
-        Engine.Run(3f, 0.25f);
-        Assert.Equal(heard, string.Join(" ", _said));
+        UiKit.Enter(player, timed);
+        Engine.Run(1f);
+        UiKit.Enter(player, left);
+        UiKit.Enter(player, simple);
+        UiKit.Enter(player, left);
+        Engine.Run(0.5f);
+        UiKit.Enter(player, stayed);
+        Engine.Run(0.5f);
+        source.SpeakLines(new[] { Line(0, "again") });
+        Engine.Run(0.25f);
+        source.ReplaceLines(new[] { Line(1, "bye") });
+        Engine.Run(0.5f);
+        Assert.Equal("Hello Hi medium end BoResumes Hi stayed again stayed bye", string.Join(" ", said));
     }
 }

@@ -1,85 +1,60 @@
-using System.Collections.Generic;
+using System;
+using System.Collections;
 using System.Linq;
+using System.Reflection;
 
 using Unity.Netcode;
+using Unity.VisualScripting;
 
 using UnityEngine;
 using UnityEngine.InputSystem;
 
-/// <summary>One leg of the legs station: its physics, display, motor sound, kick charge and kick.</summary>
-public sealed class MechLeg
+using static UnityEngine.Engine;
+
+public class MechLeg
 {
     public LegPhysics Physics;
-    public LegOscillator Oscillator;
-    public AudioSource Motor, ChargeSound, ShineSound;
     public Transform Thigh, Calf, Foot;
-    public LegKick Kick;
-    public ParticleSystem ChargeParticles, Shine;
-    public InputAction Step = new InputAction("Step"), Knee = new InputAction("Knee");
+    public AudioSource Motor, Shine;
+    public InputAction Step = new(), Knee = new();
 
-    public float Angle
+    public float Angle => Physics.Angle;
+
+    // The target lies far along the velocity, none when still.
+    public void Pose(float angle, float velocity = 0, bool bent = false)
     {
-        get => Physics.Angle;
-        set => Engine.Get<NetworkVariable<float>>(Physics, "_thighAngle").Value = value;
+        Get<NetworkVariable<float>>(Physics, "_thighAngle").Value = angle;
+        MechTest.Set(Physics, "_velocity", velocity, "_thighTarget", angle + velocity, "KneeBent", bent);
     }
-
-    public float Velocity => Engine.Get<float>(Physics, "_velocity");
-
-    /// <summary>Poses the leg: its angle, its velocity and a target far along it (none when still).</summary>
-    public void Pose(float angle, float velocity = 0f, bool bent = false)
-    {
-        Angle = angle;
-        Mech.Set(Physics, "_velocity", velocity, "_thighTarget", angle + velocity, "KneeBent", bent);
-    }
-
-    /// <summary>Whether the oscillator restarted its wobble in the last frame.</summary>
-    public bool Wobbling => Engine.Get<float>(Oscillator, "_oscillationTime") < 0.1f;
 }
 
-/// <summary>One arm of the arms station: the arm, its wobble, fist and sounds.</summary>
-public sealed class MechArm
+public class MechArm
 {
     public PunchArm Arm;
-    public Transform Shoulder, Upper, Lower, Thumb;
-    public MechFist Fist;
-    public Transform[] FingerBases = new Transform[4], FingerTips = new Transform[4];
+    public Transform Shoulder, Upper, Fist;
     public AudioSource Punch, Windup;
-    public ParticleSystem WindupParticles;
-    public InputAction Stick = new InputAction("Punch");
+    public InputAction Stick = new();
 
-    public Vector2 Axis
+    public void Pose(float distance, float axis, bool punching)
     {
-        get => Arm.PunchAxis;
-        set => Engine.Get<NetworkVariable<Vector2>>(Arm, "_punchAxis").Value = value;
-    }
-
-    public float Distance
-    {
-        get => Arm.PunchDistance;
-        set => Engine.Get<NetworkVariable<float>>(Arm, "_punchDistance").Value = value;
+        Get<NetworkVariable<float>>(Arm, "_punchDistance").Value = distance;
+        Get<NetworkVariable<Vector2>>(Arm, "_punchAxis").Value = new Vector2(0f, axis);
+        Get<NetworkVariable<bool>>(Arm, "_isPunching").Value = punching;
     }
 }
 
-/// <summary>
-/// The mech as a scene holds it: MechTasks (with a low pressure task) above the legs and arms
-/// stations, each with its station camera, plus a main camera. Spawned on a started host.
-/// </summary>
-public sealed class Mech
+// The mech as a scene holds it, spawned on a host, its legs bound.
+public abstract class MechTest : StandInTest
 {
-    public const float Threshold = 10f, LegLength = 2f, Ratio = 2f, Magnitude = 5f;
-    public const float MinimumCharge = 0.5f, WoundUpper = 60f, WoundLower = 90f, LimpUpper = 20f, MaxAngle = 30f;
+    protected MechTasks Tasks;
+    protected MechLegs Legs;
+    protected MechArms Arms;
+    protected MechLeg Left = new(), Right = new();
+    protected MechArm LeftArm = new(), RightArm = new();
 
-    public GameObject Root, MainCamera, LegsCamera, ArmsCamera;
-    public MechTasks Tasks;
-    public LowPressureTask Pressure;
-    public MechLegs Legs;
-    public MechLeg Left = new MechLeg(), Right = new MechLeg();
-    public MechArms Arms;
-    public MechArm LeftArm = new MechArm(), RightArm = new MechArm();
-    public AudioClip Wind = Clip("wind"), Motor = Clip("motor"), Lock = Clip("lock"), Release = Clip("release"),
-        Resonate = Clip("resonate"), Charged = Clip("charged");
+    protected string ActiveTask => Tasks.Problems.SingleOrDefault(t => t.IsProblematic)?.Identifier;
 
-    /// <summary>Sets serialized fields as a scene would: name, value, name, value...</summary>
+    // Sets serialized fields: name, value, name, value...
     public static T Set<T>(T target, params object[] fields)
     {
         for (int i = 0; i < fields.Length; i += 2)
@@ -89,14 +64,14 @@ public sealed class Mech
         return target;
     }
 
-    public static void Near(Quaternion expected, Quaternion actual, float degrees = 0.1f)
+    protected static T Add<T>(Transform parent, params object[] fields) where T : Component
     {
-        Xunit.Assert.True(Quaternion.Angle(expected, actual) < degrees, $"expected {expected.eulerAngles}, got {actual.eulerAngles}");
+        T component = null;
+        Build(typeof(T).Name, g => component = Set(g.AddComponent<T>(), fields), parent);
+        return component;
     }
 
-    public static AudioClip Clip(string name) => AudioClip.Create(name, 44100, 1, 44100, false);
-
-    public static Transform Child(Transform parent, string name, Vector3 localPosition = default)
+    protected static Transform Child(Transform parent, string name, Vector3 localPosition = default)
     {
         Transform child = new GameObject(name).transform;
         child.SetParent(parent, false);
@@ -104,134 +79,101 @@ public sealed class Mech
         return child;
     }
 
-    public static Mech Build()
+    protected static void Near(Quaternion expected, Transform actual) => Xunit.Assert.InRange(Quaternion.Angle(expected, actual.localRotation), 0f, 0.1f);
+
+    protected static AudioClip[] Clips(params string[] names) => names.Select(name => AudioClip.Create(name, 44100, 1, 44100, false)).ToArray();
+
+    protected static object Problems(params (string id, float weight)[] options)
     {
-        StandInTest.MakeNetworkManager().StartHost();
-        Mech mech = new Mech();
-        mech.MainCamera = Engine.Build("Main Camera", g =>
+        Type type = typeof(Obstacle).GetNestedType("WeightedProblemSet", BindingFlags.NonPublic);
+        object set = Activator.CreateInstance(type, true);
+        foreach ((string id, float weight) in options)
         {
-            g.tag = "MainCamera";
-            g.AddComponent<Camera>();
-        });
-        mech.Root = Engine.Build("Mech", g =>
+            Get<IList>(set, "_options").Add(Set(Activator.CreateInstance(type.GetNestedType("WeightedProblem", BindingFlags.NonPublic), true), "TaskIdentifier", id, "Weight", weight));
+        }
+        return set;
+    }
+
+    protected static T Obstacle<T>(Vector3 position, params object[] fields) where T : Obstacle
+    {
+        T obstacle = Add<T>(null, fields);
+        obstacle.transform.position = position;
+        obstacle.AddComponent<BoxCollider>();
+        obstacle.AddComponent<NetworkObject>().Spawn();
+        return obstacle;
+    }
+
+    protected MechTest()
+    {
+        MakeNetworkManager().StartHost();
+        Add<Camera>(null).tag = "MainCamera";
+        Build("Mech", g =>
         {
             g.AddComponent<NetworkObject>();
-            mech.Tasks = g.AddComponent<MechTasks>();
-            mech.Pressure = Set(Child(g.transform, "Low Pressure").gameObject.AddComponent<LowPressureTask>(), "_speedReduction", 100f, "_chargeReduction", 10f);
-            Engine.Get<List<RepairTask>>(mech.Tasks, "_problems").Add(mech.Pressure);
-            mech.BuildLegs(g.transform);
-            mech.BuildArms(g.transform);
-        });
-        mech.Root.GetComponent<NetworkObject>().Spawn();
-        return mech;
+            Tasks = g.AddComponent<MechTasks>();
+            foreach (string task in new[] { "rock problem", "leg problem", "arm problem", "pushback" })
+            {
+                Get<IList>(Tasks, "_problems").Add(Add<LowPressureTask>(g.transform, "Identifier", task, "_speedReduction", 100f, "_chargeReduction", 10f));
+            }
+            Legs = Station<MechLegs>(g.transform);
+            Set(Legs, "_legLength", 2f, "_leftLeg", Leg(Left, Legs.transform, true), "_rightLeg", Leg(Right, Legs.transform, false));
+            Set(Left.Physics, "_otherLeg", Right.Physics);
+            Set(Right.Physics, "_otherLeg", Left.Physics);
+            Arms = Station<MechArms>(g.transform);
+            ResonateSounds resonance = Add<ResonateSounds>(Arms.transform, "_resonateClips", Clips("resonate"));
+            Set(Arms, "_leftArm", Arm(LeftArm, resonance, true), "_rightArm", Arm(RightArm, resonance, false));
+        }).GetComponent<NetworkObject>().Spawn();
+        Legs.BindAll();
+        Frame();
     }
 
-    /// <summary>Adds an idle repair task with the identifier to the mech's MechTasks.</summary>
-    public void AddTask(string identifier)
+    private static T Station<T>(Transform root) where T : Component
     {
-        Engine.Get<List<RepairTask>>(Tasks, "_problems").Add(Set(Child(Root.transform, identifier).gameObject.AddComponent<LowPressureTask>(), "Identifier", identifier));
-    }
-
-    /// <summary>The identifier of the one active task, or null when none is.</summary>
-    public string ActiveTask => Tasks.Problems.SingleOrDefault(t => t.IsProblematic)?.Identifier;
-
-    private static GameObject Station(Transform parent, string name, out GameObject view)
-    {
-        Transform station = Child(parent, name);
-        view = Child(station, name + " Camera").gameObject;
+        T station = Add<T>(root);
+        MechCamera view = Add<MechCamera>(station.transform);
         view.tag = "MainCamera";
-        view.AddComponent<Camera>();
-        view.AddComponent<MechCamera>();
-        view.SetActive(false);
-        return station.gameObject;
+        view.gameObject.SetActive(false);
+        return Set(station, "_mechCamera", view);
     }
 
-    private void BuildLegs(Transform root)
-    {
-        GameObject station = Station(root, "Legs", out LegsCamera);
-        Legs = Set(station.AddComponent<MechLegs>(), "_mechCamera", LegsCamera.GetComponent<MechCamera>(), "_legLength", LegLength,
-            "_leftLeg", BuildLeg(Left, station.transform, true), "_rightLeg", BuildLeg(Right, station.transform, false));
-        Engine.Set(Left.Physics, "_otherLeg", Right.Physics);
-        Engine.Set(Right.Physics, "_otherLeg", Left.Physics);
-    }
+    private static T Breaker<T>(Transform at) where T : ObstacleBreaker => Set(at.AddComponent<T>(), "_breakRadius", 0.5f, "_maxBreakIntersects", 8);
 
-    private static LegPhysics BuildLeg(MechLeg leg, Transform station, bool isLeft)
+    private static LegPhysics Leg(MechLeg leg, Transform station, bool isLeft)
     {
-        GameObject g = Child(station, isLeft ? "Left Leg" : "Right Leg", new Vector3(isLeft ? -1 : 1, 0, 0)).gameObject;
-        leg.Thigh = Child(g.transform, "Thigh");
-        leg.Calf = Child(leg.Thigh, "Calf", new Vector3(0, -1, 0));
-        leg.Foot = Child(leg.Calf, "Foot", new Vector3(0, -1, 0));
-        Set(g.AddComponent<LegDisplay>(), "_thigh", leg.Thigh, "_calf", leg.Calf, "_foot", leg.Foot, "_conformPercent", 0.01f, "_bentConformPercent", 0.01f);
-        leg.Oscillator = Set(g.GetComponent<LegOscillator>(), "_toOscillate", leg.Thigh, "_oscillationSpeed", 20f, "_oscillationFalloff", 10f, "OscillationMagnitude", Magnitude);
-        leg.Physics = Set(g.GetComponent<LegPhysics>(), "_stepInput", InputActionReference.Create(leg.Step), "_kneeInput", InputActionReference.Create(leg.Knee),
-            "UngroundThreshold", Threshold, "_isLeft", isLeft, "_legLength", LegLength, "_angularRatio", Ratio, "_targetLeniency", 1f,
+        Transform t = Child(station, "Leg", new Vector3(isLeft ? -1 : 1, 0, 0));
+        leg.Foot = Child(leg.Calf = Child(leg.Thigh = Child(t, "Thigh"), "Calf"), "Foot");
+        Set(t.AddComponent<LegDisplay>(), "_thigh", leg.Thigh, "_calf", leg.Calf, "_foot", leg.Foot);
+        Set(t.GetComponent<LegOscillator>(), "_toOscillate", leg.Thigh, "_oscillationSpeed", 20f, "OscillationMagnitude", 5f);
+        leg.Motor = Set(t.AddComponent<LegMotorSound>(), "_deltaVolumeDivisor", 100f, "_volumeSpeed", 0.5f, "_deltaPitchMaxMin", new Vector2(2, 0.5f),
+            "_deltaPitchSlope", 1.1f, "_pitchSpeed", 0.5f).GetComponent<AudioSource>();
+        Breaker<LegKick>(leg.Foot);
+        KickChargeup charge = Add<KickChargeup>(t, "_basePitch", 1f, "_fullPullbackPitch", 2f);
+        leg.Shine = Add<AudioSource>(charge.transform);
+        leg.Shine.clip = charge.GetComponent<AudioSource>().clip = Clips("shine")[0];
+        Set(charge, "_chargeParticles", charge.GetComponent<ParticleSystem>(), "_chargeSound", charge.GetComponent<AudioSource>(),
+            "_shineParticles", leg.Shine.AddComponent<ParticleSystem>(), "_shineSound", leg.Shine);
+        return leg.Physics = Set(t.GetComponent<LegPhysics>(), "_stepInput", InputActionReference.Create(leg.Step), "_kneeInput", InputActionReference.Create(leg.Knee),
+            "UngroundThreshold", 10f, "_isLeft", isLeft, "_legLength", 2f, "_angularRatio", 2f, "_targetLeniency", 1f,
             "_swingAcceleration", 3000f, "_swingDamper", 1000f, "_forwardDragReduction", 1f, "_kickWindupFactor", 0.02f);
-
-        Set(g.AddComponent<LegMotorSound>(), "_deltaVolumeMinimum", 10f, "_deltaVolumeDivisor", 100f, "_volumeSpeed", 0.5f,
-            "_deltaPitchMaxMin", new Vector2(2f, 0.5f), "_deltaPitchSlope", 1.1f, "_deltaPitchCenter", 50f, "_pitchSpeed", 0.5f);
-        leg.Motor = g.GetComponent<AudioSource>();
-        leg.Motor.clip = Clip("leg motor");
-        leg.Kick = Breaker(leg.Foot.gameObject.AddComponent<LegKick>());
-
-        GameObject charge = Child(g.transform, "Kick Charge").gameObject;
-        KickChargeup chargeup = charge.AddComponent<KickChargeup>();
-        leg.ChargeParticles = charge.GetComponent<ParticleSystem>();
-        leg.ChargeSound = charge.GetComponent<AudioSource>();
-        leg.ChargeSound.clip = Clip("kick charge");
-        Transform shine = Child(charge.transform, "Shine");
-        leg.Shine = shine.gameObject.AddComponent<ParticleSystem>();
-        ParticleSystem.MainModule main = leg.Shine.main;
-        main.startSizeY = new ParticleSystem.MinMaxCurve(2f);
-        leg.ShineSound = shine.gameObject.AddComponent<AudioSource>();
-        leg.ShineSound.clip = Clip("shine");
-        leg.ShineSound.loop = true;
-        leg.ShineSound.volume = 0f;
-        Set(chargeup, "_chargeParticles", leg.ChargeParticles, "_chargeSound", leg.ChargeSound, "_shineParticles", leg.Shine, "_shineSound", leg.ShineSound,
-            "_basePitch", 1f, "_fullPullbackPitch", 2f);
-        return leg.Physics;
     }
 
-    /// <summary>A breaker's reach: a sphere of radius 0.5 at its position.</summary>
-    public static T Breaker<T>(T breaker) where T : ObstacleBreaker => Set(breaker, "_breakRadius", 0.5f, "_maxBreakIntersects", 8);
-
-    private void BuildArms(Transform root)
+    private static PunchArm Arm(MechArm arm, ResonateSounds resonance, bool isLeft)
     {
-        GameObject station = Station(root, "Arms", out ArmsCamera);
-        ResonateSounds resonance = Child(station.transform, "Resonance").gameObject.AddComponent<ResonateSounds>();
-        Set(resonance, "_resonateClips", new[] { Resonate });
-        Arms = Set(station.AddComponent<MechArms>(), "_mechCamera", ArmsCamera.GetComponent<MechCamera>(),
-            "_leftArm", BuildArm(LeftArm, station.transform, true, resonance), "_rightArm", BuildArm(RightArm, station.transform, false, resonance));
-    }
-
-    private PunchArm BuildArm(MechArm arm, Transform station, bool isLeft, ResonateSounds resonance)
-    {
-        GameObject g = Child(station, isLeft ? "Left Arm" : "Right Arm", new Vector3(isLeft ? -1 : 1, 1, 0)).gameObject;
-        arm.Shoulder = Child(g.transform, "Shoulder");
-        arm.Upper = Child(arm.Shoulder, "Upper");
-        arm.Lower = Child(arm.Upper, "Lower", new Vector3(0, 0, 1));
-        arm.Arm = Set(g.AddComponent<PunchArm>(), "_punchInput", InputActionReference.Create(arm.Stick), "_upper", arm.Upper, "_lower", arm.Lower,
-            "_isLeft", isLeft, "_maxAngle", MaxAngle, "_woundUpperAngle", WoundUpper, "_woundLowerAngle", WoundLower, "_limpUpperAngle", LimpUpper,
-            "_windupSpeed", 0.01f, "_rotateSpeed", 0.01f, "_limpPushback", 2f, "MinimumCharge", MinimumCharge,
+        Transform t = Child(resonance.transform.parent, "Arm", new Vector3(isLeft ? -1 : 1, 2, 0));
+        Transform lower = Child(arm.Upper = Child(arm.Shoulder = Child(t, "Shoulder"), "Upper"), "Lower");
+        arm.Arm = Set(t.AddComponent<PunchArm>(), "_punchInput", InputActionReference.Create(arm.Stick), "_upper", arm.Upper, "_lower", lower,
+            "_isLeft", isLeft, "_maxAngle", 30f, "_woundUpperAngle", 60f, "_woundLowerAngle", 90f, "_limpUpperAngle", 20f,
+            "_limpPushback", 2f, "MinimumCharge", 0.5f,
             "_punchSpeed", 0.01f, "_punchInertia", 1.5f, "_retractSpeed", 0.01f, "_retractTime", 0.5f);
-        Set(arm.Shoulder.gameObject.AddComponent<ArmOscillator>(), "_oscillationMagnitude", 10f, "_oscillationSpeed", 20f, "_oscillationFalloff", 2f);
-
-        Transform fist = Child(arm.Lower, "Fist", new Vector3(0, 0, 1));
-        for (int i = 0; i < 4; i++)
-        {
-            arm.FingerBases[i] = Child(fist, "Finger Base " + i);
-            arm.FingerTips[i] = Child(arm.FingerBases[i], "Finger Tip " + i);
-        }
-        arm.Thumb = Child(fist, "Thumb");
-        arm.Fist = Set(Breaker(fist.gameObject.AddComponent<MechFist>()), "_fingerBases", arm.FingerBases, "_fingerTips", arm.FingerTips, "_thumbTip", arm.Thumb,
+        Set(arm.Shoulder.AddComponent<ArmOscillator>(), "_oscillationMagnitude", 10f, "_oscillationSpeed", 20f);
+        arm.Fist = Child(lower, "Fist");
+        Transform[] fingers = Enumerable.Range(0, 5).Select(i => Child(arm.Fist, "Finger")).ToArray();
+        Set(Breaker<MechFist>(arm.Fist), "_fingerBases", fingers[..4], "_fingerTips", fingers[..4].Select(f => Child(f, "Tip")).ToArray(), "_thumbTip", fingers[4],
             "_baseFistBonus", 0.2f, "_perFingerBonus", 0.1f);
-
-        GameObject sound = Child(g.transform, "Punch Sound").gameObject;
-        Set(sound.AddComponent<PunchSound>(), "_resonance", resonance, "_windClip", Wind, "_motorClips", new[] { Motor }, "_lockClip", Lock, "_releaseClips", new[] { Release });
-        arm.Punch = sound.GetComponent<AudioSource>();
-        GameObject windup = Child(g.transform, "Windup").gameObject;
-        Set(windup.AddComponent<PunchWindup>(), "_fullVolumeChargePercent", 0.5f, "_punchVolumeExhaustion", 1f, "_basePitch", 1f, "_fullyWoundPitch", 2f, "_chargedClip", Charged);
-        arm.Windup = windup.GetComponent<AudioSource>();
-        arm.WindupParticles = windup.GetComponent<ParticleSystem>();
+        arm.Punch = Add<PunchSound>(t, "_resonance", resonance, "_windClip", Clips("wind")[0], "_motorClips", Clips("motor"), "_lockClip", Clips("lock")[0],
+            "_releaseClips", Clips("release")).GetComponent<AudioSource>();
+        arm.Windup = Add<PunchWindup>(t, "_fullVolumeChargePercent", 0.5f, "_punchVolumeExhaustion", 1f, "_basePitch", 1f, "_fullyWoundPitch", 2f,
+            "_chargedClip", Clips("charged")[0]).GetComponent<AudioSource>();
         return arm.Arm;
     }
 }

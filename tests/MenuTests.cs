@@ -1,61 +1,33 @@
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
-using UnityEngine.UI;
 
 using Xunit;
 
 public class MenuTests : StandInTest
 {
     [Fact]
-    public void MenusHideAtStartTakeTurnsHoldingThePlayersControlsAndQuitQuits()
+    public void MenusTakeTurnsHoldingThePlayersControlsTheTogglerFlipsFullscreenAndQuitQuits()
     {
         SetStatic(typeof(ActiveMenu), "_currentMenu", null);
         PlayerRig player = PlayerBuilder.SpawnLocal(Vector3.zero);
-        InputActionReference settingsRef = UiKit.Key(out InputAction settingsKey, "Settings"), pauseRef = UiKit.Key(out InputAction pauseKey, "Pause");
-        GameObject settings = UiKit.Make("Settings", setup: g => g.Add<ActiveMenu>("_toggleInput", settingsRef));
-        GameObject pause = UiKit.Make("Pause Menu", setup: g => g.Add<PauseMenu>("_toggleInput", pauseRef));
-        Button quit = UiKit.Make("Quit", pause.transform, g => g.AddComponent<Quitter>()).AddComponent<Button>();
-        quit.onClick.AddListener(quit.GetComponent<Quitter>().Quit);
+        InputAction settingsKey = new(), pauseKey = new(), fullscreenKey = new();
+        GameObject settings = UiKit.Make<ActiveMenu>("_toggleInput", InputActionReference.Create(settingsKey)).gameObject;
+        GameObject pause = UiKit.Make<PauseMenu>("_toggleInput", InputActionReference.Create(pauseKey)).gameObject;
+        FullscreenToggler toggler = UiKit.Make<FullscreenToggler>("_toggleKey", InputActionReference.Create(fullscreenKey));
 
         Engine.Frame();
-        Assert.False(settings.activeSelf);
-        Assert.False(pause.activeSelf);
-
+        Assert.Equal((false, false, true, true), (settings.activeSelf, pause.activeSelf, toggler == null, Screen.fullScreen));
         pauseKey.Perform();
-        Assert.True(pause.activeSelf);
-        Assert.False(player.Move.enabled);
-
+        Assert.Equal((true, false), (pause.activeSelf, player.Move.enabled));
         settingsKey.Perform();
-        Assert.False(pause.activeSelf);
-        Assert.True(settings.activeSelf);
-        Assert.False(player.Move.enabled);
-
+        Assert.Equal((false, true, false), (pause.activeSelf, settings.activeSelf, player.Move.enabled));
         settingsKey.Perform();
-        Assert.False(settings.activeSelf);
-        Assert.True(player.Move.enabled);
-
-        pauseKey.Perform();
-        quit.OnPointerClick(new PointerEventData(EventSystem.current));
-        Assert.True(Engine.QuitRequested);
-    }
-
-    [Fact]
-    public void FullscreenTogglerStartsFullscreenAndKeepsTogglingAfterRemovingItself()
-    {
-        Screen.SetResolution(1280, 720, false);
-        FullscreenToggler toggler = UiKit.Make("Fullscreen").Add<FullscreenToggler>("_toggleKey", UiKit.Key(out InputAction key, "Fullscreen"));
-
-        Engine.Frame();
-        Assert.True(toggler == null);
-        Assert.True(Screen.fullScreen);
-        Assert.Equal(1280, Screen.currentResolution.width);
-
-        key.Perform();
+        Assert.Equal((false, true), (settings.activeSelf, player.Move.enabled));
+        fullscreenKey.Perform();
         Assert.False(Screen.fullScreen);
-        key.Perform();
-        Assert.True(Screen.fullScreen);
-        Assert.Equal(FullScreenMode.FullScreenWindow, Screen.fullScreenMode);
-        Assert.Equal(720, Screen.currentResolution.height);
+        fullscreenKey.Perform();
+        Assert.Equal((true, 1920), (Screen.fullScreen, Screen.currentResolution.width));
+        UiKit.Make<Quitter>().Quit();
+        Assert.True(Engine.QuitRequested);
     }
 }

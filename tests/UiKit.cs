@@ -1,32 +1,21 @@
 using System;
+using System.Linq;
 
 using UnityEngine;
-using UnityEngine.InputSystem;
 
-/// <summary>
-/// Builders for the UI tests: objects made as a scene makes them (inactive while their fields are set).
-/// </summary>
+// Built as a scene builds them: fields (name, value, ...) set before objects wake.
 public static class UiKit
 {
-    /// <summary>A UI object with a RectTransform of the given size, set up before it activates.</summary>
-    public static GameObject Make(string name, Transform parent = null, Action<GameObject> setup = null, float width = 100f, float height = 20f)
+    public static GameObject Make(string name, Transform parent = null, Action<GameObject> setup = null, float width = 100f, float height = 20f) => Engine.Build(name, g =>
     {
-        return Engine.Build(name, g =>
-        {
-            g.AddComponent<RectTransform>().sizeDelta = new Vector2(width, height);
-            setup?.Invoke(g);
-        }, parent);
-    }
+        g.AddComponent<RectTransform>().sizeDelta = new Vector2(width, height);
+        setup?.Invoke(g);
+    }, parent);
 
-    /// <summary>Adds a component and sets its serialized fields (name, value, name, value ...).</summary>
-    public static T Add<T>(this GameObject g, params object[] fields) where T : Component
-    {
-        T component = g.AddComponent<T>();
-        Fill(component, fields);
-        return component;
-    }
+    public static T Make<T>(params object[] fields) where T : Component => Make(typeof(T).Name, setup: g => g.Add<T>(fields)).GetComponent<T>();
 
-    /// <summary>A path step, added disabled as a scene holds the steps that wait their turn.</summary>
+    public static T Add<T>(this GameObject g, params object[] fields) where T : Component => (T)Fill(g.AddComponent<T>(), fields);
+
     public static T Step<T>(this GameObject g, params object[] fields) where T : Behaviour
     {
         T step = g.Add<T>(fields);
@@ -34,100 +23,45 @@ public static class UiKit
         return step;
     }
 
-    /// <summary>A serialized value of the type (private nested ones too) with its fields set.</summary>
-    public static object Data(Type type, params object[] fields)
-    {
-        return Fill(Activator.CreateInstance(type, true), fields);
-    }
+    public static T Data<T>(params object[] fields) => (T)Fill(Activator.CreateInstance<T>(), fields);
 
-    public static T Data<T>(params object[] fields)
+    public static Array Nested<T>(string type, params object[][] elements)
     {
-        return (T)Data(typeof(T), fields);
-    }
-
-    /// <summary>An array of a (possibly private) element type.</summary>
-    public static Array Array(Type type, params object[] items)
-    {
-        Array array = System.Array.CreateInstance(type, items.Length);
-        for (int i = 0; i < items.Length; i++)
+        Type nested = typeof(T).GetNestedType(type, System.Reflection.BindingFlags.NonPublic);
+        Array array = Array.CreateInstance(nested, elements.Length);
+        for (int i = 0; i < elements.Length; i++)
         {
-            array.SetValue(items[i], i);
+            array.SetValue(Fill(Activator.CreateInstance(nested), elements[i]), i);
         }
         return array;
     }
 
-    public static Type Nested<T>(string name)
-    {
-        return typeof(T).GetNestedType(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
-    }
+    public static ControlsIndicators.Indicators Hints(string left, Transform focus = null) =>
+        Data<ControlsIndicators.Indicators>("Left", left, "Right", "", "Center", "", "Focus", focus);
 
-    /// <summary>A set of hints; a blank is "", as a scene holds it.</summary>
-    public static ControlsIndicators.Indicators Hints(string left, string right = "", string center = "", Transform focus = null)
+    public static Camera MainCamera(bool active = true)
     {
-        return Data<ControlsIndicators.Indicators>("Left", left, "Right", right, "Center", center, "Focus", focus);
-    }
-
-    public static InputActionReference Key(out InputAction action, string name)
-    {
-        action = new InputAction(name);
-        return InputActionReference.Create(action);
-    }
-
-    /// <summary>A clip of the given length in seconds.</summary>
-    public static AudioClip Clip(float seconds)
-    {
-        return AudioClip.Create("clip", Mathf.RoundToInt(seconds * 1000f), 1, 1000, false);
-    }
-
-    /// <summary>A camera tagged MainCamera at the pose (inactive when asked).</summary>
-    public static Camera MainCamera(Vector3 position, Quaternion rotation, bool active = true)
-    {
-        Camera camera = null;
-        GameObject g = Engine.Build("Main Camera", o =>
-        {
-            o.tag = "MainCamera";
-            o.transform.SetPositionAndRotation(position, rotation);
-            camera = o.AddComponent<Camera>();
-        });
-        g.SetActive(active);
+        Camera camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        camera.gameObject.SetActive(active);
         return camera;
     }
 
-    /// <summary>A 2 m trigger box standing on the floor at the given z.</summary>
-    public static BoxCollider Trigger(float z, Action<GameObject> setup)
+    public static BoxCollider Trigger(float z, Action<GameObject> setup) => World.Box("Trigger", new Vector3(0, 1, z), Vector3.one * 2, g =>
     {
-        return World.Box("Trigger", new Vector3(0, 1, z), Vector3.one * 2, g =>
-        {
-            g.GetComponent<BoxCollider>().isTrigger = true;
-            setup(g);
-        });
-    }
+        g.GetComponent<BoxCollider>().isTrigger = true;
+        setup(g);
+    });
 
-    /// <summary>The player walks into the trigger: it stands there for a frame of the given time, and the physics step sends the enter.</summary>
-    public static void Enter(Collider trigger, PlayerRig player, float frameTime = 0.02f)
-    {
-        player.Root.transform.position = trigger.transform.position;
-        Engine.Frame(frameTime);
-    }
-
-    /// <summary>The player walks back to the origin (outside every trigger) for a frame.</summary>
-    public static void Exit(PlayerRig player, float frameTime = 0.02f)
-    {
-        player.Root.transform.position = new Vector3(0, 1, 0);
-        Engine.Frame(frameTime);
-    }
-
-    /// <summary>The local player standing at the origin on a wide floor.</summary>
     public static PlayerRig Player()
     {
         World.Floor();
-        return PlayerBuilder.SpawnLocal(new Vector3(0, 1, 0));
+        return PlayerBuilder.SpawnLocal(Vector3.up);
     }
 
-    /// <summary>A mech station's camera (tagged MainCamera, off until the station binds it).</summary>
-    public static MechCamera Station(Vector3 position)
+    public static void Enter(PlayerRig player, Collider trigger = null)
     {
-        return MainCamera(position, Quaternion.identity, false).gameObject.AddComponent<MechCamera>();
+        player.Root.transform.position = trigger ? trigger.transform.position : Vector3.up;
+        Engine.Frame();
     }
 
     private static object Fill(object target, object[] fields)
@@ -140,48 +74,32 @@ public static class UiKit
     }
 }
 
-/// <summary>The hint display as the game's HUD holds it: three wiping text boxes and a focus marker on a canvas.</summary>
+// 1000x500 canvas: text boxes 200 wide wiping in over 0.4 s, and a focus marker.
 public sealed class Hud
 {
     public ControlsIndicators Indicators;
-    public TextTransition Left, Right, Center;
+    public TextTransition Left;
     public FocusIndicator Focus;
-    public RectTransform Canvas;
 
-    /// <summary>Text boxes 200 wide (bars 50), wiping in over 0.4 s; a 1000x500 canvas; a 20x20 marker with margin 40.</summary>
     public static Hud Make()
     {
-        Hud hud = new Hud();
-        hud.Canvas = UiKit.Make("Canvas", setup: g => g.AddComponent<Canvas>(), width: 1000f, height: 500f).GetComponent<RectTransform>();
-        hud.Left = Box("Left");
-        hud.Right = Box("Right");
-        hud.Center = Box("Center");
-        hud.Focus = UiKit.Make("Focus", hud.Canvas, g => g.Add<FocusIndicator>("_margin", 40f), 20f, 20f).GetComponent<FocusIndicator>();
-        hud.Indicators = hud.Canvas.gameObject.Add<ControlsIndicators>("_leftIndicator", hud.Left, "_rightIndicator", hud.Right,
-            "_centerIndicator", hud.Center, "_focuser", hud.Focus);
+        Transform canvas = UiKit.Make("Canvas", setup: g => g.AddComponent<Canvas>(), width: 1000f, height: 500f).transform;
+        Hud hud = new Hud { Left = Box(canvas) };
+        hud.Focus = UiKit.Make("Focus", canvas, g => g.Add<FocusIndicator>("_margin", 40f), 20f, 20f).GetComponent<FocusIndicator>();
+        hud.Indicators = canvas.gameObject.Add<ControlsIndicators>("_leftIndicator", hud.Left, "_rightIndicator", Box(canvas),
+            "_centerIndicator", Box(canvas), "_focuser", hud.Focus);
         return hud;
-
-        TextTransition Box(string name)
-        {
-            return UiKit.Make(name, hud.Canvas, g =>
-            {
-                GameObject newMask = UiKit.Make("New Mask", g.transform, width: 200f, height: 40f), oldMask = UiKit.Make("Old Mask", g.transform, width: 200f, height: 40f);
-                g.Add<TextTransition>("_newText", UiKit.Make("New", newMask.transform).AddComponent<TMPro.TMP_Text>(),
-                    "_oldText", UiKit.Make("Old", oldMask.transform).AddComponent<TMPro.TMP_Text>(),
-                    "_newTextMask", newMask.transform, "_oldTextMask", oldMask.transform,
-                    "_transitionBar", UiKit.Make("Bar", g.transform, width: 50f, height: 40f).transform, "_transitionTime", 0.4f);
-            }).GetComponent<TextTransition>();
-        }
     }
 
-    /// <summary>The text a box shows (its new text) and the one wiping out.</summary>
-    public static (string shown, string old) Texts(TextTransition box)
+    private static TextTransition Box(Transform canvas) => UiKit.Make("Box", canvas, g =>
     {
-        return (box.Current, Engine.Get<TMPro.TMP_Text>(box, "_oldText").text);
-    }
+        Transform newMask = UiKit.Make("New Mask", g.transform, width: 200f).transform, oldMask = UiKit.Make("Old Mask", g.transform, width: 200f).transform;
+        g.Add<TextTransition>("_newText", UiKit.Make("New", newMask).AddComponent<TMPro.TMP_Text>(), "_oldText", UiKit.Make("Old", oldMask).AddComponent<TMPro.TMP_Text>(),
+            "_newTextMask", newMask, "_oldTextMask", oldMask, "_transitionBar", UiKit.Make("Bar", g.transform, width: 50f).transform, "_transitionTime", 0.4f);
+    }).GetComponent<TextTransition>();
 
-    public static float Width(TextTransition box, string part)
-    {
-        return Engine.Get<RectTransform>(box, part).sizeDelta.x;
-    }
+    public T Hint<T>(GameObject g, string left, params object[] fields) where T : IndicatorChanger =>
+        g.Add<T>(new object[] { "_toIndicate", Indicators, "_indicate", UiKit.Hints(left) }.Concat(fields).ToArray());
+
+    public static (string, string) Texts(TextTransition box) => (box.Current, Engine.Get<TMPro.TMP_Text>(box, "_oldText").text);
 }
