@@ -166,9 +166,9 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// A capsule along its local y axis.
+    /// A capsule along its local y axis: the shape of CapsuleCollider and CharacterController.
     /// </summary>
-    public class CapsuleCollider : Collider
+    public abstract class UprightCollider : Collider
     {
         internal override Shape WorldShape()
         {
@@ -221,63 +221,17 @@ namespace UnityEngine
         }
     }
 
+    public class CapsuleCollider : UprightCollider
+    {
+    }
+
     /// <summary>
     /// A capsule along its local y axis that the game moves with Move.
     /// </summary>
-    public class CharacterController : Collider
+    public class CharacterController : UprightCollider
     {
         /// <summary>How far below its bottom the controller still finds ground to rest on.</summary>
         private const float Skin = 0.01f;
-
-        internal override Shape WorldShape()
-        {
-            return Shape.Upright(transform, m_Center, m_Radius, m_Height);
-        }
-
-        [SerializeField]
-        private Vector3 m_Center = Vector3.zero;
-
-        [SerializeField]
-        private float m_Radius = 0.5f;
-
-        [SerializeField]
-        private float m_Height = 2f;
-
-        public Vector3 center
-        {
-            get
-            {
-                return m_Center;
-            }
-            set
-            {
-                m_Center = value;
-            }
-        }
-
-        public float radius
-        {
-            get
-            {
-                return m_Radius;
-            }
-            set
-            {
-                m_Radius = value;
-            }
-        }
-
-        public float height
-        {
-            get
-            {
-                return m_Height;
-            }
-            set
-            {
-                m_Height = value;
-            }
-        }
 
         /// <summary>
         /// Whether the last Move ended resting on something.
