@@ -39,15 +39,15 @@ public class FocusIndicator : MonoBehaviour
         {
             if
             (
-                (Quaternion.LookRotation(ToFocus.position - Camera.main.transform.position) *
-                Camera.main.transform.rotation).eulerAngles.y > 180
+                (Quaternion.Inverse(Camera.main.transform.rotation) *
+                Quaternion.LookRotation(ToFocus.position - Camera.main.transform.position)).eulerAngles.y > 180
             )
             {
-                posOnScreen.x = 1;
+                posOnScreen.x = 0;
             }
             else
             {
-                posOnScreen.x = 0;
+                posOnScreen.x = 1;
             }
             posOnScreen.y = -posOnScreen.y;
         }

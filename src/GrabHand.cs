@@ -288,7 +288,7 @@ public class GrabHand : NetworkBehaviour, IBindable
                     _grabbedItem = null;
                 }
                 else
-                    transform.SetPositionAndRotation(_grabbedItem.transform.TransformPoint(_grabbedItem.GrabAnchor), _grabbedItem.transform.rotation * _grabbedItem.GrabRotation);
+                    transform.SetPositionAndRotation(_grabbedItem.transform.position - _grabbedItem.transform.rotation * Quaternion.Inverse(_grabbedItem.GrabRotation) * _grabbedItem.GrabAnchor, _grabbedItem.transform.rotation * Quaternion.Inverse(_grabbedItem.GrabRotation));
 
                 
                 _fingers.ResetForceRotation();
@@ -304,7 +304,7 @@ public class GrabHand : NetworkBehaviour, IBindable
 
             if (_grabbedItem != null)
             {
-                transform.SetPositionAndRotation(_grabbedItem.transform.TransformPoint(_grabbedItem.GrabAnchor), _grabbedItem.transform.rotation * _grabbedItem.GrabRotation);
+                transform.SetPositionAndRotation(_grabbedItem.transform.position - _grabbedItem.transform.rotation * Quaternion.Inverse(_grabbedItem.GrabRotation) * _grabbedItem.GrabAnchor, _grabbedItem.transform.rotation * Quaternion.Inverse(_grabbedItem.GrabRotation));
                 _grabbedItem.transform.SetParent(transform);
                 _grabbedItem.transform.SetLocalPositionAndRotation(_grabbedItem.GrabAnchor, _grabbedItem.GrabRotation);
 
@@ -396,7 +396,7 @@ public class GrabHand : NetworkBehaviour, IBindable
             // server check.
             pocketed.OnGrab();
 
-            transform.SetPositionAndRotation(pocketed.transform.TransformPoint(pocketed.GrabAnchor), pocketed.transform.rotation * pocketed.GrabRotation);
+            transform.SetPositionAndRotation(pocketed.transform.position - pocketed.transform.rotation * Quaternion.Inverse(pocketed.GrabRotation) * pocketed.GrabAnchor, pocketed.transform.rotation * Quaternion.Inverse(pocketed.GrabRotation));
             pocketed.transform.SetParent(transform);
             pocketed.transform.SetLocalPositionAndRotation(pocketed.GrabAnchor, pocketed.GrabRotation);
 

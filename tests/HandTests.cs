@@ -158,7 +158,7 @@ public class HandTests : StandInTest
   {
     ControlsIndicators hints = Hud.Make().Indicators;
     Engine.Build("Hint", g => Set(g.AddComponent<IndicatorPocketing>(), ("_toIndicate", hints), ("_indicate", UiKit.Hints("pockets"))));
-    (string, object)[] pose = { ("_configPocketAnchor", Vector3.up), ("_configPocketRotation", Quaternion.Euler(90, 0, 0)), ("_configPocketFingers", Vector3.forward * 30) };
+    (string, object)[] pose = { ("_configAnchor", Vector3.forward * 0.85f), ("_configPocketAnchor", Vector3.up), ("_configPocketRotation", Quaternion.Euler(90, 0, 0)), ("_configPocketFingers", Vector3.forward * 30) };
     TrackingGrabbable first = Item<TrackingGrabbable>(Ahead(1.5f), pose), second = Item<TrackingGrabbable>(Ahead(2), pose);
     ConfigGrabbable lever = Item<ConfigGrabbable>(Ahead(2.5f));
     ParticleSystem sparks = first.gameObject.AddComponent<PocketParticleHider>().GetComponent<ParticleSystem>();
@@ -177,8 +177,9 @@ public class HandTests : StandInTest
     Click(rig.LeftGrab);
     rig.LeftPocketInput.Perform(); // the left pocket is full
     Assert.True(second.transform.parent == rig.RightPocket.transform.GetChild(0) && Shown(hints) == "pockets"); // a store after a store
-    rig.LeftPocketInput.Perform(); // an empty hand takes it back
+    rig.LeftPocketInput.Perform(); // an empty hand takes it back, where it sits in the pocket
     Assert.True(first.GrabbedBy == rig.LeftHand && first.transform.parent == rig.LeftHand.transform && !first.IsPocketed);
+    AssertNear(pocket.TransformPoint(Vector3.up), first.transform.position);
     Steps(1);
     Assert.True(sparks.isPlaying);
 
@@ -187,6 +188,7 @@ public class HandTests : StandInTest
     Assert.True(first.IsPocketed && first.transform.parent == pocket && lever.GrabbedBy == null && !rig.RightHand.IsGrabbed);
     rig.Switch.Perform();
     Assert.True(!first.IsPocketed && first.transform.parent == rig.LeftHand.transform && Pose(rig.LeftHand) == Gesture.Hold);
+    AssertNear(pocket.TransformPoint(Vector3.up), first.transform.position);
   }
 
   [Theory]

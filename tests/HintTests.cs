@@ -44,6 +44,16 @@ public class HintTests : StandInTest
         RectTransform marker = hud.Focus.GetComponent<RectTransform>();
         Assert.Equal(("Jump", "Danger"), Hud.Texts(hud.Left));
         Assert.Equal((980f, 90f, 1f), (marker.anchoredPosition.x, Mathf.Round(marker.localRotation.eulerAngles.z), marker.localScale.x));
+        foreach (float heading in new[] { 0f, 90f }) // behind the camera, a target on the left pins to the left edge
+        {
+            camera.transform.rotation = Quaternion.Euler(0, heading, 0);
+            foreach ((float side, float x) in new[] { (-100f, 20f), (100f, 980f) })
+            {
+                jump.Focus.position = Quaternion.Euler(0, heading + side, 0) * Vector3.forward * 10;
+                Engine.Frame();
+                Assert.Equal(x, marker.anchoredPosition.x);
+            }
+        }
         hud.Indicators.ClearIndicators(jump);
         hud.Indicators.ShowNewIndicators(UiKit.Hints(" "));
         Engine.Frame();
