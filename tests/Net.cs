@@ -16,7 +16,6 @@ using Xunit;
 // Network test helpers.
 public static class Net
 {
-	public static BehaviourPath ConnectFail;
 	public static NetworkManager Session => NetworkManager.Singleton;
 	public static string ActiveScene => SceneManager.GetActiveScene().name;
 	public static UnityTransport Transport => Session.GetComponent<UnityTransport>();
@@ -74,7 +73,7 @@ public static class Net
 	// Loads Title with its main menu.
 	public static MainMenu TitleScene()
 	{
-		Engine.RegisterScene("Title", () => Engine.Build("Main Menu", g => Engine.Set(g.AddComponent<MainMenu>(), "_pathConnectFail", ConnectFail = Path(g))));
+		Engine.RegisterScene("Title", () => Engine.Build("Main Menu", g => Engine.Set(g.AddComponent<MainMenu>(), "_pathConnectFail", Path(g))));
 		SceneManager.LoadScene("Title");
 		Engine.Frame();
 		return Found<MainMenu>().Single();

@@ -68,12 +68,21 @@ public class NetworkTests : StandInTest
 		Transport.ConnectionData.Address = "";
 		TMP_Text display = null;
 		Engine.RegisterScene("Lobby", () => display = Build<JoinDisplay>().GetComponent<TMP_Text>());
-		TitleScene();
+		MainMenu menu = TitleScene();
 		InputAction enter = new InputAction("Enter");
 		TMP_Text concatenated = new GameObject("Code").AddComponent<TMP_Text>();
 		concatenated.text = "Code: <br>";
-		BehaviourPath valid = Path(concatenated.gameObject), invalid = Path(concatenated.gameObject);
+		// Each path shows a status, then hides or shows the join panel that holds the input.
+		GameObject panel = new GameObject("Join Panel");
+		BehaviourPath valid = null, invalid = null;
+		TMP_Text status = UiKit.Make("Status", setup: g =>
+		{
+			BehaviourPath Shows(string text, bool panelShown) => g.Step<ShowText>("_setTo", text, "_pathNext", g.Step<ToggleObject>("_toToggle", panel, "_toggledState", panelShown));
+			(valid, invalid) = (Shows("Connecting...", false), Shows("Invalid code", false));
+			Engine.Set(menu, "_pathConnectFail", Shows("Could not connect", true));
+		}).GetComponent<TMP_Text>();
 		JoinInput join = Build<JoinInput>(("_enterInput", InputActionReference.Create(enter)), ("_concatinated", concatenated), ("_pathSubmitValid", valid), ("_pathSubmitInvalid", invalid));
+		join.transform.SetParent(panel.transform);
 		TMP_InputField field = join.GetComponent<TMP_InputField>();
 		field.onValueChanged.AddListener(_ => join.OnChangeCode());
 		using TcpListener host = hostListens ? RemoteHost() : null;
@@ -83,9 +92,11 @@ public class NetworkTests : StandInTest
 		Assert.Equal(typed == "7f0" ? "7F 0" : "7F 00 00 01", field.text);
 		enter.Perform();
 		Engine.Frame();
+		Engine.Frame(); // a failed connection is reported after StartClient has returned
 
 		bool isValid = typed.Length == 8, connects = isValid && hostListens;
-		Assert.Equal((shown, isValid, !isValid, isValid && !hostListens, isValid ? "127.0.0.1" : ""), (concatenated.text, valid.enabled, invalid.enabled, ConnectFail.enabled, Transport.ConnectionData.Address));
+		string seen = !isValid ? "Invalid code" : connects ? "Connecting..." : "Could not connect";
+		Assert.Equal((shown, seen, isValid && !hostListens, isValid ? "127.0.0.1" : ""), (concatenated.text, status.text, panel.activeSelf, Transport.ConnectionData.Address));
 		using TcpClient accepted = connects ? Serve(host, 3, "Lobby") : null;
 		Engine.Frame();
 		Assert.Equal((connects, connects ? "7F-00-00-01" : null), (Session.IsListening, display?.text));
@@ -98,7 +109,10 @@ public class NetworkTests : StandInTest
 		Session.StartHost();
 		using TcpClient first = Join();
 		Lobby lobby = Lobby();
+		ulong[] sent = null; // the rows listed when the Lobby sends the joiner its peers
+		Session.OnClientConnectedCallback += _ => sent = Rows(lobby).Select(r => r.PlayerID).ToArray();
 		using TcpClient second = Join();
+		Assert.Equal(new ulong[] { 1 }, sent);
 		Engine.Frame();
 
 		// Row 1 has started; row 5 is new.
@@ -125,7 +139,9 @@ public class NetworkTests : StandInTest
 		PlayerPrefs.SetInt("LastPalette", 1);
 		Session.StartHost();
 		GameObject swatch = Engine.Prefab(new GameObject("Swatch"));
-		swatch.AddComponent<PaletteDisplay>().GetComponent<RectTransform>().anchoredPosition = new Vector2(10, 0);
+		PaletteDisplay display = swatch.AddComponent<PaletteDisplay>();
+		display.GetComponent<RectTransform>().anchoredPosition = new Vector2(10, 0);
+		swatch.AddComponent<Button>().onClick.AddListener(display.OnChangeSelection);
 		Part(swatch.transform, "Light").AddComponent<IdentityLight>();
 		Engine.Set(Part(swatch.transform, "Image").AddComponent<Image>().gameObject.AddComponent<IdentityRecolor>(), "_isPrimary", false);
 		TMP_InputField nameField = null;
@@ -157,7 +173,7 @@ public class NetworkTests : StandInTest
 		face.OnSwitchFace(false);
 		face.OnSwitchFace(false);
 		Engine.Frame();
-		shown[3].OnChangeSelection();
+		shown[3].GetComponent<Button>().OnPointerClick(null);
 		Engine.Frame();
 
 		Assert.Equal(("Face1(Clone)", Primary(3)), FaceShown(face));

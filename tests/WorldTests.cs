@@ -343,7 +343,9 @@ public class WorldTests : StandInTest
 		entry.AddComponent<TMP_Text>();
 		TMP_Text mark = Part<TMP_Text>(entry.transform);
 		mark.enabled = false;
-		World.Set(entry.AddComponent<SaveLoadOption>(), ("_whileSelected", mark));
+		SaveLoadOption option = entry.AddComponent<SaveLoadOption>();
+		World.Set(option, ("_whileSelected", mark));
+		entry.AddComponent<Button>().onClick.AddListener(option.PickSave);
 		Engine.Frame();
 		SaveLoadButtons menu = Make<SaveLoadButtons>(null, ("_saveEntry", entry));
 		Button save = Part<Button>(null), load = Part<Button>(null);
@@ -354,7 +356,7 @@ public class WorldTests : StandInTest
 		Assert.Equal(new[] { "Sandbox", "World2" }, options.Select(o => o.GetComponent<TMP_Text>().text));
 		Assert.Equal(new[] { true, false }, options.Select(o => o.IsSelected));
 
-		options[1].PickSave();
+		options[1].GetComponent<Button>().OnPointerClick(null);
 		Assert.Equal(new[] { false, true }, options.Select(o => o.IsSelected));
 		Assert.Equal("World2", SandboxSaveLoad.Handler.FileName);
 		Assert.Throws<System.FormatException>(() => load.OnPointerClick(null)); // its second line is no block

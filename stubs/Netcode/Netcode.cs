@@ -40,6 +40,9 @@ namespace Unity.Netcode
 
         private NetworkSceneManager m_SceneManager;
 
+        /// <summary>Set when StartClient could not connect: the next poll reports it, as the package reports a failed connection after StartClient has returned.</summary>
+        private bool m_ConnectFailed;
+
         public static NetworkManager Singleton { get; internal set; }
 
         public bool IsServer { get; internal set; }
@@ -153,8 +156,8 @@ namespace Unity.Netcode
         /// <summary>
         /// Connects to the transport's address and port. Once connected, the host's first lines
         /// give this client its id (raising its connection events) and the scene to load. If no
-        /// host accepts, it raises OnClientStopped(false) and stops. False if already started or
-        /// the connection failed.
+        /// host accepts, it still returns true, and the next poll of the frame loop raises
+        /// OnClientStopped(false) and stops. False if already started.
         /// </summary>
         public bool StartClient()
         {
@@ -178,8 +181,8 @@ namespace Unity.Netcode
             {
                 Console.Error.WriteLine("StartClient: " + (e.InnerException ?? e).Message);
                 client.Dispose();
-                Shutdown();
-                return false;
+                m_ConnectFailed = true;
+                return true;
             }
             m_Connections.Add(new Connection(client, ServerClientId));
             return true;
@@ -210,6 +213,7 @@ namespace Unity.Netcode
         /// <summary>Closes the listener and every connection without raising anything.</summary>
         internal void CloseConnections()
         {
+            m_ConnectFailed = false;
             m_Listener?.Stop();
             m_Listener = null;
             foreach (Connection connection in m_Connections)
@@ -270,6 +274,11 @@ namespace Unity.Netcode
         /// </summary>
         private void Poll()
         {
+            if (m_ConnectFailed)
+            {
+                m_ConnectFailed = false;
+                Shutdown();
+            }
             while (m_Listener != null && m_Listener.Pending())
             {
                 Connection accepted = new Connection(m_Listener.AcceptTcpClient(), m_NextClientId++);
@@ -332,12 +341,13 @@ namespace Unity.Netcode
         }
 
         /// <summary>
-        /// Raises OnConnectionEvent(ClientConnected) and OnClientConnectedCallback for a client.
+        /// Raises OnClientConnectedCallback, then OnConnectionEvent(ClientConnected), for a client,
+        /// in the package's order.
         /// </summary>
         private void RaiseClientConnected(ulong clientId)
         {
-            OnConnectionEvent?.Invoke(this, new ConnectionEventData { EventType = ConnectionEvent.ClientConnected, ClientId = clientId });
             OnClientConnectedCallback?.Invoke(clientId);
+            OnConnectionEvent?.Invoke(this, new ConnectionEventData { EventType = ConnectionEvent.ClientConnected, ClientId = clientId });
         }
 
         private UnityTransport.ConnectionAddressData Transport()

@@ -1,5 +1,7 @@
 // Stand-in for the engine's UnityEvent types: listener lists that the game invokes and the
 // host (scenes, tests) wires with AddListener, as a scene's persistent listeners would be.
+// Like persistent listeners, Instantiate copies them: one whose target is in the copied tree
+// calls the copy's counterpart.
 using System;
 using System.Collections.Generic;
 
@@ -8,7 +10,7 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent
     {
-        [NonSerialized]
+        [SerializeField]
         private List<Action> _listeners = new List<Action>();
 
         public void AddListener(Action call)
@@ -33,7 +35,7 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent<T0>
     {
-        [NonSerialized]
+        [SerializeField]
         private List<Action<T0>> _listeners = new List<Action<T0>>();
 
         public void AddListener(Action<T0> call)

@@ -544,7 +544,9 @@ namespace UnityEngine
                         continue;
                     }
                     bool serialized = IsStandIn(t) || field.IsPublic || field.IsDefined(typeof(SerializeField));
-                    if (!serialized || (field.IsInitOnly && !IsStandIn(t)) || !IsSerializable(field.FieldType))
+                    // A stand-in's [SerializeField] field is copied whatever its type (UnityEvent's listeners).
+                    bool copied = IsSerializable(field.FieldType) || IsStandIn(t) && field.IsDefined(typeof(SerializeField));
+                    if (!serialized || (field.IsInitOnly && !IsStandIn(t)) || !copied)
                     {
                         continue;
                     }
@@ -584,6 +586,8 @@ namespace UnityEngine
                     return map.TryGetValue(o, out Object mapped) ? mapped : o;
                 case string _:
                     return value;
+                case Delegate call:
+                    return call.Target is Object target && map.TryGetValue(target, out Object counterpart) ? Delegate.CreateDelegate(call.GetType(), counterpart, call.Method) : call;
                 case Array array:
                     Array copy = Array.CreateInstance(array.GetType().GetElementType(), array.Length);
                     for (int i = 0; i < array.Length; i++)
