@@ -276,8 +276,7 @@ namespace Unity.Netcode
         {
             if (m_ConnectFailed)
             {
-                m_ConnectFailed = false;
-                Shutdown();
+                Shutdown(); // its CloseConnections clears the flag
             }
             while (m_Listener != null && m_Listener.Pending())
             {
