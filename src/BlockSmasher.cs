@@ -7,9 +7,10 @@ public class BlockSmasher : MonoBehaviour
 
     private void FixedUpdate()
     {
-        // Center and size are converted to world space so the box follows the hitbox's transform.
-        // OverlapBox takes half extents, hence the /2.
-        Collider[] hitColliders = Physics.OverlapBox(_smashHitbox.transform.TransformPoint(_smashHitbox.center), _smashHitbox.transform.TransformVector(_smashHitbox.size) / 2, _smashHitbox.transform.rotation);
+        // The center is converted to world space and the size scaled by the world scale, so the box
+        // follows the hitbox's transform; OverlapBox applies the rotation. It takes half extents,
+        // hence the /2.
+        Collider[] hitColliders = Physics.OverlapBox(_smashHitbox.transform.TransformPoint(_smashHitbox.center), Vector3.Scale(_smashHitbox.size, _smashHitbox.transform.lossyScale) / 2, _smashHitbox.transform.rotation);
         foreach (Collider hit in hitColliders)
         {
             // Retagging keeps the block from being smashed again and drops it from

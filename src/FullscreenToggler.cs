@@ -19,8 +19,10 @@ public class FullscreenToggler : MonoBehaviour
 
     static void ToggleFullscreen(InputAction.CallbackContext a)
     {
-        Screen.SetResolution(Screen.currentResolution.width, Screen.currentResolution.height, !Screen.fullScreen);
-        if (Screen.fullScreen)
+        // The change applies at the end of the frame, so the new state is taken before it.
+        bool toFullscreen = !Screen.fullScreen;
+        Screen.SetResolution(Screen.currentResolution.width, Screen.currentResolution.height, toFullscreen);
+        if (toFullscreen)
         {
             // When fullscreen, uses the borderless fullscreen-window mode.
             Screen.fullScreenMode = FullScreenMode.FullScreenWindow;

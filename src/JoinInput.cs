@@ -80,7 +80,7 @@ public class JoinInput : MonoBehaviour
             string toDisplay = _codeInput.text.Replace(' ', '-');
             // Pads a partial code to the 11-character layout, with dashes at positions 2, 5 and 8
             // and blanks for the missing digits.
-            toDisplay = toDisplay + "  -  -  -  ".Substring(toDisplay.Length);
+            toDisplay = toDisplay + "  -  -  -  ".Substring(Math.Min(toDisplay.Length, 11));
 
             // The trailing <br> is kept last by inserting the code just before it.
             if (_concatinated.text.EndsWith("<br>"))
@@ -94,6 +94,7 @@ public class JoinInput : MonoBehaviour
         }
 
         _entryDirty = false;
+        _submitted = false;
         // Reformatting replaces the text, so the caret is moved back to the end for continued
         // typing.
         _codeInput.MoveTextEnd(false);

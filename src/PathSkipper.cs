@@ -22,6 +22,7 @@ public class PathSkipper: MonoBehaviour {
             _skipInput.action.Enable();
             _skipInput.action.performed += _ => FastForward = true;
             _skipInput.action.canceled += _ => FastForward = false;
+            _hasSubscribed = true;
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -134,8 +135,9 @@ public class SandboxSaveLoad : MonoBehaviour
         foreach (string save in File.ReadAllLines(_savePath))
         {
             // Each line must hold ten floats: position xyz, rotation xyzw, scale xyz. A line that
-            // fails to parse throws, and blocks from earlier lines stay spawned.
-            float[] splits = save.Split(',').Select((string floatVal) => { return float.Parse(floatVal); }).ToArray();
+            // fails to parse throws, and blocks from earlier lines stay spawned. Numbers use a point
+            // for decimals on every system, as Save writes them.
+            float[] splits = save.Split(',').Select((string floatVal) => { return float.Parse(floatVal, CultureInfo.InvariantCulture); }).ToArray();
             Transform placed = Instantiate(_placedPrefab, new Vector3(splits[0], splits[1], splits[2]), new Quaternion(splits[3], splits[4], splits[5], splits[6])).transform;
             placed.localScale = new Vector3(splits[7], splits[8], splits[9]);
             // Spawning makes loaded blocks appear on clients too.
@@ -158,14 +160,14 @@ public class SandboxSaveLoad : MonoBehaviour
                                                 .Select((GameObject savingObject) => {return new SavingTransform(savingObject.transform);}).ToArray();
 
             // Start task of saving
-            _currentSaving = Task.Run(() => { Save(savingTransforms); });
+            _currentSaving = Task.Run(() => Save(savingTransforms));
             // The text is shown fully opaque here, and FixedUpdate fades it once the task
             // completes.
             _savingText.color = Color.white;
         }
     }
 
-    private async void Save(SavingTransform[] saveData)
+    private async Task Save(SavingTransform[] saveData)
     {
         // Write all save data-strings
         await File.WriteAllLinesAsync(_savePath, saveData.Select((SavingTransform saving) =>
@@ -173,26 +175,27 @@ public class SandboxSaveLoad : MonoBehaviour
             // Into a string-builder
             StringBuilder endString = new StringBuilder();
             
-            // Field order must match the parse order in Load.
-            endString.Append(saving.position.x);
+            // Field order must match the parse order in Load. Decimals take a point, so they
+            // never collide with the commas between fields.
+            endString.Append(saving.position.x.ToString(CultureInfo.InvariantCulture));
             endString.Append(',');
-            endString.Append(saving.position.y);
+            endString.Append(saving.position.y.ToString(CultureInfo.InvariantCulture));
             endString.Append(',');
-            endString.Append(saving.position.z);
+            endString.Append(saving.position.z.ToString(CultureInfo.InvariantCulture));
             endString.Append(',');
-            endString.Append(saving.rotation.x);
+            endString.Append(saving.rotation.x.ToString(CultureInfo.InvariantCulture));
             endString.Append(',');
-            endString.Append(saving.rotation.y);
+            endString.Append(saving.rotation.y.ToString(CultureInfo.InvariantCulture));
             endString.Append(',');
-            endString.Append(saving.rotation.z);
+            endString.Append(saving.rotation.z.ToString(CultureInfo.InvariantCulture));
             endString.Append(',');
-            endString.Append(saving.rotation.w);
+            endString.Append(saving.rotation.w.ToString(CultureInfo.InvariantCulture));
             endString.Append(',');
-            endString.Append(saving.scale.x);
+            endString.Append(saving.scale.x.ToString(CultureInfo.InvariantCulture));
             endString.Append(',');
-            endString.Append(saving.scale.y);
+            endString.Append(saving.scale.y.ToString(CultureInfo.InvariantCulture));
             endString.Append(',');
-            endString.Append(saving.scale.z);
+            endString.Append(saving.scale.z.ToString(CultureInfo.InvariantCulture));
 
             return endString.ToString();
         }));

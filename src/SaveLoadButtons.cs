@@ -20,6 +20,7 @@ public class SaveLoadButtons: MonoBehaviour {
     private void OnEnable() {
         if (SandboxSaveLoad.Handler != null) {
             string[] saveFiles = Directory.GetFiles(Application.persistentDataPath + "/Saves");
+            int shown = 0;
             for (int i = 0; i < saveFiles.Length; i++) {
                 // save files will automatically be .dat, don't evaluate anything else
                 if (saveFiles[i].EndsWith(".dat")) {
@@ -28,9 +29,9 @@ public class SaveLoadButtons: MonoBehaviour {
                     // "world1".
                     string saveName = fileName[..^4];
                     RectTransform newEntry = Instantiate(_saveEntry, transform).GetComponent<RectTransform>();
-                    // Position uses the index among all files, so skipped non-.dat files leave
+                    // Position uses the index among the listed saves, so skipped files leave no
                     // gaps in the list.
-                    newEntry.anchoredPosition = Vector2.down * (i * newEntry.sizeDelta.y);
+                    newEntry.anchoredPosition = Vector2.down * (shown++ * newEntry.sizeDelta.y);
                     newEntry.GetComponent<TMP_Text>().text = saveName;
                     SaveLoadOption option = newEntry.GetComponent<SaveLoadOption>();
                     option.SaveRepresented = saveName;

@@ -61,7 +61,8 @@ public class TerminalText: BehaviourPath {
 
     private void AddNextCharacter() {
         // A break is appended after every line, including the last, before NextPath is reached.
-        if (_currentChar >= _shownLines[_currentLine].Length) {
+        // An empty line adds only its break, and the next line goes on in the same call.
+        while (_currentChar >= _shownLines[_currentLine].Length) {
             _currentChar = 0;
             _currentLine++;
             _terminalDisplay.text += "<br>";

@@ -269,7 +269,9 @@ public class HandTests : StandInTest
     Click(rig.RightUse);
     Transform b = Clone("B");
     AssertNear(new Vector3(.5f, 2.3408f, 2.5f), b.position);
-    Box("S", new Vector3(.5f, 2, 2.5f), Vector3.one * 2, g => Set(g.AddComponent<BlockSmasher>(), ("_smashHitbox", g.GetComponent<BoxCollider>()))).isTrigger = true;
+    BoxCollider smasher = Box("S", new Vector3(.5f, 2, 2.5f), Vector3.one * 2, g => Set(g.AddComponent<BlockSmasher>(), ("_smashHitbox", g.GetComponent<BoxCollider>())));
+    smasher.isTrigger = true;
+    smasher.transform.rotation = Quaternion.Euler(0, 90, 0); // turned, it still smashes what it holds
     Steps(1);
     Assert.True(b.CompareTag("Removable") && b.GetComponent<Rigidbody>());
     rig.Root.transform.position = new Vector3(-1, 1, 1);

@@ -24,8 +24,10 @@ public class MenuTests : StandInTest
         settingsKey.Perform();
         Assert.Equal((false, true), (settings.activeSelf, player.Move.enabled));
         fullscreenKey.Perform();
+        Engine.Frame(); // the change applies at the end of the frame
         Assert.False(Screen.fullScreen);
         fullscreenKey.Perform();
+        Engine.Frame();
         Assert.Equal((true, 1920), (Screen.fullScreen, Screen.currentResolution.width));
         UiKit.Make<Quitter>().Quit();
         Assert.True(Engine.QuitRequested);

@@ -62,6 +62,7 @@ public class NetworkTests : StandInTest
 	[InlineData("7f000001", true, "Code: 7F-00-00-01<br>")]
 	[InlineData("7f000001", false, "Code: 7F-00-00-01<br>")]
 	[InlineData("7f0", true, "Code: 7F-0 -  -  <br>")]
+	[InlineData("7f0000011", false, "Code: 7F-00-00-01-1<br>")]
 	public void AJoinCodeConnectsToItsAddressOrIsRejected(string typed, bool hostListens, string shown)
 	{
 		SetStatic(typeof(JoinInput), "<LastCode>k__BackingField", null);
@@ -78,7 +79,7 @@ public class NetworkTests : StandInTest
 		TMP_Text status = UiKit.Make("Status", setup: g =>
 		{
 			BehaviourPath Shows(string text, bool panelShown) => g.Step<ShowText>("_setTo", text, "_pathNext", g.Step<ToggleObject>("_toToggle", panel, "_toggledState", panelShown));
-			(valid, invalid) = (Shows("Connecting...", false), Shows("Invalid code", false));
+			(valid, invalid) = (Shows("Connecting...", false), Shows("Invalid code", true));
 			Engine.Set(menu, "_pathConnectFail", Shows("Could not connect", true));
 		}).GetComponent<TMP_Text>();
 		JoinInput join = Build<JoinInput>(("_enterInput", InputActionReference.Create(enter)), ("_concatinated", concatenated), ("_pathSubmitValid", valid), ("_pathSubmitInvalid", invalid));
@@ -89,14 +90,14 @@ public class NetworkTests : StandInTest
 
 		field.text = typed;
 		Engine.Frame();
-		Assert.Equal(typed == "7f0" ? "7F 0" : "7F 00 00 01", field.text);
+		Assert.StartsWith(typed == "7f0" ? "7F 0" : "7F 00 00 01", field.text);
 		enter.Perform();
 		Engine.Frame();
-		Engine.Frame(); // a failed connection is reported after StartClient has returned
+		Engine.Frame(); // a failed connection is reported after StartClient has returned; one Enter submits once
 
 		bool isValid = typed.Length == 8, connects = isValid && hostListens;
 		string seen = !isValid ? "Invalid code" : connects ? "Connecting..." : "Could not connect";
-		Assert.Equal((shown, seen, isValid && !hostListens, isValid ? "127.0.0.1" : ""), (concatenated.text, status.text, panel.activeSelf, Transport.ConnectionData.Address));
+		Assert.Equal((shown, seen, !connects, isValid ? "127.0.0.1" : ""), (concatenated.text, status.text, panel.activeSelf, Transport.ConnectionData.Address));
 		using TcpClient accepted = connects ? Serve(host, 3, "Lobby") : null;
 		Engine.Frame();
 		Assert.Equal((connects, connects ? "7F-00-00-01" : null), (Session.IsListening, display?.text));

@@ -33,17 +33,17 @@ public class PathTests : StandInTest
         TMP_Text text = UiKit.Make<TMP_Text>("text", "> <br>");
         GameObject terminal = text.gameObject;
         terminal.Step<ChangeColor>("_changeTo", Color.green, "_pathNext",
-            terminal.Step<TerminalText>("_antiBreak", true, "_shownLines", new[] { "boot", "ok" }, "_waitTime", 0.05f, "_pathNext",
+            terminal.Step<TerminalText>("_antiBreak", true, "_shownLines", new[] { "boot", "", "ok" }, "_waitTime", 0.05f, "_pathNext",
             terminal.Step<PausePath>("_pauseTime", 100f, "_pathNext",
             terminal.Step<ToggleObject>("_toToggle", menu, "_pathNext",
             terminal.Step<ToggleComponent>("_toToggle", presser))))).enabled = true;
 
         Assert.Equal(Color.green, text.color);
         Engine.Run(0.3f);
-        Assert.Equal("> boot<br>o", text.text);
+        Assert.Equal("> boot<br><br>o", text.text);
         skip.Perform();
         Engine.Frame();
-        Assert.Equal("> boot<br>ok<br>", text.text);
+        Assert.Equal("> boot<br><br>ok<br>", text.text);
         skip.Cancel();
         Engine.Frame();
         Assert.False(menu.activeSelf);

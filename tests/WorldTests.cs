@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -312,6 +313,8 @@ public class WorldTests : StandInTest
 			Assert.False(save.enabled || SandboxSaveLoad.Handler != null || Directory.Exists(DataPath + "/Saves"));
 			return;
 		}
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // a decimal comma
 		manager.StartHost();
 		GameObject old = Object.Instantiate(block);
 		Engine.Frame();
@@ -329,6 +332,10 @@ public class WorldTests : StandInTest
 		float shown = text.color.a;
 		World.Steps(25);
 		Assert.Equal(shown / 2, text.color.a, 3); // a quarter a second once written
+		save.Load();
+		Engine.Frame();
+		Assert.Contains(GameObject.FindGameObjectsWithTag("PlayerBuilt"), b => b.transform.rotation == new Quaternion(0, 0.6f, 0, 0.8f));
+		CultureInfo.CurrentCulture = culture;
 	}
 
 	[Fact]

@@ -55,13 +55,24 @@ namespace UnityEngine
         Windowed = 3
     }
 
+    /// <summary>
+    /// A change of resolution or mode applies at the end of the frame, as on a display: until then
+    /// reads give the current state, and the last change asked for wins.
+    /// </summary>
     public static class Screen
     {
+        private static Resolution? s_PendingResolution;
+        private static FullScreenMode s_Mode, s_PendingMode;
+
         public static Resolution currentResolution { get; set; }
 
-        public static bool fullScreen { get; set; }
+        public static bool fullScreen
+        {
+            get => s_Mode != FullScreenMode.Windowed;
+            set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
+        }
 
-        public static FullScreenMode fullScreenMode { get; set; }
+        public static FullScreenMode fullScreenMode { get => s_Mode; set => s_PendingMode = value; }
 
         public static int width => currentResolution.width;
 
@@ -69,16 +80,22 @@ namespace UnityEngine
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
-            currentResolution = new Resolution { width = width, height = height };
+            s_PendingResolution = new Resolution { width = width, height = height };
             fullScreen = fullscreen;
-            fullScreenMode = fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
+        }
+
+        internal static void ApplyPending()
+        {
+            currentResolution = s_PendingResolution ?? currentResolution;
+            s_PendingResolution = null;
+            s_Mode = s_PendingMode;
         }
 
         internal static void ResetState()
         {
             currentResolution = new Resolution { width = 1920, height = 1080 };
-            fullScreen = false;
-            fullScreenMode = FullScreenMode.Windowed;
+            s_PendingResolution = null;
+            s_Mode = s_PendingMode = FullScreenMode.Windowed;
         }
 
         static Screen()

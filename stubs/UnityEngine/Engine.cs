@@ -127,6 +127,7 @@ namespace UnityEngine
                 Broadcast("Update");
                 Broadcast("LateUpdate");
                 ProcessDestroys();
+                Screen.ApplyPending();
             }
             finally
             {
