@@ -55,19 +55,18 @@ public class DoorOpener : NetworkBehaviour
             }
 
             // The door stays shut while its paired airlock door is open. With a player near,
-            // neither branch runs, so _isOpening keeps its last value.
+            // neither branch runs, so _isOpening keeps its last value. Progress moves below, from
+            // _isOpening, as on every peer.
             if ((_airlock == null || !_airlock.IsOpen.Value) && _hasOpener)
             {
                 // Set true as soon as opening starts. It is cleared only when progress reaches 0
                 // with no player near.
                 IsOpen.Value = true;
                 _isOpening.Value = true;
-                _openProgress += Time.fixedDeltaTime * _openSpeed;
             }
             else if (!_hasOpener)
             {
                 _isOpening.Value = false;
-                _openProgress -= Time.fixedDeltaTime * _openSpeed;
             }
         }
 

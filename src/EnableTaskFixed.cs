@@ -7,7 +7,7 @@ public class EnableTaskFixed : MonoBehaviour
     [SerializeField]
     private RepairTask _needsFixing;
 
-    private void Start()
+    private void OnEnable()
     {
         _needsFixing.OnTaskStateChange += OnTaskStateChange;
     }

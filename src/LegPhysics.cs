@@ -75,7 +75,7 @@ public class LegPhysics : NetworkBehaviour, IBindable
             _otherLeg.Angle <= _thighAngle.Value || _otherLeg.KneeBent))
         {
             _thighAngle.Value = -UngroundThreshold;
-            if (_velocity > _oscillator.OscillationMagnitude)
+            if (_velocity < -_oscillator.OscillationMagnitude)
             {
                 _oscillator.ResetOscillation();
             }

@@ -24,6 +24,13 @@ public class MechWindow : MonoBehaviour
         _windowCam.targetTexture = _copiedRenderTex;
     }
 
+    void OnDestroy()
+    {
+        // The copies belong to this window alone, so they go with it.
+        Destroy(_copiedWindowMat);
+        Destroy(_copiedRenderTex);
+    }
+
     void Update()
     {
         if (Camera.main != null)

@@ -11,6 +11,10 @@ public abstract class Obstacle : NetworkBehaviour
     [field: SerializeField] protected GameObject DestroyedPrefab { get; private set; }
 
     public bool TaskAvoided { get; private set; }
+    /// <summary>
+    /// Set by Break, so a breaker that touches it again before the deferred destroy leaves it.
+    /// </summary>
+    public bool IsBroken { get; private set; }
     public System.Action<bool> OnBroken { get; set; }
 
     /// <summary>
@@ -19,6 +23,7 @@ public abstract class Obstacle : NetworkBehaviour
     /// </summary>
     public void Break(ObstacleBreaker brokenBy)
     {
+        IsBroken = true;
         if (DestroyedPrefab != null)
         {
             Instantiate(DestroyedPrefab, transform.position, DestroyedPrefab.transform.rotation);

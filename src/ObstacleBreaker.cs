@@ -42,8 +42,9 @@ public abstract class ObstacleBreaker : NetworkBehaviour
 
             for (int i = 0; i < hitColliders; i++)
             {
-                // The Obstacle must be on the same GameObject as the collider.
-                if (_nonAllocColliders[i].TryGetComponent<Obstacle>(out Obstacle foundObstacle))
+                // The Obstacle must be on the same GameObject as the collider. One already broken,
+                // through another of its colliders or an earlier step, is left alone.
+                if (_nonAllocColliders[i].TryGetComponent<Obstacle>(out Obstacle foundObstacle) && !foundObstacle.IsBroken)
                 {
                     // Any touch breaks; IsBreaking only decides whether the break counts as
                     // intended.

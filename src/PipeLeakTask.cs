@@ -33,6 +33,9 @@ public class PipeLeakTask : RepairTask
         // Spawn a few leakpoints at tubes
         if (IsServer) 
         {
+            // Leaks taped and destroyed since an earlier arising leave the list.
+            _leakSites.RemoveAll(leakSite => leakSite == null);
+
             // Random.Range(1, 4) gives 1 to 3, and the loop counts down to 0 inclusive, so 2 to 4
             // leaks spawn.
             for (int i = Random.Range(1, 4); i >= 0; i--)
@@ -44,10 +47,11 @@ public class PipeLeakTask : RepairTask
                 // the leak's local space.
                 Vector3 leakOnPipe = new Vector3(Random.Range(-parentPipe.radius, parentPipe.radius), 0, Random.Range(-parentPipe.radius, parentPipe.radius)) + leak.transform.InverseTransformVector(_leakDirectionBias);
 
-                // The offset is normalised to a direction, shifted along the pipe within ±(height
-                // − radius), then snapped onto the collider's bounds.
+                // The offset is normalised to a direction, shifted along the pipe within ±(height / 2
+                // − radius), height being the capsule's full length, then snapped onto the
+                // collider's bounds.
                 leak.transform.position = parentPipe.ClosestPointOnBounds(parentPipe.transform.TransformPoint(leakOnPipe.normalized + Vector3.up * 
-                    Random.Range(-parentPipe.height + parentPipe.radius, parentPipe.height - parentPipe.radius)));
+                    Random.Range(-parentPipe.height / 2 + parentPipe.radius, parentPipe.height / 2 - parentPipe.radius)));
                 // Faces the leak outward, horizontally, from the pipe's axis.
                 leak.transform.localRotation = Quaternion.LookRotation(new Vector3(leak.transform.localPosition.x, 0, leak.transform.localPosition.z));
                 

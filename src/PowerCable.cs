@@ -26,7 +26,8 @@ public class PowerCable : MonoBehaviour
     {
         //Move line ends
         Vector3 connectedAbsolute = _connectedTo.TransformPoint(_connectedRelative);
-        // Only the far end and interior points are placed here.
+        // The ends follow this body and the connected point.
+        _cableLine.SetPosition(0, transform.position);
         _cableLine.SetPosition(_cableLine.positionCount - 1, connectedAbsolute);
 
         // This distance drives both the sag and the snap.

@@ -15,9 +15,9 @@ public class ProblemButton : ConfigGrabbable
 
   private void Start()
   {
-    // Rest position is captured once in world space, and the press offsets from it along
-    // transform.up.
-    _originalPosition = transform.position;
+    // Rest position is captured once in the parent's space, so it follows a moving mount, and
+    // the press offsets from it along the button's up.
+    _originalPosition = transform.localPosition;
   }
 
   public override void OnGrab()
@@ -30,11 +30,11 @@ public class ProblemButton : ConfigGrabbable
   {
     if (GrabbedBy != null)
     {
-      transform.position = Vector3.Lerp(transform.position, _originalPosition - transform.up * _pressDistance, 1.0f - Mathf.Pow(1.0f / _pressSpeed, Time.fixedDeltaTime));
+      transform.localPosition = Vector3.Lerp(transform.localPosition, _originalPosition - transform.localRotation * Vector3.up * _pressDistance, 1.0f - Mathf.Pow(1.0f / _pressSpeed, Time.fixedDeltaTime));
     }
     else
     {
-      transform.position = Vector3.Lerp(transform.position, _originalPosition, 1.0f - Mathf.Pow(1.0f / _pressSpeed, Time.fixedDeltaTime));
+      transform.localPosition = Vector3.Lerp(transform.localPosition, _originalPosition, 1.0f - Mathf.Pow(1.0f / _pressSpeed, Time.fixedDeltaTime));
     }
   }
 }

@@ -28,6 +28,6 @@ public class ResonateSounds : MonoBehaviour
     {
         // Needs at least one clip. PlayOneShot lets resonances overlap rather than restart each
         // other.
-        _resonanceSource.PlayOneShot(_resonateClips[Mathf.FloorToInt(Random.value * _resonateClips.Length)]);
+        _resonanceSource.PlayOneShot(_resonateClips[Random.Range(0, _resonateClips.Length)]);
     }
 }

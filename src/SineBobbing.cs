@@ -15,7 +15,7 @@ public class SineBobbing : MonoBehaviour
     private void Update()
     {
         // The division applies to the sine only, so the offset swings between 0.5 and 1.5 of
-        // _bobOffset.
-        transform.localPosition = _startPosition + (_bobOffset * (1 + Mathf.Sin(Time.timeSinceLevelLoad * _bobSpeed + _cycleStart * 360) / 2));
+        // _bobOffset. _cycleStart is a fraction of the cycle, so it turns into radians.
+        transform.localPosition = _startPosition + (_bobOffset * (1 + Mathf.Sin(Time.timeSinceLevelLoad * _bobSpeed + _cycleStart * 2 * Mathf.PI) / 2));
     }
 }

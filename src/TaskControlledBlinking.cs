@@ -6,7 +6,7 @@ public class TaskControlledBlinking : MonoBehaviour
     [SerializeField] private RepairTask[] _controlledBy;
     private BlinkingLight _toControl;
 
-    private void Start()
+    private void OnEnable()
     {
         _toControl = GetComponent<BlinkingLight>();
         foreach (var task in _controlledBy)

@@ -11,7 +11,7 @@ public class TaskResumeIndicators : MonoBehaviour
 
     private bool _causedBefore;
 
-    private void Start()
+    private void OnEnable()
     {
         _needsFixing.OnTaskStateChange += OnTaskStateChange;
     }

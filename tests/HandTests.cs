@@ -350,6 +350,7 @@ public class HandTests : StandInTest
     FlippableGrabbable lever = Item<IndicatingFlippableGrabbable>(Ahead(2), ("_rotateSpeed", 10f), ("_openRotation", open), ("_toTrigger", flipped), ("_toIndicate", hints), ("_grabIndication", UiKit.Hints("flip")), ("_flipIndication", UiKit.Hints("flipped")));
     ItemReplaceTask task = Engine.Build("Task", g => g.AddComponent<ItemReplaceTask>().enabled = false).GetComponent<ItemReplaceTask>();
     ProblemButton button = Item<ProblemButton>(new Vector3(1.5f, 1.9f, 0), ("_pressDistance", 0.1f), ("_pressSpeed", 10f), ("_problemCaused", task));
+    button.transform.SetParent(new GameObject("Mount").transform);
     Steps(1);
     rig.RightGrab.Perform();
     Assert.Equal("opened", Shown(hints));
@@ -371,6 +372,9 @@ public class HandTests : StandInTest
     Assert.True(task.enabled);
     Steps(150);
     AssertNear(new Vector3(1.5f, 1.8f, 0), button.transform.position);
+    button.transform.parent.position = Vector3.forward; // the mount moves: the button stays on it
+    Steps(150);
+    AssertNear(new Vector3(1.5f, 1.8f, 1), button.transform.position);
   }
 
   [Theory]

@@ -21,6 +21,7 @@ public class ObstacleTests : MechTest
         AudioClip[] clips = Clips("success", "problem");
         AudioSource echo = Add<ProblemSounds>(null, "_successClip", clips[0], "_problemClip", clips[1], "_pitchMinMax", new Vector2(2, 3)).GetComponent<AudioSource>();
         RockObstacle rock = Set(Rock(LeftArm.Fist.position), "DestroyedPrefab", Prefab(new GameObject("Rubble"))), kicked = Rock(Vector3.back * 9);
+        rock.gameObject.AddComponent<SphereCollider>(); // a second collider: still one break
         Frame();
         True(rock == null);
         Equal("rock problem", ActiveTask);

@@ -148,9 +148,9 @@ public class WorldTests : StandInTest
 		World.Set(a, ("_airlock", b));
 		World.Set(b, ("_airlock", a));
 		(Transform left, Transform right) = (a.transform.GetChild(0), a.transform.GetChild(1));
-		World.Steps(3);
-		Assert.True(left.localPosition.x == 0 && left.localPosition.z > 0 && right.localPosition == left.localPosition); // forward first
 		World.Steps(12);
+		Assert.True(left.localPosition.x == 0 && left.localPosition.z > 0 && right.localPosition == left.localPosition); // forward for the first half of 0.5 s
+		World.Steps(13);
 		World.AssertNear(V(-1, 0, 0.2f), left.localPosition); // then apart
 		World.AssertNear(V(1, 0, 0.2f), right.localPosition);
 		Assert.True(a.IsOpen.Value && !b.IsOpen.Value && Progress(b) == 0);
@@ -160,7 +160,7 @@ public class WorldTests : StandInTest
 		Assert.True(a.IsOpen.Value && Progress(b) == 0); // until a has closed
 		Assert.True(World.RunUntil(() => !a.IsOpen.Value, 1f));
 		Assert.Equal(Vector3.zero, left.localPosition);
-		World.Steps(15);
+		World.Steps(26);
 		Assert.True(b.IsOpen.Value && Progress(b) == 1);
 	}
 
@@ -255,14 +255,16 @@ public class WorldTests : StandInTest
 		ConstantRotation on = Make<ConstantRotation>((_, c) => c.enabled = false), off = Make<ConstantRotation>(null);
 		CableDropTrigger drop = Make<CableDropTrigger>(null, ("_requiresDrop", new[] { cable, spare }), ("_toEnable", new[] { on }), ("_toDisable", new[] { off }));
 		(LineRenderer line, Transform socket) = (cable.GetComponent<LineRenderer>(), Engine.Get<Transform>(cable, "_connectedTo"));
+		cable.transform.position = Vector3.up; // the line starts at the body wherever it goes
 		foreach ((float x, float sag) in new[] { (2f, -0.7715f), (3f, -0.3858f) }) // less slack, less sag
 		{
-			socket.position = V(x, 0, 0);
+			socket.position = V(x, 1, 0);
 			Engine.Frame();
-			World.AssertNear(V(x / 2, sag, 0), line.GetPosition(1));
+			World.AssertNear(V(x / 2, 1 + sag, 0), line.GetPosition(1));
+			World.AssertNear(Vector3.up, line.GetPosition(0));
 			World.AssertNear(socket.position, line.GetPosition(2));
 		}
-		socket.position = V(5, 0, 0);
+		socket.position = V(5, 1, 0);
 		Engine.Frame();
 		Rigidbody piece = cable.GetComponent<SpringJoint>().connectedBody;
 		Assert.True(cable.HasDisconnected);
