@@ -11,6 +11,6 @@ public static class ArrayRandom
     /// </summary>
     public static T PickRandom<T>(this T[] array)
     {
-        return array[Mathf.FloorToInt(Random.value * array.Length)];
+        return array[Random.Range(0, array.Length)];
     }
 }

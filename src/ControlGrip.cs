@@ -136,6 +136,7 @@ public class ControlGrip : ConfigGrabbable
         base.OnDestroy();
         _manipulate.action.Disable();
         _manipulate.action.performed -= OnManipulate;
+        _manipulate.action.canceled -= OnManipulate;
         _return.action.Disable();
         _return.action.performed -= OnReturn;
     }

@@ -35,6 +35,13 @@ public class GrabHand : NetworkBehaviour, IBindable
         _grapple = GetComponent<GrappleHand>();
     }
 
+    private void OnEnable()
+    {
+        // Start subscribes the first time; a later enable undoes OnDisable.
+        if (_componentSet != null)
+            _componentSet.Movement.OnSwitched += OnSwitchMovement;
+    }
+
     private void OnDisable()
     {
         _componentSet.Movement.OnSwitched -= OnSwitchMovement;
@@ -238,8 +245,10 @@ public class GrabHand : NetworkBehaviour, IBindable
             foreach (Transform trans in _grabbedItem.GetComponentsInChildren<Transform>(true))
                 trans.gameObject.layer = 0;
 
-            // Tells the item whether the server ever confirmed this grab.
+            // Tells the item whether the server ever confirmed this grab. An empty hand has no
+            // grab left to confirm.
             _grabbedItem.OnDrop(_grabVerified);
+            _grabVerified = true;
 
             // Only physics items were parented to the hand.
             if (_grabbedItem is PhysicsGrabbable)
@@ -280,6 +289,7 @@ public class GrabHand : NetworkBehaviour, IBindable
                         trans.gameObject.layer = 0;
 
                     _grabbedItem.OnDrop(_grabVerified);
+                    _grabVerified = true;
 
                     if (_grabbedItem is PhysicsGrabbable)
                         _grabbedItem.transform.SetParent(null); //if item has rigidbody, detach it

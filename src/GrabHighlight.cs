@@ -31,12 +31,12 @@ public class GrabHighlight : MonoBehaviour
 
                     if (_compositeEquivalents.Count > 0)
                     {
-                        // Every MeshFilter under the grabbable must be a key here. That is the set
-                        // found when the copy was built, and the parts follow any live movement of
-                        // the children.
+                        // The keys are the meshes found when the copy was built, and the parts follow
+                        // any live movement of the children. A mesh activated since has no part.
                         foreach (MeshFilter mesh in hitGrabbable.GetComponentsInChildren<MeshFilter>())
                         {
-                            _compositeEquivalents[mesh].SetLocalPositionAndRotation(hitGrabbable.transform.InverseTransformPoint(mesh.transform.position), Quaternion.Inverse(hitGrabbable.transform.rotation) * mesh.transform.rotation);
+                            if (_compositeEquivalents.TryGetValue(mesh, out Transform part))
+                                part.SetLocalPositionAndRotation(hitGrabbable.transform.InverseTransformPoint(mesh.transform.position), Quaternion.Inverse(hitGrabbable.transform.rotation) * mesh.transform.rotation);
                         }
                     }
                 }
@@ -81,7 +81,8 @@ public class GrabHighlight : MonoBehaviour
                             childHighlight.SetParent(_highlightObject);
 
                             childHighlight.SetLocalPositionAndRotation(hitGrabbable.transform.InverseTransformPoint(mesh.transform.position), Quaternion.Inverse(hitGrabbable.transform.rotation) * mesh.transform.rotation);
-                            childHighlight.localScale = mesh.transform.localScale;
+                            // The root's own scale is on the copy already.
+                            childHighlight.localScale = mesh.transform == hitGrabbable.transform ? Vector3.one : mesh.transform.localScale;
 
                             MeshRenderer itemRenderer = childHighlight.AddComponent<MeshRenderer>();
                             List<Material> materials = new List<Material>(meshes[0].sharedMesh.subMeshCount);

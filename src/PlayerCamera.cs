@@ -150,8 +150,9 @@ public class PlayerCamera : NetworkBehaviour
     private void OnLookDelta(InputAction.CallbackContext lookState)
     {
         Vector2 delta = lookState.ReadValue<Vector2>();
-        // Not clamped here; the next Update clamps pitch.
+        // Pitch is clamped here too, so the copies are sent the clamped value.
         _lookRotation += _deltaSensitivity * delta;
+        _lookRotation.y = Mathf.Clamp(_lookRotation.y, -85, 85);
 
         if (delta != Vector2.zero)
         {

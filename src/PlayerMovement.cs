@@ -147,8 +147,9 @@ public class PlayerMovement : NetworkBehaviour, IBindable
                 //Switching into swing mode if air timer is exceeded
                 else if (_walkAirtime > _walkMaxAirtime)
                 {
-                    _walkAirtime = 0;
+                    // The switch reads the air time for its downward push before it is reset.
                     SwitchSwinging();
+                    _walkAirtime = 0;
                 }
                 //Incrementing air timer
                 else

@@ -165,16 +165,16 @@ public class SwingLegs : NetworkBehaviour
 			// Vertical reach of a two-joint leg: the cosine of the thigh angle plus the cosine of
 			// the summed thigh and knee angles.
 			float leftLength
-				= _upperLength * Mathf.Cos(_upperLeftLeg.localRotation.eulerAngles.x * Mathf.Deg2Rad)
+				= _upperLength * Mathf.Cos(PitchOf(_upperLeftLeg) * Mathf.Deg2Rad)
 					+ _lowerLength * Mathf.Cos(
-						(_upperLeftLeg.localRotation.eulerAngles.x + _lowerLeftLeg.localRotation.eulerAngles.x)
+						(PitchOf(_upperLeftLeg) + PitchOf(_lowerLeftLeg))
 							* Mathf.Deg2Rad
 						);
 
 			float rightLength
-				= _upperLength * Mathf.Cos(_upperRightLeg.localRotation.eulerAngles.x * Mathf.Deg2Rad)
+				= _upperLength * Mathf.Cos(PitchOf(_upperRightLeg) * Mathf.Deg2Rad)
 					+ _lowerLength * Mathf.Cos(
-						(_upperRightLeg.localRotation.eulerAngles.x + _lowerRightLeg.localRotation.eulerAngles.x)
+						(PitchOf(_upperRightLeg) + PitchOf(_lowerRightLeg))
 							* Mathf.Deg2Rad
 						);
 
@@ -205,5 +205,14 @@ public class SwingLegs : NetworkBehaviour
 			// The feet sphere drops the full length to sit at the bottom.
 			_feetHitbox.center = Vector3.up * (_feetOffset - legLength);
 		}
+	}
+
+	/// <summary>
+	/// A leg's signed angle about its x axis, the only axis the legs turn on. Its Euler x would
+	/// fold angles past 90, e.g. 120 reads back as 60.
+	/// </summary>
+	private static float PitchOf(Transform leg)
+	{
+		return 2f * Mathf.Atan2(leg.localRotation.x, leg.localRotation.w) * Mathf.Rad2Deg;
 	}
 }

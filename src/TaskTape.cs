@@ -39,9 +39,10 @@ public class TaskTape : PhysicsConfigGrabbable
         // Lifted 0.01 units off the surface so the strip doesn't z-fight.
         FinishTapingRPC(hit.point + hit.normal * 0.01f, Quaternion.LookRotation(-hit.normal));
       }
-
-      _tapeAudio.Stop();
     }
+
+    // Taping ends with the release, whether or not it hit.
+    _tapeAudio.Stop();
   }
 
   /// <summary>

@@ -88,6 +88,15 @@ public class WalkLegs : NetworkBehaviour
 		_liftedTarget = _maxLength * Vector2.down;
 	}
 
+	private void OnEnable()
+	{
+		// Start subscribes the first time; a later enable undoes OnDisable.
+		if (_componentSet != null)
+		{
+			_componentSet.Movement.OnSwitched += OnSwitchMovement;
+		}
+	}
+
 	private void OnDisable()
 	{
 		_componentSet.Movement.OnSwitched -= OnSwitchMovement;
@@ -320,8 +329,11 @@ public class WalkLegs : NetworkBehaviour
 			{
 				_steppingOn = null;
 
-				// With no hit, the foot keeps its current world position.
-				_steppingPos = nextPosition;
+				// With no hit, the foot keeps its current position, stored in the parent's space
+				// when there is a parent, as between steps.
+				_steppingPos = _componentSet.transform.parent != null
+					? _componentSet.transform.parent.InverseTransformPoint(nextPosition)
+					: nextPosition;
 
 			}
 		}

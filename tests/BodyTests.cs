@@ -70,6 +70,12 @@ public class BodyTests : StandInTest
         True(Quaternion.Angle(Quaternion.Euler(-85, 0, 0), thigh.localRotation) < 20f); // folding
         True(walk.height < 1f + legs - 0.2f);
         Equal(1f, walk.center.y + walk.height / 2, 3); // the top stays
+        foreach (string leg in Shins.Concat(new[] { "_upperLeftLeg", "_upperRightLeg" }))
+        {
+            Leg(rig, leg).localRotation = Quaternion.Euler(leg.Contains("lower") ? 120 : -85, 0, 0); // folded: knees past 90
+        }
+        Steps(1);
+        Equal(1f + 0.6f * (Mathf.Cos(85 * Mathf.Deg2Rad) + Mathf.Cos(35 * Mathf.Deg2Rad)), walk.height, 3);
         True(RunUntil(() => !rig.Movement.IsSwinging, 2f));
         rig.Switch.Cancel();
         Steps(50);

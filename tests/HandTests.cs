@@ -139,6 +139,9 @@ public class HandTests : StandInTest
     {
       Child(item.transform, "Mesh", Vector3.up * i).gameObject.AddComponent<MeshFilter>().sharedMesh = new Mesh { subMeshCount = 2 };
     }
+    GameObject hidden = Child(item.transform, "Hidden", Vector3.up).gameObject;
+    hidden.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+    hidden.SetActive(false);
     Steps(1);
     Transform copy = Engine.Get<Transform>(highlight, "_highlightObject");
     Assert.Equal(LayerMask.NameToLayer("Highlight"), copy.gameObject.layer);
@@ -146,6 +149,9 @@ public class HandTests : StandInTest
     Assert.Equal(new[] { Vector3.zero, Vector3.up }.Take(meshes > 1 ? 2 : 0), copy.Cast<Transform>().Select(t => t.localPosition));
     Vector3 seen = item.transform.position - Ahead(0);
     AssertNear(new Vector3(10 + seen.z, seen.y, 0), copy.position);
+    hidden.SetActive(true); // shown while aimed at: no part of its own, and no fault
+    Steps(1);
+    Assert.Empty(Engine.Exceptions);
 
     rig.LookDelta.Perform(new Vector2(900, 0)); // to +x, at the other player
     Steps(2);
@@ -423,5 +429,13 @@ public class HandTests : StandInTest
     back.Perform();
     Assert.True(rig.Move.enabled && rig.LeftGrab.enabled && !punch.enabled && !steer.enabled && !back.enabled);
     Assert.Same(rig.Components, IBindCluster.CurrentBound);
+    Click(rig.RightGrab);
+    rig.RightGrab.Perform(); // taken again, steered, then destroyed: it leaves the shared action
+    steer.Perform(1f);
+    Object.Destroy(second.gameObject);
+    Engine.Frame();
+    steer.Enable();
+    steer.Cancel();
+    Assert.Equal(Quaternion.Euler(-30, 0, 0), Engine.Get<Quaternion>(second, "_manipulationTarget"));
   }
 }
