@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 
@@ -18,6 +19,7 @@ using Xunit;
 public abstract class StandInTest : IDisposable
 {
     protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "program-tests-" + Guid.NewGuid().ToString("N"));
+    private readonly CultureInfo _culture = CultureInfo.CurrentCulture;
 
     protected StandInTest()
     {
@@ -27,6 +29,7 @@ public abstract class StandInTest : IDisposable
 
     public virtual void Dispose()
     {
+        CultureInfo.CurrentCulture = _culture; // a test may have changed it, even one that failed
         Engine.Reset();
         if (Directory.Exists(DataPath))
         {

@@ -315,8 +315,7 @@ public class WorldTests : StandInTest
 			Assert.False(save.enabled || SandboxSaveLoad.Handler != null || Directory.Exists(DataPath + "/Saves"));
 			return;
 		}
-		CultureInfo culture = CultureInfo.CurrentCulture;
-		CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // a decimal comma
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // a decimal comma; the base class puts it back
 		manager.StartHost();
 		GameObject old = Object.Instantiate(block);
 		Engine.Frame();
@@ -337,7 +336,6 @@ public class WorldTests : StandInTest
 		save.Load();
 		Engine.Frame();
 		Assert.Contains(GameObject.FindGameObjectsWithTag("PlayerBuilt"), b => b.transform.rotation == new Quaternion(0, 0.6f, 0, 0.8f));
-		CultureInfo.CurrentCulture = culture;
 	}
 
 	[Fact]
