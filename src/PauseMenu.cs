@@ -12,8 +12,8 @@ public class PauseMenu: ActiveMenu {
     public void OnReturn() {
         // Clears every loaded NetworkObject, including any outside the current scene, before the
         // networked switch to Lobby.
-        foreach (NetworkObject object1 in FindObjectsByType<NetworkObject>(FindObjectsSortMode.None)) {
-            GameObject.Destroy(object1.gameObject);
+        foreach (NetworkObject networkObject in FindObjectsByType<NetworkObject>(FindObjectsSortMode.None)) {
+            GameObject.Destroy(networkObject.gameObject);
         }
         NetworkManager.Singleton.SceneManager.LoadScene("Lobby", UnityEngine.SceneManagement.LoadSceneMode.Single);
     }
