@@ -53,7 +53,7 @@ public class MainMenu : MonoBehaviour
     /// <summary>
     /// A client stopping while still on Title is treated as a failed connection.
     /// </summary>
-    private void OnClientStop(bool hostFailed)
+    private void OnClientStop(bool wasHost)
     {
         if (SceneManager.GetActiveScene().name == "Title")
         {
