@@ -26,7 +26,7 @@ public class ActiveMenu : MonoBehaviour
         _toggleInput.action.performed -= OnToggleShown;
     }
 
-    void OnToggleShown(InputAction.CallbackContext a)
+    void OnToggleShown(InputAction.CallbackContext _)
     {
         gameObject.SetActive(!gameObject.activeSelf);
 

@@ -17,7 +17,7 @@ public class FullscreenToggler : MonoBehaviour
         Destroy(this);
     }
 
-    static void ToggleFullscreen(InputAction.CallbackContext a)
+    static void ToggleFullscreen(InputAction.CallbackContext _)
     {
         // The change applies at the end of the frame, so the new state is taken before it.
         bool toFullscreen = !Screen.fullScreen;

@@ -47,7 +47,7 @@ public class JoinInput : MonoBehaviour
         _entryDirty = true;
     }
 
-    void OnSubmitCode(InputAction.CallbackContext a)
+    void OnSubmitCode(InputAction.CallbackContext _)
     {
         _submitted = true;
     }
