@@ -74,8 +74,7 @@ public class DialogSource : MonoBehaviour
         if (_queuedLines.Count > 0 && _queuedLines.Last().SpeakerID != lines[0].SpeakerID)
         {
             var speaker = _speakers[_queuedLines.Last().SpeakerID];
-            var value = speaker.ResumeLines;
-            _queuedLines.Add(value.PickRandom());
+            _queuedLines.Add(speaker.ResumeLines.PickRandom());
         }
 
         // The interrupted line stays queued, so it replays from the start. For example, [C, B, A]
