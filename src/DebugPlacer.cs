@@ -98,8 +98,8 @@ public class DebugPlacer : PhysicsConfigGrabbable
     [Rpc(SendTo.Server)]
     private void FinishPlacementRPC(Vector3 center, Quaternion rot, Vector3 scale)
     {
-        GameObject obj = Instantiate(_placedPrefab, center, rot);
-        obj.transform.localScale = scale;
-        obj.GetComponent<NetworkObject>().Spawn(destroyWithScene: false);
+        GameObject placed = Instantiate(_placedPrefab, center, rot);
+        placed.transform.localScale = scale;
+        placed.GetComponent<NetworkObject>().Spawn(destroyWithScene: false);
     }
 }
