@@ -116,10 +116,10 @@ public partial class Lobby : NetworkBehaviour
                 {
                     LobbyEntry newEntry = Instantiate(_othersPrefab, _othersList).GetComponent<LobbyEntry>();
                     newEntry.PlayerID = connectInfo.ClientId;
-                    RectTransform transform = newEntry.GetComponent<RectTransform>();
+                    RectTransform entryRect = newEntry.GetComponent<RectTransform>();
                     // Each new row is pushed down one row height per existing row. For example,
                     // the third row with height 40 moves down 80.
-                    transform.anchoredPosition += _playerEntries.Count * transform.sizeDelta.y * Vector2.down;
+                    entryRect.anchoredPosition += _playerEntries.Count * entryRect.sizeDelta.y * Vector2.down;
                     _playerEntries.Add(newEntry);
                 }
             }
@@ -164,8 +164,8 @@ public partial class Lobby : NetworkBehaviour
             if (entry == null)
             {
                 entry = Instantiate(_othersPrefab, _othersList).GetComponent<LobbyEntry>();
-                RectTransform transform = entry.GetComponent<RectTransform>();
-                transform.anchoredPosition += _playerEntries.Count * transform.sizeDelta.y * Vector2.down;
+                RectTransform entryRect = entry.GetComponent<RectTransform>();
+                entryRect.anchoredPosition += _playerEntries.Count * entryRect.sizeDelta.y * Vector2.down;
                 _playerEntries.Add(entry);
             }
             // Found or created, the row takes the sent ID, name, face and palette.
