@@ -32,7 +32,7 @@ public class PunchArm : NetworkBehaviour, IBindable
         _punchInput.action.Enable();
         _punchInput.action.performed += OnMoveArm;
         // Releasing resets the target, so the arm relaxes or retracts.
-        _punchInput.action.canceled += OnReturnLeg;
+        _punchInput.action.canceled += OnReturnArm;
     }
 
     public void Unbind()
@@ -40,7 +40,7 @@ public class PunchArm : NetworkBehaviour, IBindable
         // Must remove the same handlers Bind added, or a rebind doubles them.
         _punchInput.action.Disable();
         _punchInput.action.performed -= OnMoveArm;
-        _punchInput.action.canceled -= OnReturnLeg;
+        _punchInput.action.canceled -= OnReturnArm;
     }
 
     private void OnMoveArm(InputAction.CallbackContext moveState)
@@ -48,7 +48,7 @@ public class PunchArm : NetworkBehaviour, IBindable
         _punchTarget = moveState.ReadValue<Vector2>();
     }
 
-    private void OnReturnLeg(InputAction.CallbackContext a)
+    private void OnReturnArm(InputAction.CallbackContext _)
     {
         _punchTarget = Vector2.zero;
     }
