@@ -264,7 +264,7 @@ public class LegPhysics : NetworkBehaviour, IBindable
         SendAngleRPC(_thighTarget);
     }
 
-    private void OnReturnLeg(InputAction.CallbackContext a)
+    private void OnReturnLeg(InputAction.CallbackContext _)
     {
         _thighTarget = 0;
         SendAngleRPC(_thighTarget);
@@ -276,12 +276,12 @@ public class LegPhysics : NetworkBehaviour, IBindable
         _thighTarget = newAngle;
     }
 
-    private void OnBendKnee(InputAction.CallbackContext a)
+    private void OnBendKnee(InputAction.CallbackContext _)
     {
         TryingToBend = true;
     }
 
-    private void OnStraightKnee(InputAction.CallbackContext a)
+    private void OnStraightKnee(InputAction.CallbackContext _)
     {
         TryingToBend = false;
     }
