@@ -30,7 +30,7 @@ public class PipeFlowSound : MonoBehaviour
         Vector3 bestSource = transform.position;
         // This is a squared distance, not an angle. Starting from our own position means the
         // object only moves when a candidate is closer.
-        float angle = (Camera.main.transform.position - transform.position).sqrMagnitude;
+        float closestSqrDistance = (Camera.main.transform.position - transform.position).sqrMagnitude;
 
         // Only _processPerFrame candidates are checked each frame. With 10 flowing objects and 2
         // per frame, a full sweep takes 5 frames.
@@ -45,11 +45,11 @@ public class PipeFlowSound : MonoBehaviour
                 _currentProcessing = 0;
             }
 
-            float newAngle = (Camera.main.transform.position - _flowing[_currentProcessing].position).sqrMagnitude;
+            float sqrDistance = (Camera.main.transform.position - _flowing[_currentProcessing].position).sqrMagnitude;
 
-            if (newAngle < angle) 
+            if (sqrDistance < closestSqrDistance) 
             {
-                angle = newAngle;
+                closestSqrDistance = sqrDistance;
                 bestSource = _flowing[_currentProcessing].position;
             }
         }
