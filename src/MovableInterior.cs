@@ -23,11 +23,11 @@ public class MovableInterior : NetworkBehaviour
                 Rigidbody rigidbody = null;
 
                 // Walks to the root, keeping the topmost rigidbody found.
-                for (Transform optional = overlapping.transform; optional != null; optional = optional.parent)
+                for (Transform current = overlapping.transform; current != null; current = current.parent)
                 {
-                    if (optional.TryGetComponent<Rigidbody>(out var val))
+                    if (current.TryGetComponent<Rigidbody>(out var found))
                     {
-                        rigidbody = val;
+                        rigidbody = found;
                     }
                 }
 
@@ -63,7 +63,7 @@ public class MovableInterior : NetworkBehaviour
                 if (interiorOwner == null || (interiorOwner.AllowOwnerToParent && interiorOwner.IsOwner) || (!interiorOwner.AllowOwnerToParent && IsServer))
                 {
                     // A body still nested under one that stays inside keeps its parent.
-                    if (!inInterior.Any(inInterior => wasInterior.transform.IsChildOf(inInterior.transform)))
+                    if (!inInterior.Any(nowInterior => wasInterior.transform.IsChildOf(nowInterior.transform)))
                     {
                         wasInterior.transform.parent = null;
                     }
