@@ -81,7 +81,7 @@ public class PipeLeakTask : RepairTask
     void LinkLeaksRPC(NetworkBehaviourReference[] leaks, bool toLow)
     {
         // Replaces the client's list with the server's leaks, in the same order.
-        _leakSites = leaks.Select(leakRef => (PipeLeakTapePoint)(NetworkBehaviour)leakRef).ToList();
+        _leakSites = leaks.Select(leakRef => (PipeLeakTapePoint)leakRef).ToList();
 
         foreach (PipeLeakTapePoint leak in _leakSites)
         {
