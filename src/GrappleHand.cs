@@ -73,32 +73,32 @@ public class GrappleHand : NetworkBehaviour
         if (_isGrappling)
         {
             // The thin ray is tried first for exact aim. The sphere cast runs only if the ray
-            // misses, and it overwrites tempHit. The Player layer is excluded so the cast cannot
+            // misses, and it overwrites hit. The Player layer is excluded so the cast cannot
             // hit the shooter.
-            if (Physics.Raycast(Camera.main.transform.position, Camera.main.transform.forward, out RaycastHit tempHit, _grappleLength, ~LayerMask.GetMask("Player")) || Physics.SphereCast(Camera.main.transform.position, _grappleRadius, Camera.main.transform.forward, out tempHit, _grappleLength, ~LayerMask.GetMask("Player")))
+            if (Physics.Raycast(Camera.main.transform.position, Camera.main.transform.forward, out RaycastHit hit, _grappleLength, ~LayerMask.GetMask("Player")) || Physics.SphereCast(Camera.main.transform.position, _grappleRadius, Camera.main.transform.forward, out hit, _grappleLength, ~LayerMask.GetMask("Player")))
             {
                 // A GrappleRelative parent takes precedence over a NetworkObject parent. Either
                 // way, the lock is stored in that object's local space so it follows the object as
                 // it moves.
-                GrappleRelative lockedGrappleRelative = tempHit.transform.GetComponentInParent<GrappleRelative>();
+                GrappleRelative lockedGrappleRelative = hit.transform.GetComponentInParent<GrappleRelative>();
                 if (lockedGrappleRelative != null)
                 {
                     // The point is pushed _grappleSurfaceSpacing out along the normal. The
                     // rotation faces into the surface.
-                    _lockOn.ObjectLockedRPC(lockedGrappleRelative, lockedGrappleRelative.transform.InverseTransformPoint(tempHit.point + tempHit.normal * _grappleSurfaceSpacing), Quaternion.LookRotation(lockedGrappleRelative.transform.InverseTransformDirection(-tempHit.normal), Vector3.up));
+                    _lockOn.ObjectLockedRPC(lockedGrappleRelative, lockedGrappleRelative.transform.InverseTransformPoint(hit.point + hit.normal * _grappleSurfaceSpacing), Quaternion.LookRotation(lockedGrappleRelative.transform.InverseTransformDirection(-hit.normal), Vector3.up));
                 }
                 else
                 {
-                    NetworkObject lockedGrappleNetObject = tempHit.transform.GetComponentInParent<NetworkObject>();
+                    NetworkObject lockedGrappleNetObject = hit.transform.GetComponentInParent<NetworkObject>();
                     if (lockedGrappleNetObject != null)
                     {
-                        _lockOn.ObjectLockedRPC(lockedGrappleNetObject, lockedGrappleNetObject.transform.InverseTransformPoint(tempHit.point + tempHit.normal * _grappleSurfaceSpacing), Quaternion.LookRotation(lockedGrappleNetObject.transform.InverseTransformDirection(-tempHit.normal), Vector3.up));
+                        _lockOn.ObjectLockedRPC(lockedGrappleNetObject, lockedGrappleNetObject.transform.InverseTransformPoint(hit.point + hit.normal * _grappleSurfaceSpacing), Quaternion.LookRotation(lockedGrappleNetObject.transform.InverseTransformDirection(-hit.normal), Vector3.up));
                     }
                     else
                     {
                         // Unnetworked surfaces are locked in world space, so the hand stays put
                         // there.
-                        _lockOn.ObjectLockedRPC(tempHit.point + tempHit.normal * _grappleSurfaceSpacing, Quaternion.LookRotation(-tempHit.normal));
+                        _lockOn.ObjectLockedRPC(hit.point + hit.normal * _grappleSurfaceSpacing, Quaternion.LookRotation(-hit.normal));
                     }
                 }
 
