@@ -24,7 +24,7 @@ public class HandReturn : MonoBehaviour
         // Player layer within _detectionMax.
         if (_handCollider.enabled)
         {
-            _handCollider.enabled = Physics.Raycast(transform.position, _componentSet.transform.position - transform.position, out RaycastHit tempHit, _detectionMax) && tempHit.transform.gameObject.layer == LayerMask.NameToLayer("Player");
+            _handCollider.enabled = Physics.Raycast(transform.position, _componentSet.transform.position - transform.position, out RaycastHit hit, _detectionMax) && hit.transform.gameObject.layer == LayerMask.NameToLayer("Player");
         }
         else
         {
