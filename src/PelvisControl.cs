@@ -41,14 +41,14 @@ public class PelvisControl : MonoBehaviour
             Realigning = true;
             // Upper half's world rotation is saved and restored so turning the pelvis does not
             // twist it.
-            Quaternion temp = _upperHalf.rotation;
+            Quaternion upperHalfRotation = _upperHalf.rotation;
             if (Mathf.Abs(relativeAngle) > _maxAngle)
             {
                 // Clamps the pelvis to _maxAngle behind the upper half. Example: relative 100 with
                 // max 60 sets pelvis yaw to upper yaw minus 60.
                 transform.rotation = Quaternion.Euler(0.0f, _upperHalf.rotation.eulerAngles.y + (relativeAngle < 0.0f ? _maxAngle : -_maxAngle), 0.0f);
             }
-            _upperHalf.rotation = temp;
+            _upperHalf.rotation = upperHalfRotation;
         }
         if (Realigning)
         {
