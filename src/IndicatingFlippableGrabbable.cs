@@ -22,7 +22,7 @@ public class IndicatingFlippableGrabbable : FlippableGrabbable
         }
     }
 
-    public override void OnDrop(bool hand)
+    public override void OnDrop(bool confirmed)
     {
         if (IsFlipped)
         {
