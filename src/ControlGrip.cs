@@ -108,7 +108,7 @@ public class ControlGrip : ConfigGrabbable
         }
     }
 
-    private void OnReturn(InputAction.CallbackContext a)
+    private void OnReturn(InputAction.CallbackContext _)
     {
         IBindCluster.CurrentBound.UnbindAll();
 
@@ -149,8 +149,8 @@ public class ControlGrip : ConfigGrabbable
     {
         switch (_toControl)
         {
-            case NetworkBehaviour updated:
-                updated.NetworkObject.ChangeOwnership(parameters.Receive.SenderClientId);
+            case NetworkBehaviour controlled:
+                controlled.NetworkObject.ChangeOwnership(parameters.Receive.SenderClientId);
                 break;
 
             default:
@@ -180,8 +180,8 @@ public class ControlGrip : ConfigGrabbable
     {
         switch (_toControl)
         {
-            case NetworkBehaviour updated:
-                updated.NetworkObject.RemoveOwnership();
+            case NetworkBehaviour controlled:
+                controlled.NetworkObject.RemoveOwnership();
                 break;
 
             default:
