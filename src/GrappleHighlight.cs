@@ -27,13 +27,13 @@ public class GrappleHighlight : MonoBehaviour
     void FixedUpdate()
     {
         // This is the fraction of the remaining gap closed per fixed step, so the speed doesn't
-        // depend on the step rate. With _shrinkSpeed 10 and a 0.02 s step, off ≈ 0.045, and 10% of
+        // depend on the step rate. With _shrinkSpeed 10 and a 0.02 s step, rate ≈ 0.045, and 10% of
         // the gap remains after one second.
-        float off = 1 - Mathf.Pow(1 / _shrinkSpeed, Time.fixedDeltaTime);
+        float rate = 1 - Mathf.Pow(1 / _shrinkSpeed, Time.fixedDeltaTime);
         transform.Rotate(0, 0, _rotationSpeed * Time.fixedDeltaTime);
         if (Camera.main != null && PlayerComponents.LocalComponents.Movement.IsSwinging)
         {
-            _grappleIcon.rectTransform.localScale = Vector3.one * Mathf.Lerp(_grappleIcon.rectTransform.localScale.x, 1, off);
+            _grappleIcon.rectTransform.localScale = Vector3.one * Mathf.Lerp(_grappleIcon.rectTransform.localScale.x, 1, rate);
 
             // A thin ray is tried first. The sphere cast then catches targets the ray narrowly
             // misses.
@@ -63,7 +63,7 @@ public class GrappleHighlight : MonoBehaviour
             _crosshairIcon.rectTransform.anchoredPosition = _screenRect.sizeDelta / 2;
 
             // Not swinging: the ring shrinks toward zero and the crosshair returns to the centre.
-            _grappleIcon.rectTransform.localScale = Vector3.one * Mathf.Lerp(_grappleIcon.rectTransform.localScale.x, 0, off);
+            _grappleIcon.rectTransform.localScale = Vector3.one * Mathf.Lerp(_grappleIcon.rectTransform.localScale.x, 0, rate);
         }
     }
 }
