@@ -18,14 +18,12 @@ public class PlayerItems : NetworkBehaviour
     private void Start()
     {
         _componentSet = GetComponentInParent<PlayerComponents>();
-        var movement = _componentSet.Movement;
         // Added here and removed in OnDisable.
-        movement.OnSwitched += OnSwitchMovement;
+        _componentSet.Movement.OnSwitched += OnSwitchMovement;
     }
     private void OnDisable()
     {
-        var movement = _componentSet.Movement;
-        movement.OnSwitched -= OnSwitchMovement;
+        _componentSet.Movement.OnSwitched -= OnSwitchMovement;
     }
     /// <summary>
     /// Tries the requested side first, then the other. When simultaneous is set, the other pocket
