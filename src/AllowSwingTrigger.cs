@@ -11,8 +11,7 @@ public class AllowSwingTrigger : MonoBehaviour
     /// </summary>
     private void Start()
     {
-        var movement = PlayerComponents.LocalComponents.Movement;
-        movement.OnSwitched += PlayerComponents.LocalComponents.Movement.ForceBracing;
+        PlayerComponents.LocalComponents.Movement.OnSwitched += PlayerComponents.LocalComponents.Movement.ForceBracing;
     }
 
     private void OnTriggerEnter(Collider entered)
@@ -21,8 +20,7 @@ public class AllowSwingTrigger : MonoBehaviour
         // Entering removes the bracing hook and turns the mode display back on.
         if (components != null)
         {
-            var movement = components.Movement;
-            movement.OnSwitched -= components.Movement.ForceBracing;
+            components.Movement.OnSwitched -= components.Movement.ForceBracing;
 
             _reenableModes.enabled = true;
         }
