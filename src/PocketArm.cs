@@ -64,7 +64,7 @@ public class PocketArm : NetworkBehaviour
     /// </summary>
     public PhysicsGrabbable RetrieveItem()
     {
-        PhysicsGrabbable ret = _pocketed;
+        PhysicsGrabbable retrieved = _pocketed;
         _pocketed.IsPocketed = false;
         _pocketed = null;
         // Restarting at 0.8 leaves the arm near folded, and it returns to fully folded shortly
@@ -76,6 +76,6 @@ public class PocketArm : NetworkBehaviour
         _thumb.localRotation = Quaternion.Euler(0, 0, 180);
 
         ApplyRetraction();
-        return ret;
+        return retrieved;
     }
 }
