@@ -28,8 +28,7 @@ public class PipeFlowSound : MonoBehaviour
     {
         // Find the closest audio source to the user
         Vector3 bestSource = transform.position;
-        // This is a squared distance, not an angle. Starting from our own position means the
-        // object only moves when a candidate is closer.
+        // Starting from our own position means the object only moves when a candidate is closer.
         float closestSqrDistance = (Camera.main.transform.position - transform.position).sqrMagnitude;
 
         // Only _processPerFrame candidates are checked each frame. With 10 flowing objects and 2
